@@ -410,7 +410,7 @@ public partial class Game : MonoBehaviour
 
         if (HudGizle && state == State.Play) return; // HUD gizliyse oyunda hiçbir şey çizilmez
         bool kilitli = onayMod != null;
-        if (kilitli) GUI.enabled = false;
+        if (kilitli || hataEkrani) GUI.enabled = false;
         if (state == State.Menu) MenuGUI();
         else { HudGUI(); if (state == State.End) EndGUI(); }
         GUI.enabled = true;

@@ -25,8 +25,6 @@ public partial class Game : MonoBehaviour
     Color msgCol = Color.white, endCol = Color.white;
     Color zeminRenk = new Color(0.16f, 0.5f, 0.9f);
     float camPitch = 21f, camDist = 3f, camCur = 3f;
-    readonly HashSet<Unit> saldiranlar = new HashSet<Unit>();
-    readonly List<Unit> saldiriIsteyen = new List<Unit>();
     readonly List<float> seriZaman = new List<float>();
     float sonSeriAnons = -999f;
     float yayinciPanelT = -1f;

@@ -228,7 +228,7 @@ public partial class Game : MonoBehaviour
 
     void BuildBoxArena()
     {
-        var arena = new GameObject("Arena").transform;
+        var arena = arenaKok;
         var floor = Models.Mat(KA.Hex("30374a"));
         var dark = Models.Mat(KA.Hex("232836"));
         var line = Models.Mat(KA.Hex("d8dce4"));

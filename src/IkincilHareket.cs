@@ -242,12 +242,12 @@ public class IkincilHareket : MonoBehaviour {
             Vector3 eksen = (e.k.rotation * e.eksenKemik).normalized;
 
             if (e.sag && atisAcik) {
-                Vector3 hedef = taban + atisYon * atisUzak;
+                Vector3 atisHedef = taban + atisYon * atisUzak;
                 // Height eases toward 1.25 units, reaching it when the shot distance is 2.2 or
                 // more.
-                hedef.y = Mathf.Lerp(taban.y, 1.25f, Mathf.Clamp01(atisUzak / 2.2f));
+                atisHedef.y = Mathf.Lerp(taban.y, 1.25f, Mathf.Clamp01(atisUzak / 2.2f));
                 e.k.rotation = Quaternion.FromToRotation(eksen, atisYon) * e.k.rotation;
-                e.k.position = hedef;
+                e.k.position = atisHedef;
                 // The side axes shrink by 1/sqrt(stretch), keeping volume. Stretch 4 gives side
                 // 0.5; the 0.2 floor caps side growth at about 2.24.
                 float z = 1f / Mathf.Sqrt(Mathf.Max(0.2f, atisEsneme));
@@ -255,7 +255,7 @@ public class IkincilHareket : MonoBehaviour {
                     ? new Vector3(atisOlcek * z, atisOlcek * atisEsneme, atisOlcek * z)
                     : Vector3.one * atisOlcek;
                 // The spring end stops 0.03 * scale short of the glove so the coil ends inside it.
-                YayCiz(taban, hedef - atisYon * (0.03f * olcek), olcek * Mathf.Lerp(0.05f, 0.12f, Mathf.Clamp01(atisUzak / 2.5f)), 10f,
+                YayCiz(taban, atisHedef - atisYon * (0.03f * olcek), olcek * Mathf.Lerp(0.05f, 0.12f, Mathf.Clamp01(atisUzak / 2.5f)), 10f,
                     olcek * Mathf.Lerp(0.02f, 0.05f, Mathf.Clamp01(atisUzak / 2.5f)));
                 atisVar = true; e.hazir = false;
                 continue;

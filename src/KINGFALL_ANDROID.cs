@@ -16,6 +16,12 @@ public class CharDef {
     /// </summary>
     public CharDef Kopya(string yeniModel, string yeniRol) { var c=(CharDef)MemberwiseClone(); c.model=yeniModel; c.role=yeniRol; return c; }
 }
+// Saldırı türü; Melee varsayılan (0): sağ tık onda şarj eder.
+public enum AtkType { Melee, Ranged }
+// Beceri türü. Wide, Aoe ile aynı: boksörün Aoe becerisi Unit.Skill'in Wide/Slam dalında (aparkat).
+public enum SkillKind { Dash, Fan, Slam, Aoe, Wide = Aoe }
+// Engel kutusu: zeminde x0..x1, z0..z1 arası, h yüksekliğinde. Sınıf: kasa kendi kutusunu referansla siler.
+public class Obs { public float x0, x1, z0, z1, h; }
 public class ZDef { public string id; public float hp, spd, dmg, r, rate, range; public bool ranged; public Color col; }
 public class Rig {
     public Transform model, armR, armL, legR, legL, weaponTip; public bool alt, both;

@@ -298,7 +298,7 @@ public static class Models
                 if (an != null && an.GetComponent<PozSinir>() == null)
                 {
                     var pk = an.gameObject.AddComponent<PozSinir>();
-                    pk.Kur(an, 26f, 16f);
+                    pk.Kur(an, 26f, 16f, 0f);
                     pk.basMax = 20f;
                 }
                 return asaUcu;

@@ -704,7 +704,7 @@ public class Unit : MonoBehaviour {
         }
     }
 
-    public void Parla() { }
+    public void Parla() { parla = ParlaSure; }
 
     void ParlaUygula(float dt) {
         parla -= dt;
@@ -726,6 +726,15 @@ public class Unit : MonoBehaviour {
     }
 
     void SarjGorsel(float dt) {
+        // Boksör şarjı: eldivende kıvılcım; şarj doldukça sıklaşır, tam şarjda eldiven parlar.
+        sarjYayT -= dt;
+        if (sarjYayT > 0f) return;
+        float k = Mathf.Clamp01((sarj - SarjEsik) / (SarjTam - SarjEsik));
+        sarjYayT = Mathf.Lerp(0.12f, 0.04f, k);
+        Vector3 p;
+        if (!EldivenNoktasi(out p)) p = new Vector3(x + Mathf.Cos(ang) * 0.45f, 1.25f + y, z + Mathf.Sin(ang) * 0.45f);
+        Fx.I.Spark(p, k >= 1f ? Color.white : SarjRenk);
+        if (k >= 1f) Fx.I.Trail(p, SarjRenk, 0.4f);
     }
 
     void KurmaGuncelle() {

@@ -1,0 +1,137 @@
+// Stand-in for the Unity Input System package: Keyboard, Mouse and their button, key and vector controls.
+using System;
+using System.Collections.Generic;
+using UnityEngine.InputSystem.Controls;
+
+namespace UnityEngine.InputSystem.Controls
+{
+    public abstract class InputControl { public string name { get; internal set; } }
+    public abstract class InputControl<TValue> : InputControl where TValue : struct { public abstract TValue ReadValue(); }
+    public class AxisControl : InputControl<float> { public override float ReadValue() => 0f; }
+
+    public class ButtonControl : AxisControl
+    {
+        internal bool down;
+        internal int downFrame = -1, upFrame = -1;
+        public bool isPressed => down;
+        public bool wasPressedThisFrame => downFrame == InputDevice.frame;
+        public bool wasReleasedThisFrame => upFrame == InputDevice.frame;
+        public override float ReadValue() => down ? 1f : 0f;
+        internal void Set(bool d)
+        {
+            if (d == down) return;
+            down = d;
+            if (d) downFrame = InputDevice.frame; else upFrame = InputDevice.frame;
+        }
+    }
+
+    public class KeyControl : ButtonControl
+    {
+        internal KeyCode code;
+        internal char ch;
+        public KeyCode keyCode => code;
+    }
+
+    public class Vector2Control : InputControl<Vector2>
+    {
+        internal Vector2 value;
+        public override Vector2 ReadValue() => value;
+    }
+}
+
+namespace UnityEngine.InputSystem
+{
+    public class InputDevice
+    {
+        internal static int frame;   // advanced by the host before each frame's input is applied
+    }
+
+    public class Keyboard : InputDevice
+    {
+        public static Keyboard current { get; internal set; } = new Keyboard();
+        internal readonly Dictionary<string, KeyControl> keys = new Dictionary<string, KeyControl>(StringComparer.OrdinalIgnoreCase);
+        public ButtonControl anyKey { get; } = new ButtonControl { name = "anyKey" };
+
+        void Add(string n, KeyCode c, char ch = '\0') { keys[n] = new KeyControl { name = n, code = c, ch = ch }; }
+        public Keyboard()
+        {
+            for (int i = 0; i < 26; i++) Add(((char)('a' + i)).ToString(), KeyCode.A + i, (char)('a' + i));
+            for (int i = 0; i < 10; i++) { Add("digit" + i, KeyCode.Alpha0 + i, (char)('0' + i)); Add("numpad" + i, KeyCode.Keypad0 + i, (char)('0' + i)); }
+            for (int i = 1; i <= 12; i++) Add("f" + i, KeyCode.F1 + i - 1);
+            Add("space", KeyCode.Space, ' '); Add("enter", KeyCode.Return, '\n'); Add("numpadEnter", KeyCode.KeypadEnter, '\n');
+            Add("escape", KeyCode.Escape); Add("backspace", KeyCode.Backspace); Add("tab", KeyCode.Tab, '\t'); Add("delete", KeyCode.Delete);
+            Add("leftShift", KeyCode.LeftShift); Add("rightShift", KeyCode.RightShift); Add("leftCtrl", KeyCode.LeftControl);
+            Add("rightCtrl", KeyCode.RightControl); Add("leftAlt", KeyCode.LeftAlt); Add("rightAlt", KeyCode.RightAlt);
+            Add("upArrow", KeyCode.UpArrow); Add("downArrow", KeyCode.DownArrow); Add("leftArrow", KeyCode.LeftArrow); Add("rightArrow", KeyCode.RightArrow);
+            Add("home", KeyCode.Home); Add("end", KeyCode.End); Add("pageUp", KeyCode.PageUp); Add("pageDown", KeyCode.PageDown); Add("insert", KeyCode.Insert);
+        }
+
+        static readonly Dictionary<string, string> alias = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            ["return"] = "enter", ["esc"] = "escape", ["shift"] = "leftShift", ["ctrl"] = "leftCtrl", ["control"] = "leftCtrl",
+            ["alt"] = "leftAlt", ["up"] = "upArrow", ["down"] = "downArrow", ["left"] = "leftArrow", ["right"] = "rightArrow",
+            ["keypadEnter"] = "numpadEnter", ["del"] = "delete",
+        };
+        // A key by its control name (w, digit1, f10, escape, enter, leftShift, upArrow...), an alias
+        // (return, shift, up, esc...), a bare digit, alphaN or keypadN, with or without a "Key" suffix.
+        internal KeyControl Find(string n)
+        {
+            if (string.IsNullOrEmpty(n)) return null;
+            if (n.Length > 3 && n.EndsWith("Key", StringComparison.OrdinalIgnoreCase)) n = n.Substring(0, n.Length - 3);
+            if (n.Length == 1 && char.IsDigit(n[0])) n = "digit" + n;
+            else if (n.StartsWith("alpha", StringComparison.OrdinalIgnoreCase)) n = "digit" + n.Substring(5);
+            else if (n.StartsWith("keypad", StringComparison.OrdinalIgnoreCase) && n.Length == 7) n = "numpad" + n.Substring(6);
+            if (alias.TryGetValue(n, out var a)) n = a;
+            return keys.TryGetValue(n, out var k) ? k : null;
+        }
+        KeyControl K(string n) => keys[n];
+
+        public KeyControl aKey => K("a"); public KeyControl bKey => K("b"); public KeyControl cKey => K("c"); public KeyControl dKey => K("d");
+        public KeyControl eKey => K("e"); public KeyControl fKey => K("f"); public KeyControl gKey => K("g"); public KeyControl hKey => K("h");
+        public KeyControl iKey => K("i"); public KeyControl jKey => K("j"); public KeyControl kKey => K("k"); public KeyControl lKey => K("l");
+        public KeyControl mKey => K("m"); public KeyControl nKey => K("n"); public KeyControl oKey => K("o"); public KeyControl pKey => K("p");
+        public KeyControl qKey => K("q"); public KeyControl rKey => K("r"); public KeyControl sKey => K("s"); public KeyControl tKey => K("t");
+        public KeyControl uKey => K("u"); public KeyControl vKey => K("v"); public KeyControl wKey => K("w"); public KeyControl xKey => K("x");
+        public KeyControl yKey => K("y"); public KeyControl zKey => K("z");
+        public KeyControl digit0Key => K("digit0"); public KeyControl digit1Key => K("digit1"); public KeyControl digit2Key => K("digit2");
+        public KeyControl digit3Key => K("digit3"); public KeyControl digit4Key => K("digit4"); public KeyControl digit5Key => K("digit5");
+        public KeyControl digit6Key => K("digit6"); public KeyControl digit7Key => K("digit7"); public KeyControl digit8Key => K("digit8");
+        public KeyControl digit9Key => K("digit9");
+        public KeyControl numpad0Key => K("numpad0"); public KeyControl numpad1Key => K("numpad1"); public KeyControl numpad2Key => K("numpad2");
+        public KeyControl numpad3Key => K("numpad3"); public KeyControl numpad4Key => K("numpad4"); public KeyControl numpad5Key => K("numpad5");
+        public KeyControl numpad6Key => K("numpad6"); public KeyControl numpad7Key => K("numpad7"); public KeyControl numpad8Key => K("numpad8");
+        public KeyControl numpad9Key => K("numpad9"); public KeyControl numpadEnterKey => K("numpadEnter");
+        public KeyControl f1Key => K("f1"); public KeyControl f2Key => K("f2"); public KeyControl f3Key => K("f3"); public KeyControl f4Key => K("f4");
+        public KeyControl f5Key => K("f5"); public KeyControl f6Key => K("f6"); public KeyControl f7Key => K("f7"); public KeyControl f8Key => K("f8");
+        public KeyControl f9Key => K("f9"); public KeyControl f10Key => K("f10"); public KeyControl f11Key => K("f11"); public KeyControl f12Key => K("f12");
+        public KeyControl spaceKey => K("space"); public KeyControl enterKey => K("enter"); public KeyControl escapeKey => K("escape");
+        public KeyControl backspaceKey => K("backspace"); public KeyControl tabKey => K("tab"); public KeyControl deleteKey => K("delete");
+        public KeyControl leftShiftKey => K("leftShift"); public KeyControl rightShiftKey => K("rightShift");
+        public KeyControl leftCtrlKey => K("leftCtrl"); public KeyControl rightCtrlKey => K("rightCtrl");
+        public KeyControl leftAltKey => K("leftAlt"); public KeyControl rightAltKey => K("rightAlt");
+        public KeyControl upArrowKey => K("upArrow"); public KeyControl downArrowKey => K("downArrow");
+        public KeyControl leftArrowKey => K("leftArrow"); public KeyControl rightArrowKey => K("rightArrow");
+        public KeyControl homeKey => K("home"); public KeyControl endKey => K("end"); public KeyControl insertKey => K("insert");
+        public KeyControl pageUpKey => K("pageUp"); public KeyControl pageDownKey => K("pageDown");
+    }
+
+    public class Pointer : InputDevice
+    {
+        public Vector2Control position { get; } = new Vector2Control { name = "position" };   // pixels from the bottom-left
+        public Vector2Control delta { get; } = new Vector2Control { name = "delta" };
+    }
+
+    public class Mouse : Pointer
+    {
+        public static Mouse current { get; internal set; } = new Mouse();
+        public ButtonControl leftButton { get; } = new ButtonControl { name = "leftButton" };
+        public ButtonControl rightButton { get; } = new ButtonControl { name = "rightButton" };
+        public ButtonControl middleButton { get; } = new ButtonControl { name = "middleButton" };
+        public Vector2Control scroll { get; } = new Vector2Control { name = "scroll" };
+    }
+}
+
+namespace UnityEngine.InputSystem.UI
+{
+    public class InputSystemUIInputModule : MonoBehaviour { }
+}
