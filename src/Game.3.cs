@@ -412,7 +412,7 @@ public partial class Game : MonoBehaviour
         bool kilitli = onayMod != null;
         if (kilitli || hataEkrani) GUI.enabled = false;
         if (state == State.Menu) MenuGUI();
-        else { HudGUI(); if (state == State.End) EndGUI(); }
+        else { HudGUI(); OtoOynat.Simge(); if (state == State.End) EndGUI(); }
         GUI.enabled = true;
         if (kilitli) OnayGUI();
         if (hataEkrani) HataGUI();
