@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// The game against the server stand-in (stubs/Sunucu), which each test starts on its own
+// 127.0.0.1 port, feeds through its standard input and stops.
+public class SunucuTests
+{
+    // The code screen with a well-formed code: the stand-in refuses and the screen says so.
+    [Fact]
+    public void KodReddedilir() => Kutu.Calistir(() =>
+    {
+        var s = Sunucu.Baslat(5381);
+        try
+        {
+            Oyun.Baslat();
+            Oyun.Tikla("CANLI YAYINI BAŞLAT");
+            Host.RunFrames(3);
+            Host.Type("LK-ABCD-1234");
+            Host.RunFrames(2);
+            Host.Key("return");
+            Bekle(() => KKBaglanti.D != KKBaglanti.Durum.Kontrol);
+            Host.RunFrames(2);
+            Assert.Equal(KKBaglanti.Durum.Gecersiz, KKBaglanti.D);
+            Assert.NotNull(Oyun.Bul("Oyun kodu geçersiz."));
+            Assert.Null(TikTokMod.I);
+        }
+        finally { s.Durdur(); }
+    });
+
+    // A live match started directly behind the check: the stand-in answers "hazir" and the waiting
+    // screen goes; a chat line brings the viewer's named zombie; "Rose" brings what the mapping
+    // says (Şekerci, even at 100 coins, where an unmapped gift would bring the Dev Makinist);
+    // "Confetti" shocks every zombie.
+    [Fact]
+    public void CanliMacOlaylari() => Kutu.Calistir(() =>
+    {
+        var s = Sunucu.Baslat(5382);
+        try
+        {
+            Oyun.Baslat().StartTikTok(false);
+            Bekle(() => !TikTokMod.BeklemeEkrani);
+            Bekle(() => s.Satirlar().Any(l => l.StartsWith("ws< ") && l.Contains("\"hazir\"")));
+
+            s.Yaz("{\"type\":\"chat\",\"user\":{\"id\":\"u1\",\"name\":\"ayse\"},\"text\":\"selam\"}");
+            Bekle(() => Zombi("@ayse") != null);
+            Assert.Same(KA.Z[0], Zombi("@ayse").zd);
+
+            s.Yaz("{\"type\":\"gift\",\"user\":{\"id\":\"u2\",\"name\":\"mert\"},\"giftName\":\"Rose\",\"diamonds\":100,\"count\":1}");
+            Bekle(() => Zombi("@mert") != null);
+            Assert.Same(KA.Z[2], Zombi("@mert").zd);
+
+            var sahada = Game.I.units.Where(u => u.isZombie && !u.dead).ToList();
+            s.Yaz("{\"type\":\"gift\",\"user\":{\"id\":\"u2\",\"name\":\"mert\"},\"giftName\":\"Confetti\",\"diamonds\":1,\"count\":1}");
+            Bekle(() => TikTokMod.OlcSok > 0);
+            Assert.All(sahada.Where(u => !u.dead), u => Assert.True(u.stun > 0f));
+        }
+        finally { s.Durdur(); }
+    });
+
+    // The server's "ayarlar" message overrides the local gift mapping: "Rose" now shocks.
+    [Fact]
+    public void SunucuEslemesiUstunGelir() => Kutu.Calistir(() =>
+    {
+        var s = Sunucu.Baslat(5383);
+        try
+        {
+            Oyun.Baslat().StartTikTok(false);
+            Bekle(() => !TikTokMod.BeklemeEkrani);
+            s.Yaz("{\"type\":\"ayarlar\",\"ayarlar\":{\"hediyeler\":[{\"hediye\":\"Rose\",\"aksiyon\":\"Sok\"}]}}");
+            Bekle(() => TikTokMod.OlcAyarlar.StartsWith("sunucu"));
+
+            s.Yaz("{\"type\":\"gift\",\"user\":{\"id\":\"u2\",\"name\":\"mert\"},\"giftName\":\"Rose\",\"diamonds\":1,\"count\":1}");
+            Bekle(() => TikTokMod.OlcSok > 0);
+            Assert.Null(Zombi("@mert"));
+        }
+        finally { s.Durdur(); }
+    });
+
+    // The guide page's "Sabit" confirmation, after a code was typed, reaches /api/rehber-onay.
+    [Fact]
+    public void RehberOnayiSunucuyaGider() => Kutu.Calistir(() =>
+    {
+        var s = Sunucu.Baslat(5384);
+        try
+        {
+            Oyun.Baslat();
+            Oyun.Tikla("CANLI YAYINI BAŞLAT");
+            Host.RunFrames(3);
+            Host.Type("LK-ABCD-1234");
+            Host.RunFrames(2);
+            Host.Key("return");
+            Bekle(() => KKBaglanti.D != KKBaglanti.Durum.Kontrol);
+            Host.RunFrames(2);
+            foreach (var t in new[] { "GERİ", "AYARLAR", "Nasıl oynanır  ›", "Kapalı", "Sabit", "Anladım" })
+            {
+                var p = Host.Screen().First(l => l.Split(' ', 5)[4] == t).Split(' ');
+                Host.Click(int.Parse(p[0]) + int.Parse(p[2]) / 2f, int.Parse(p[1]) + int.Parse(p[3]) / 2f);
+                Host.RunFrames(3);
+            }
+            Bekle(() => s.Satirlar().Any(l => l.StartsWith("rehber-onay ")));
+            Assert.Contains(s.Satirlar(), l => l == "rehber-onay {\"kod\":\"LK-ABCD-1234\",\"oyun\":\"lunapark\",\"mod\":\"sabit\"}");
+            Host.Wait(0.5f);
+            Assert.Equal("", typeof(Game).GetField("onayHata", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game.I));
+        }
+        finally { s.Durdur(); }
+    });
+
+    static Unit Zombi(string etiket) => Game.I.units.FirstOrDefault(u => u.isZombie && !u.dead && u.label == etiket);
+
+    // Real-time frames until the condition holds, at most 15 s.
+    static void Bekle(Func<bool> kosul)
+    {
+        var sw = Stopwatch.StartNew();
+        while (!kosul())
+        {
+            if (sw.Elapsed.TotalSeconds > 15) throw new TimeoutException("beklenen olmadı\n" + string.Join("\n", Host.Screen()));
+            Host.Wait(0.1f);
+        }
+    }
+
+    // The stand-in process; the game is pointed at it as -sunucu does.
+    class Sunucu
+    {
+        Process p;
+        readonly List<string> satirlar = new List<string>();
+
+        public static Sunucu Baslat(int port)
+        {
+            var s = new Sunucu();
+            s.p = new Process
+            {
+                StartInfo = new ProcessStartInfo("dotnet")
+                {
+                    ArgumentList = { Dll(), "--urls", "http://127.0.0.1:" + port },
+                    RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
+                }
+            };
+            s.p.OutputDataReceived += (o, e) => { if (e.Data != null) lock (s.satirlar) s.satirlar.Add(e.Data); };
+            s.p.Start();
+            s.p.BeginOutputReadLine();
+            var sw = Stopwatch.StartNew();
+            while (!s.Satirlar().Any(l => l.Contains("Now listening")))
+            {
+                if (sw.Elapsed.TotalSeconds > 30 || s.p.HasExited) { s.Durdur(); throw new Exception("sunucu açılmadı"); }
+                System.Threading.Thread.Sleep(50);
+            }
+            typeof(KKBaglanti).GetField("sunucu", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "http://127.0.0.1:" + port);
+            return s;
+        }
+
+        public List<string> Satirlar() { lock (satirlar) return satirlar.ToList(); }
+        public void Yaz(string satir) { p.StandardInput.WriteLine(satir); p.StandardInput.Flush(); }
+        public void Durdur() { try { p.Kill(true); p.WaitForExit(5000); } catch (Exception) { } p.Dispose(); }
+
+        // Sunucu.dll as `dotnet build` leaves it, beside the repo (bin/Debug) or under an artifacts path.
+        static string Dll()
+        {
+            for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
+                foreach (var yol in new[] { Path.Combine(d.FullName, "stubs", "Sunucu", "bin", "Debug", "net10.0", "Sunucu.dll"),
+                                            Path.Combine(d.FullName, "Sunucu", "debug", "Sunucu.dll") })
+                    if (File.Exists(yol)) return yol;
+            throw new FileNotFoundException("Sunucu.dll");
+        }
+    }
+}
