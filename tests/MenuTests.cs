@@ -2,10 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Reflection;
 using System.Text;
-using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -107,56 +105,34 @@ public class MenuTests
     });
 
     // The guide page: Kapalı and the gift-action switch save at once; Sabit asks first: Vazgeç keeps
-    // the old mode, Anladım saves it with the code and sends the confirmation to the server.
+    // the old mode, Anladım saves it with the code (SunucuTests sees it reach the server).
     [Fact]
     public void RehberSayfasi() => Kutu.Calistir(() =>
     {
         typeof(KKBaglanti).GetField("sunucu", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "http://127.0.0.1:5581");
-        var http = new HttpListener();
-        http.Prefixes.Add("http://127.0.0.1:5581/");
-        http.Start();
-        string onay = null;
-        Task.Run(async () =>
-        {
-            while (http.IsListening)
-            {
-                var c = await http.GetContextAsync();
-                bool post = c.Request.HttpMethod == "POST";
-                if (post) onay = c.Request.Url.AbsolutePath + " " + new StreamReader(c.Request.InputStream).ReadToEnd();
-                byte[] b = Encoding.UTF8.GetBytes(post ? "{\"ok\":true}" : "{\"ok\":false}");
-                c.Response.OutputStream.Write(b, 0, b.Length);
-                c.Response.Close();
-            }
-        });
-        try
-        {
-            Oyun.Baslat();
-            // the player types a code (the server refuses it) and goes back
-            Tik("CANLI YAYINI BAŞLAT");
-            Host.Type("LKABCDEFGH");
-            Host.Key("return");
-            for (int i = 0; i < 200 && KKBaglanti.D == KKBaglanti.Durum.Kontrol; i++) Host.Wait(0.05f);
-            Tik("GERİ");
+        Oyun.Baslat();
+        // the player types a code (no server answers) and goes back
+        Tik("CANLI YAYINI BAŞLAT");
+        Host.Type("LKABCDEFGH");
+        Host.Key("return");
+        for (int i = 0; i < 200 && KKBaglanti.D == KKBaglanti.Durum.Kontrol; i++) Host.Wait(0.05f);
+        Tik("GERİ");
 
-            Tik("AYARLAR");
-            Tik("Nasıl oynanır  ›");
-            Tik("Kapalı");
-            Tik("Kapalı (acil durum)");
-            Assert.Equal(("kapali", false), (Dosya().rehberModu, Dosya().hediyeEylemleri));
-            Tik("Sabit");
-            Assert.NotNull(Oyun.Bul("TikTok kısıtlamalarında iade yapılmaz."));
-            Tik("Vazgeç");
-            Assert.Null(Oyun.Bul("TikTok kısıtlamalarında iade yapılmaz."));
-            Assert.Equal("kapali", Dosya().rehberModu);
-            Tik("Sabit");
-            Tik("Anladım");
-            Assert.Equal(("sabit", "LK-ABCD-EFGH"), (Dosya().rehberModu, Dosya().rehberOnayKod));
-            for (int i = 0; i < 200 && onay == null; i++) Host.Wait(0.05f);
-            Assert.Equal("/api/rehber-onay {\"kod\":\"LK-ABCD-EFGH\",\"oyun\":\"lunapark\",\"mod\":\"sabit\"}", onay);
-            Tik("GERİ");
-            Assert.NotNull(Oyun.Bul("Pencere boyutu"));
-        }
-        finally { http.Close(); }
+        Tik("AYARLAR");
+        Tik("Nasıl oynanır  ›");
+        Tik("Kapalı");
+        Tik("Kapalı (acil durum)");
+        Assert.Equal(("kapali", false), (Dosya().rehberModu, Dosya().hediyeEylemleri));
+        Tik("Sabit");
+        Assert.NotNull(Oyun.Bul("TikTok kısıtlamalarında iade yapılmaz."));
+        Tik("Vazgeç");
+        Assert.Null(Oyun.Bul("TikTok kısıtlamalarında iade yapılmaz."));
+        Assert.Equal("kapali", Dosya().rehberModu);
+        Tik("Sabit");
+        Tik("Anladım");
+        Assert.Equal(("sabit", "LK-ABCD-EFGH"), (Dosya().rehberModu, Dosya().rehberOnayKod));
+        Tik("GERİ");
+        Assert.NotNull(Oyun.Bul("Pencere boyutu"));
     });
 
     // The wish page lists the six wishes and copies their text to the clipboard.
