@@ -9,7 +9,7 @@ namespace UnityEngine
     public class Object
     {
         static int lastId;
-        internal int id = ++lastId;
+        internal int id = System.Threading.Interlocked.Increment(ref lastId);
         internal bool destroyed, dying;
         string nm = "";
 
@@ -37,7 +37,7 @@ namespace UnityEngine
         internal Object CloneRaw()
         {
             var o = (Object)MemberwiseClone();
-            o.id = ++lastId; o.destroyed = o.dying = false;
+            o.id = System.Threading.Interlocked.Increment(ref lastId); o.destroyed = o.dying = false;
             if (o is MonoBehaviour m) { m.awoken = m.started = false; m.routines = new List<Coroutine>(); }
             return o;
         }

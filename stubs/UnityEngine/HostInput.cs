@@ -115,6 +115,10 @@ namespace UnityEngine
             Release(c, mb); Step();
         }
 
+        // Mouse movement (pixels, y up) and wheel (y) for the next frame only; runs it. For tests; the script has no such command.
+        public static void MouseMove(float dx, float dy) { Mouse m = Mouse.current; inputQueue.Add(() => m.delta.value = new Vector2(dx, dy)); Step(); }
+        public static void Scroll(float dy) { Mouse m = Mouse.current; inputQueue.Add(() => m.scroll.value = new Vector2(0, dy)); Step(); }
+
         // Type text into the focused text field: one KeyDown event with its character per char, in one frame.
         public static void Type(string text)
         {

@@ -1,0 +1,358 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.WebSockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using UnityEngine;
+using Xunit;
+
+// Play from the player: the streamer's controls, stream shortcuts, demo keys, auto-play, the
+// announcer, the gift table and the leaderboard. Demo matches start from the menu buttons; live
+// matches call StartTikTok(false) (no code passes the licence check) against a server the test
+// starts on 127.0.0.1.
+public class OyunTests
+{
+    // Mouse movement turns the camera while locked and W then walks the new way, the wheel zooms,
+    // the left button and the right button's charged hold hurt a zombie in reach, E puts a carried
+    // box over the nearest zombie, Space jumps, Q the skill.
+    [Fact]
+    public void YayinciKontrolleri() => Kutu.Calistir(() =>
+    {
+        Game g = Demo();
+        Unit p = g.player;
+        Host.MouseMove(750, 0);   // a quarter turn right: forward is now +x
+        float x = p.x, z = p.z;
+        Host.Hold("w", 30);
+        Assert.True(p.x - x > 1f && Math.Abs(p.z - z) < p.x - x);
+        float uzak = Alan<float>(g, "camDist");
+        Host.Scroll(120);
+        Assert.True(Alan<float>(g, "camDist") < uzak);
+
+        Host.Key("f1");
+        Unit zm = Onune(g); float can = zm.hp;
+        Host.Hold("mouse.left", 10);
+        Assert.True(zm.hp < can);
+        Host.RunFrames(60);
+        zm = Onune(g); can = zm.hp;
+        Host.Hold("mouse.right", 70);
+        Host.RunFrames(30);
+        Assert.True(zm.hp < can);
+
+        Onune(g);
+        g.esya[0] = 3;
+        Host.Key("e");
+        Assert.True(g.units.Any(u => u.isZombie && u.kutuT > 0f) && g.esya[0] == -1);
+        Host.Key("space");
+        Assert.True(p.y > 0f);
+        Host.Key("q");
+        Assert.True(p.scd > 0f);
+    });
+
+    // In a live match with a viewer and a gifter: 1 greets, 2 thanks, 3 plays the effect (a second
+    // press waits), 4 cuts to a close shot that the director ends, 5 shows the streamer card, Y
+    // sends "hazir" again, F9 turns the portrait screen to landscape.
+    [Fact]
+    public void YayinKisayollari() => Kutu.Calistir(() =>
+    {
+        using var s = new Sunucu(5681);
+        Game g = Canli(s);
+        s.Gonder("{\"type\":\"chat\",\"user\":{\"id\":\"u1\",\"name\":\"ayse\"},\"text\":\"selam\"}");
+        s.Gonder("{\"type\":\"gift\",\"user\":{\"id\":\"u2\",\"name\":\"mert\"},\"giftName\":\"Rose\",\"diamonds\":1,\"count\":1}");
+        Bekle(() => Oyun.Bul("@mert") != null, 5f);   // the gift came, so the chat before it too
+
+        Host.Key("digit1");
+        Gor("Hoş geldin @ayse!");
+        Host.Key("digit2");
+        Gor("Teşekkürler @mert!");
+        Host.Key("digit3");
+        Assert.Null(Oyun.Bul("Efekt:"));
+        Host.Key("digit3");
+        Gor("Efekt: 10 sn sonra");
+        Host.Key("digit4");
+        Gor("Kamera: yakın plan");
+        Host.RunFrames(5 * 60 + 10);
+        Assert.Equal(0, Alan<int>(g, "kamPlan"));
+        Assert.Null(Satir("YAYINCI"));
+        Host.Key("digit5");
+        Assert.NotNull(Satir("YAYINCI"));
+        Host.Key("y");
+        Gor("Yayın yeniden aranıyor…");
+        Bekle(() => s.Hazir == 2, 3f);
+        Assert.True(Screen.width < Screen.height);
+        Host.Key("f9");
+        Host.RunFrames(2);
+        Assert.True(Screen.width > Screen.height);
+    });
+
+    // Demo keys: F7 stops the automatic fake viewers, F1 a viewer joins as a zombie, F3 a small
+    // gift brings Şekerci, F4 a mid gift the bear, F5 a big gift the Dev Makinist, F8 a support
+    // gift; F12 saves a screenshot with test keys on.
+    [Fact]
+    public void DemoTuslari() => Kutu.Calistir(() =>
+    {
+        Game g = Demo();
+        Assert.False(Alan<bool>(TikTokMod.I, "otomatik"));
+        var izleyiciler = Alan<Dictionary<string, TikTokMod.Izleyici>>(TikTokMod.I, "izleyiciler");
+        int Say(string id) => g.units.Count(u => u.isZombie && !u.dead && u.zd.id == id && u.label.StartsWith("@"));
+        int katilan = izleyiciler.Values.Count(i => i.katildi);
+        // A viewer who already joined does not join again: F1 names a random fake viewer.
+        for (int i = 0; i < 3 && izleyiciler.Values.Count(v => v.katildi) == katilan; i++) Host.Key("f1");
+        Assert.Equal(katilan + 1, izleyiciler.Values.Count(i => i.katildi));
+        int iri = Say("brute"), ayi = Say("dev"), dev = Say("boss"), destek = izleyiciler.Values.Sum(i => i.destek);
+        Host.Key("f8");
+        Host.Key("f3");
+        Host.Key("f4");
+        Host.Key("f5");
+        Host.RunFrames(6 * 60);   // big gifts and some supports wait in the action queue
+        Assert.True(Say("brute") > iri);
+        Assert.Equal(dev + 1, Say("boss"));
+        // F8's gift is a support, or Şapka ve Bıyık, which the default mapping makes a bear.
+        Assert.Equal(ayi + 2, Say("dev") + izleyiciler.Values.Sum(i => i.destek) - destek);
+
+        Ayarlar.V.testTuslari = true;
+        Host.Key("f12");
+        Assert.Single(Directory.GetFiles(Path.Combine(Oyun.Klasor, "EkranGoruntuleri"), "ka_*.png"));
+    });
+
+    // "Otomatik oynat" on the menu: the demo match plays itself (the streamer moves and attacks);
+    // a key press takes over for 8 s, then the bot plays again; F10 turns it off.
+    [Fact]
+    public void OtomatikOynat() => Kutu.Calistir(() =>
+    {
+        Oyun.Baslat();
+        Oyun.Tikla("Otomatik oynat: Kapalı");
+        Game g = Demo(true);
+        Unit p = g.player;
+        float x = p.x, z = p.z;
+        Host.RunFrames(5 * 60);
+        Assert.True(In.Bot);
+        Assert.True(Mathf.Abs(p.x - x) + Mathf.Abs(p.z - z) > 1f);
+        Assert.True(Game.OlcSaldiri > 0);
+
+        Host.Hold("s", 5);
+        Assert.False(In.Bot);
+        Host.RunFrames(8 * 60 + 10);
+        Assert.True(In.Bot);
+        Host.Key("f10");
+        Assert.False(In.Bot);
+        Assert.False(OtoOynat.Acik);
+    });
+
+    // The announcer with its permission set by the test and a recording beside the game: a stream
+    // event (a small gift: "sekerci") plays it on the announcer's source and ducks the game sound
+    // until it ends.
+    [Fact]
+    public void SpikerAnonsu() => Kutu.Calistir(() =>
+    {
+        Oyun.Baslat();
+        string klasor = Path.Combine(Oyun.Klasor, "spiker");
+        Directory.CreateDirectory(klasor);
+        File.WriteAllText(Path.Combine(klasor, "liste.json"), "{\"sekerci\": [\"seker1.wav\"]}");
+        File.WriteAllBytes(Path.Combine(klasor, "seker1.wav"), Wav(1f));
+        Spiker.Izin = true;
+        Demo();
+        Host.Key("f3");
+        var kaynak = Alan<AudioSource>(Spiker.I, "kaynak");
+        Bekle(() => kaynak.isPlaying, 3f);
+        Assert.Equal("seker1", kaynak.clip.name);
+        Assert.Equal(0.45f, Ses.Kis);
+        Bekle(() => !kaynak.isPlaying, 3f);
+        Host.RunFrames(30);
+        Assert.Equal(1f, Ses.Kis);
+    });
+
+    // The gift table in a live match: rows for the mapped gifts whose images come through the
+    // server; the stream's "ayarlar" remaps them and "giftlist" adds an image for a new gift.
+    [Fact]
+    public void HediyeTablosu() => Kutu.Calistir(() =>
+    {
+        using var s = new Sunucu(5682);
+        Canli(s);
+        Bekle(() => Satir("ZOMBİ OL") != null && Satir("CAN") != null, 8f);   // Rose, Finger Heart
+        Assert.Null(Satir("ŞOK"));
+
+        s.Gonder("{\"type\":\"ayarlar\",\"ayarlar\":{\"hediyeler\":[{\"hediye\":\"Lion\",\"aksiyon\":\"Can\"},{\"hediye\":\"Rose\",\"aksiyon\":\"Sok\"}]}}");
+        Bekle(() => Satir("ŞOK") != null, 4f);
+        Assert.Null(Satir("CAN"));
+        Assert.Null(Satir("ZOMBİ OL"));
+
+        s.Gonder("{\"type\":\"giftlist\",\"gifts\":[{\"giftName\":\"Lion\",\"giftImage\":\"https://hediye.example/lion.png\"}]}");
+        Bekle(() => Satir("CAN") != null, 6f);
+    });
+
+    // The leaderboard in a live match: a viewer's zombie hitting the streamer counts under their
+    // name, and knocking the streamer down adds 500 and a row.
+    [Fact]
+    public void EnCokVuranlar() => Kutu.Calistir(() =>
+    {
+        using var s = new Sunucu(5683);
+        Game g = Canli(s);
+        Gor("Yorum: katıl");
+        s.Gonder("{\"type\":\"chat\",\"user\":{\"id\":\"u1\",\"name\":\"ayse\"},\"text\":\"selam\"}");
+        Bekle(() => Puan("@ayse") > 0, 10f);
+        int puan = Puan("@ayse");
+        g.player.hp = 1f;
+        Bekle(() => Oyun.Bul("@ayse yayıncıyı yere serdi") != null, 10f);
+        Assert.True(Puan("@ayse") >= puan + 500);
+    });
+
+    // ---- helpers ----
+
+    // The demo as the user starts it (CANLI YAYINI BAŞLAT, then ÜCRETSİZ DENE (DEMO)), with the
+    // automatic fake viewers turned off (F7) unless asked for, so the test's own events stand out.
+    static Game Demo(bool sahteIzleyici = false)
+    {
+        if (Game.I == null) Oyun.Baslat();
+        Uzak("http://127.0.0.1:5689");
+        Oyun.Tikla("CANLI YAYINI BAŞLAT");
+        Oyun.Tikla("ÜCRETSİZ DENE (DEMO)");
+        if (!sahteIzleyici) Host.Key("f7");
+        Host.RunFrames(30);
+        return Game.I;
+    }
+
+    // A live match against the test's server, once the stream is connected (status "bagli").
+    static Game Canli(Sunucu s)
+    {
+        Uzak(s.Adres);
+        Game g = Oyun.Baslat();
+        g.StartTikTok(false);
+        Bekle(() => s.Hazir == 1 && !TikTokMod.BeklemeEkrani, 5f);
+        return g;
+    }
+
+    // The living zombie nearest the streamer, put one unit in front of the camera's heading, stunned.
+    static Unit Onune(Game g)
+    {
+        Unit p = g.player;
+        Unit z = g.units.Where(u => u.isZombie && !u.dead).OrderBy(u => u.Dist(p)).First();
+        z.x = p.x + Mathf.Cos(g.CamAng); z.z = p.z + Mathf.Sin(g.CamAng);
+        z.stun = 3f;   // stays there and does not strike (a hit on the streamer ends a charge)
+        return z;
+    }
+
+    static void Uzak(string adres) =>
+        typeof(KKBaglanti).GetField("sunucu", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, adres);
+
+    static T Alan<T>(object o, string ad) =>
+        (T)o.GetType().GetField(ad, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
+
+    // Fails, showing the last frame, unless a text containing metin was drawn in it.
+    static void Gor(string metin)
+    {
+        if (Oyun.Bul(metin) == null) throw new Exception("ekranda yok: " + metin + "\n" + string.Join("\n", Host.Screen()));
+    }
+
+    // A text drawn whole in the last frame (not as part of a longer one).
+    static string Satir(string metin) => Host.Screen().FirstOrDefault(l => l.EndsWith(" " + metin));
+
+    // The leaderboard's number on the row of the given name, or 0.
+    static int Puan(string ad)
+    {
+        var ekran = Host.Screen();
+        int b = ekran.FindIndex(l => l.EndsWith(" EN ÇOK VURANLAR"));
+        int i = b < 0 ? -1 : ekran.FindIndex(b + 1, l => l.EndsWith(" " + ad));
+        return i >= 0 && i + 1 < ekran.Count && int.TryParse(ekran[i + 1].Split(' ').Last(), out int n) ? n : 0;
+    }
+
+    // Real-time frames until the condition holds; fails after the given seconds.
+    static void Bekle(Func<bool> kosul, float saniye)
+    {
+        var sw = Stopwatch.StartNew();
+        while (!kosul())
+        {
+            if (sw.Elapsed.TotalSeconds > saniye) throw new Exception("beklenen olmadı\n" + string.Join("\n", Host.Screen()));
+            Host.Wait(0.1f);
+        }
+    }
+
+    // A silent mono 16-bit 8 kHz WAV of the given length.
+    static byte[] Wav(float saniye)
+    {
+        int n = (int)(8000 * saniye) * 2;
+        var m = new MemoryStream();
+        var w = new BinaryWriter(m);
+        w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + n); w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
+        w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
+        w.Write(Encoding.ASCII.GetBytes("data")); w.Write(n); w.Write(new byte[n]);
+        return m.ToArray();
+    }
+
+    // The game server as the live match uses it: the gift image map (Rose and Finger Heart),
+    // /img with a 64x64 PNG, and /ws, which answers "hazir" with status "bagli" and sends what
+    // Gonder is given.
+    sealed class Sunucu : IDisposable
+    {
+        const string Harita = "{\"rose\": \"https://hediye.example/rose.png\", \"fingerheart\": \"https://hediye.example/finger-heart.png\"}";
+        static readonly byte[] Png = Convert.FromBase64String(
+            "iVBORw0KGgoAAAANSUhEUgAAAEAAAABACAYAAACqaXHeAAAAJ0lEQVR42u3BAQ0AAADCoPdPbQ43oAAAAAAAAAAAAAAAAAAAAIB3A0BAAAGveg7oAAAAAElFTkSuQmCC");
+        readonly HttpListener http = new HttpListener();
+        WebSocket ws;
+        int hazir;
+        public readonly string Adres;
+        public int Hazir => Volatile.Read(ref hazir);
+
+        public Sunucu(int port)
+        {
+            Adres = "http://127.0.0.1:" + port;
+            http.Prefixes.Add(Adres + "/");
+            http.Start();
+            Task.Run(async () =>
+            {
+                while (http.IsListening)
+                {
+                    HttpListenerContext c;
+                    try { c = await http.GetContextAsync(); } catch (Exception) { return; }
+                    _ = Task.Run(() => Yanitla(c));
+                }
+            });
+        }
+
+        async Task Yanitla(HttpListenerContext c)
+        {
+            string yol = c.Request.Url.AbsolutePath;
+            if (yol == "/ws" && c.Request.IsWebSocketRequest)
+            {
+                var soket = (await c.AcceptWebSocketAsync(null)).WebSocket;
+                ws = soket;
+                var tampon = new byte[8192];
+                try
+                {
+                    while (soket.State == WebSocketState.Open)
+                    {
+                        var r = await soket.ReceiveAsync(tampon, CancellationToken.None);
+                        if (r.MessageType == WebSocketMessageType.Close) break;
+                        if (Encoding.UTF8.GetString(tampon, 0, r.Count).Contains("\"hazir\""))
+                        {
+                            Interlocked.Increment(ref hazir);
+                            Gonder("{\"type\":\"status\",\"ok\":true,\"durum\":\"bagli\"}");
+                        }
+                    }
+                }
+                catch (Exception) { }
+                return;
+            }
+            byte[] b = yol == "/api/hediye-resimleri" ? Encoding.UTF8.GetBytes(Harita) : yol == "/img" ? Png : null;
+            c.Response.StatusCode = b == null ? 404 : 200;
+            if (b != null) c.Response.OutputStream.Write(b, 0, b.Length);
+            c.Response.Close();
+        }
+
+        public void Gonder(string metin)
+        {
+            lock (this) ws.SendAsync(Encoding.UTF8.GetBytes(metin), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+        }
+
+        public void Dispose()
+        {
+            try { ws?.Abort(); } catch (Exception) { }
+            http.Close();
+        }
+    }
+}
