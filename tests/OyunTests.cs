@@ -104,13 +104,17 @@ public class OyunTests
         // A viewer who already joined does not join again: F1 names a random fake viewer.
         for (int i = 0; i < 3 && izleyiciler.Values.Count(v => v.katildi) == katilan; i++) Host.Key("f1");
         Assert.Equal(katilan + 1, izleyiciler.Values.Count(i => i.katildi));
-        int iri = Say("brute"), ayi = Say("dev"), dev = Say("boss"), destek = izleyiciler.Values.Sum(i => i.destek);
+        int ayi = Say("dev"), dev = Say("boss"), destek = izleyiciler.Values.Sum(i => i.destek);
         Host.Key("f8");
-        Host.Key("f3");
+        var once = g.units.ToList();
+        Host.Key("f3");   // Şekerci come at once (a helper from F8 may kill them soon after)
+        Assert.Contains(g.units, u => !once.Contains(u) && u.zd.id == "brute" && u.label.StartsWith("@"));
         Host.Key("f4");
         Host.Key("f5");
-        Host.RunFrames(6 * 60);   // big gifts and some supports wait in the action queue
-        Assert.True(Say("brute") > iri);
+        // Big gifts and some supports wait in the action queue, behind the demo's first automatic
+        // event if that was one too (up to 4 + 2.5 + 1.5 s).
+        var sira = Alan<System.Collections.ICollection>(TikTokMod.I, "buyukSira");
+        for (int i = 0; i < 10 * 60 && sira.Count > 0; i++) Host.RunFrames(1);
         Assert.Equal(dev + 1, Say("boss"));
         // F8's gift is a support, or Şapka ve Bıyık, which the default mapping makes a bear.
         Assert.Equal(ayi + 2, Say("dev") + izleyiciler.Values.Sum(i => i.destek) - destek);
@@ -121,7 +125,7 @@ public class OyunTests
     });
 
     // "Otomatik oynat" on the menu: the demo match plays itself (the streamer moves and attacks);
-    // a key press takes over for 8 s, then the bot plays again; F10 turns it off.
+    // F10 and the takeover are KuralTests'.
     [Fact]
     public void OtomatikOynat() => Kutu.Calistir(() =>
     {
@@ -134,14 +138,6 @@ public class OyunTests
         Assert.True(In.Bot);
         Assert.True(Mathf.Abs(p.x - x) + Mathf.Abs(p.z - z) > 1f);
         Assert.True(Game.OlcSaldiri > 0);
-
-        Host.Hold("s", 5);
-        Assert.False(In.Bot);
-        Host.RunFrames(8 * 60 + 10);
-        Assert.True(In.Bot);
-        Host.Key("f10");
-        Assert.False(In.Bot);
-        Assert.False(OtoOynat.Acik);
     });
 
     // The announcer with its permission set by the test and a recording beside the game: a stream

@@ -26,13 +26,15 @@ public class SanatTests
         // Lunapark.Kur ran: the posts 4.3 m either side of its four gates (2×2 m, 7 m high) are obstacles.
         Assert.Equal(8, g.obs.Count(o => o.h == 7f && Mathf.Abs(o.x1 - o.x0 - 2f) < 0.01f));
         DemoBaslat();
-        // Nameless zombies enter 2.5 m inside a gate (37.8 m out on an axis, at most 2.6 m across).
+        Host.Key("f7");   // no more fake viewers: their zombies crowd out the nameless ones
+        // Nameless walkers enter 2.5 m inside a gate (37.8 m out on an axis, at most 2.6 m across);
+        // a Dev Makinist's summoned runners appear around it.
         var goruldu = new HashSet<Unit>();
         for (int i = 0; i < 3000 && goruldu.Count < 3; i++)
         {
             Host.RunFrames(1);
             foreach (var u in g.units)
-                if (u.isZombie && u.label == "Zombi" && goruldu.Add(u))
+                if (u.isZombie && u.label == "Zombi" && u.zd.id == "walker" && goruldu.Add(u))
                 {
                     float ax = Mathf.Abs(u.x), az = Mathf.Abs(u.z);
                     Assert.True(Mathf.Abs(Mathf.Max(ax, az) - 37.8f) < 1f && Mathf.Min(ax, az) < 3.5f, $"kapı dışında: {u.x} {u.z}");
