@@ -26,6 +26,8 @@ public class OyunTests
     {
         Game g = Demo();
         Unit p = g.player;
+        Uzaklastir(g);
+        Host.RunFrames(30);       // a blow from before has passed
         Host.MouseMove(750, 0);   // a quarter turn right: forward is now +x
         float x = p.x, z = p.z;
         Host.Hold("w", 30);
@@ -134,7 +136,8 @@ public class OyunTests
         Game g = Demo(true);
         Unit p = g.player;
         float x = p.x, z = p.z;
-        Host.RunFrames(5 * 60);
+        // within 20 s of play, as the viewers' zombies come in, the streamer walks and swings
+        for (int i = 0; i < 20 * 60 && (Game.OlcSaldiri == 0 || Mathf.Abs(p.x - x) + Mathf.Abs(p.z - z) <= 1f); i++) Host.RunFrames(1);
         Assert.True(In.Bot);
         Assert.True(Mathf.Abs(p.x - x) + Mathf.Abs(p.z - z) > 1f);
         Assert.True(Game.OlcSaldiri > 0);
@@ -223,14 +226,25 @@ public class OyunTests
         return g;
     }
 
-    // The living zombie nearest the streamer, put one unit in front of the camera's heading, stunned.
+    // The living zombie nearest the streamer, not a boss (its blow stuns), put one unit in front of
+    // the camera's heading, stunned so it stays there; the rest are sent off.
     static Unit Onune(Game g)
     {
         Unit p = g.player;
-        Unit z = g.units.Where(u => u.isZombie && !u.dead).OrderBy(u => u.Dist(p)).First();
+        Unit z = g.units.Where(u => u.isZombie && !u.dead && !u.boss).OrderBy(u => u.Dist(p)).First();
         z.x = p.x + Mathf.Cos(g.CamAng); z.z = p.z + Mathf.Sin(g.CamAng);
-        z.stun = 3f;   // stays there and does not strike (a hit on the streamer ends a charge)
+        z.stun = 3f;
+        Uzaklastir(g, z);
         return z;
+    }
+
+    // For 3 s only the streamer's own actions count: every unit but him and z goes to the far wall
+    // and he takes no hits. A stunned zombie still strikes, a hit on him ends a charge, a boss's blow
+    // stuns him (Q refused) and throws him aside, and helpers would hit z too.
+    static void Uzaklastir(Game g, Unit z = null)
+    {
+        foreach (Unit u in g.units) if (u != g.player && u != z) u.x = -38f;
+        g.player.inv = 3f;
     }
 
     static void Uzak(string adres) =>
