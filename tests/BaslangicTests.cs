@@ -17,7 +17,7 @@ public class BaslangicTests
     [Fact]
     public void KodBicimiDenetlenir() => Kutu.Calistir(() =>
     {
-        typeof(KKBaglanti).GetField("sunucu", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "http://127.0.0.1:5182");
+        Oyun.SunucuAdresi("http://127.0.0.1:5182");
         Oyun.Baslat();
         Oyun.Tikla("CANLI YAYINI BAŞLAT");
         Assert.NotNull(Oyun.Bul("OYUN KODU"));
@@ -31,7 +31,7 @@ public class BaslangicTests
     [Fact]
     public void DemoMaciOynanir() => Kutu.Calistir(() =>
     {
-        typeof(KKBaglanti).GetField("sunucu", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "http://127.0.0.1:5182");
+        Oyun.SunucuAdresi("http://127.0.0.1:5182");
         var g = Oyun.Baslat();
         var hatalar = new List<string>();
         Application.logMessageReceived += (m, iz, t) => { if (t == LogType.Exception || t == LogType.Error) hatalar.Add(m); };

@@ -14,8 +14,7 @@ public class KodTests
     [Fact]
     public void DogrulamaYollari() => Kutu.Calistir(() =>
     {
-        var sunucu = typeof(KKBaglanti).GetField("sunucu", BindingFlags.NonPublic | BindingFlags.Static);
-        sunucu.SetValue(null, "http://127.0.0.1:5181");
+        Oyun.SunucuAdresi("http://127.0.0.1:5181");
         var http = new HttpListener();
         http.Prefixes.Add("http://127.0.0.1:5181/");
         http.Start();
@@ -46,7 +45,7 @@ public class KodTests
             Assert.Equal(KKBaglanti.HataMetni("BASKA_CIHAZ"), KKBaglanti.Mesaj);
             Assert.Equal(1, istek);
 
-            sunucu.SetValue(null, "http://127.0.0.1:5182");
+            Oyun.SunucuAdresi("http://127.0.0.1:5182");
             Dogrula("LK-ABCD-EFGH");
             Assert.Equal(KKBaglanti.Durum.Ulasilamadi, KKBaglanti.D);
         }

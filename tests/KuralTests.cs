@@ -13,7 +13,7 @@ public class KuralTests
     // Starts the game with the server pointed at 127.0.0.1 (as -sunucu would), on the main menu.
     static Game Baslat()
     {
-        typeof(KKBaglanti).GetField("sunucu", Her).SetValue(null, "http://127.0.0.1:5281");
+        Oyun.SunucuAdresi("http://127.0.0.1:5281");
         return Oyun.Baslat();
     }
 

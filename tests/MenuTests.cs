@@ -109,7 +109,7 @@ public class MenuTests
     [Fact]
     public void RehberSayfasi() => Kutu.Calistir(() =>
     {
-        typeof(KKBaglanti).GetField("sunucu", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "http://127.0.0.1:5581");
+        Oyun.SunucuAdresi("http://127.0.0.1:5581");
         Oyun.Baslat();
         // the player types a code (no server answers) and goes back
         Tik("CANLI YAYINI BAŞLAT");

@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 // Starts the game as the player does, in a temporary run folder, and reads or clicks what the last
@@ -26,5 +28,20 @@ public static class Oyun
         if (s == null) throw new Exception("ekranda yok: " + metin + "\n" + string.Join("\n", Host.Screen()));
         var p = s.Split(' ');
         Host.Click(int.Parse(p[0]) + int.Parse(p[2]) / 2f, int.Parse(p[1]) + int.Parse(p[3]) / 2f);
+    }
+
+    // Points the game at this machine, as -sunucu does, so no request reaches the default address.
+    public static void SunucuAdresi(string adres) =>
+        typeof(KKBaglanti).GetField("sunucu", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, adres);
+
+    // Real-time frames until the condition holds; fails, showing the last frame, after the given seconds.
+    public static void Bekle(Func<bool> kosul, float saniye = 15f)
+    {
+        var sw = Stopwatch.StartNew();
+        while (!kosul())
+        {
+            if (sw.Elapsed.TotalSeconds > saniye) throw new TimeoutException("beklenen olmadı\n" + string.Join("\n", Host.Screen()));
+            Host.Wait(0.1f);
+        }
     }
 }

@@ -66,7 +66,7 @@ public class OyunTests
         Game g = Canli(s);
         s.Gonder("{\"type\":\"chat\",\"user\":{\"id\":\"u1\",\"name\":\"ayse\"},\"text\":\"selam\"}");
         s.Gonder("{\"type\":\"gift\",\"user\":{\"id\":\"u2\",\"name\":\"mert\"},\"giftName\":\"Rose\",\"diamonds\":1,\"count\":1}");
-        Bekle(() => Oyun.Bul("@mert") != null, 5f);   // the gift came, so the chat before it too
+        Oyun.Bekle(() => Oyun.Bul("@mert") != null, 5f);   // the gift came, so the chat before it too
 
         Host.Key("digit1");
         Gor("Hoş geldin @ayse!");
@@ -85,7 +85,7 @@ public class OyunTests
         Assert.NotNull(Satir("YAYINCI"));
         Host.Key("y");
         Gor("Yayın yeniden aranıyor…");
-        Bekle(() => s.Hazir == 2, 3f);
+        Oyun.Bekle(() => s.Hazir == 2, 3f);
         Assert.True(Screen.width < Screen.height);
         Host.Key("f9");
         Host.RunFrames(2);
@@ -158,10 +158,10 @@ public class OyunTests
         Demo();
         Host.Key("f3");
         var kaynak = Alan<AudioSource>(Spiker.I, "kaynak");
-        Bekle(() => kaynak.isPlaying, 3f);
+        Oyun.Bekle(() => kaynak.isPlaying, 3f);
         Assert.Equal("seker1", kaynak.clip.name);
         Assert.Equal(0.45f, Ses.Kis);
-        Bekle(() => !kaynak.isPlaying, 3f);
+        Oyun.Bekle(() => !kaynak.isPlaying, 3f);
         Host.RunFrames(30);
         Assert.Equal(1f, Ses.Kis);
     });
@@ -173,16 +173,16 @@ public class OyunTests
     {
         using var s = new Sunucu(5682);
         Canli(s);
-        Bekle(() => Satir("ZOMBİ OL") != null && Satir("CAN") != null, 8f);   // Rose, Finger Heart
+        Oyun.Bekle(() => Satir("ZOMBİ OL") != null && Satir("CAN") != null, 8f);   // Rose, Finger Heart
         Assert.Null(Satir("ŞOK"));
 
         s.Gonder("{\"type\":\"ayarlar\",\"ayarlar\":{\"hediyeler\":[{\"hediye\":\"Lion\",\"aksiyon\":\"Can\"},{\"hediye\":\"Rose\",\"aksiyon\":\"Sok\"}]}}");
-        Bekle(() => Satir("ŞOK") != null, 4f);
+        Oyun.Bekle(() => Satir("ŞOK") != null, 4f);
         Assert.Null(Satir("CAN"));
         Assert.Null(Satir("ZOMBİ OL"));
 
         s.Gonder("{\"type\":\"giftlist\",\"gifts\":[{\"giftName\":\"Lion\",\"giftImage\":\"https://hediye.example/lion.png\"}]}");
-        Bekle(() => Satir("CAN") != null, 6f);
+        Oyun.Bekle(() => Satir("CAN") != null, 6f);
     });
 
     // The leaderboard in a live match: a viewer's zombie hitting the streamer counts under their
@@ -194,10 +194,10 @@ public class OyunTests
         Game g = Canli(s);
         Gor("Yorum: katıl");
         s.Gonder("{\"type\":\"chat\",\"user\":{\"id\":\"u1\",\"name\":\"ayse\"},\"text\":\"selam\"}");
-        Bekle(() => Puan("@ayse") > 0, 10f);
+        Oyun.Bekle(() => Puan("@ayse") > 0, 10f);
         int puan = Puan("@ayse");
         g.player.hp = 1f;
-        Bekle(() => Oyun.Bul("@ayse yayıncıyı yere serdi") != null, 10f);
+        Oyun.Bekle(() => Oyun.Bul("@ayse yayıncıyı yere serdi") != null, 10f);
         Assert.True(Puan("@ayse") >= puan + 500);
     });
 
@@ -208,7 +208,7 @@ public class OyunTests
     static Game Demo(bool sahteIzleyici = false)
     {
         if (Game.I == null) Oyun.Baslat();
-        Uzak("http://127.0.0.1:5689");
+        Oyun.SunucuAdresi("http://127.0.0.1:5689");
         Oyun.Tikla("CANLI YAYINI BAŞLAT");
         Oyun.Tikla("ÜCRETSİZ DENE (DEMO)");
         if (!sahteIzleyici) Host.Key("f7");
@@ -219,10 +219,10 @@ public class OyunTests
     // A live match against the test's server, once the stream is connected (status "bagli").
     static Game Canli(Sunucu s)
     {
-        Uzak(s.Adres);
+        Oyun.SunucuAdresi(s.Adres);
         Game g = Oyun.Baslat();
         g.StartTikTok(false);
-        Bekle(() => s.Hazir == 1 && !TikTokMod.BeklemeEkrani, 5f);
+        Oyun.Bekle(() => s.Hazir == 1 && !TikTokMod.BeklemeEkrani, 5f);
         return g;
     }
 
@@ -247,9 +247,6 @@ public class OyunTests
         g.player.inv = 3f;
     }
 
-    static void Uzak(string adres) =>
-        typeof(KKBaglanti).GetField("sunucu", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, adres);
-
     static T Alan<T>(object o, string ad) =>
         (T)o.GetType().GetField(ad, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
 
@@ -269,17 +266,6 @@ public class OyunTests
         int b = ekran.FindIndex(l => l.EndsWith(" EN ÇOK VURANLAR"));
         int i = b < 0 ? -1 : ekran.FindIndex(b + 1, l => l.EndsWith(" " + ad));
         return i >= 0 && i + 1 < ekran.Count && int.TryParse(ekran[i + 1].Split(' ').Last(), out int n) ? n : 0;
-    }
-
-    // Real-time frames until the condition holds; fails after the given seconds.
-    static void Bekle(Func<bool> kosul, float saniye)
-    {
-        var sw = Stopwatch.StartNew();
-        while (!kosul())
-        {
-            if (sw.Elapsed.TotalSeconds > saniye) throw new Exception("beklenen olmadı\n" + string.Join("\n", Host.Screen()));
-            Host.Wait(0.1f);
-        }
     }
 
     // A silent mono 16-bit 8 kHz WAV of the given length.

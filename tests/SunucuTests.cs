@@ -24,7 +24,7 @@ public class SunucuTests
             Host.Type("LK-ABCD-1234");
             Host.RunFrames(2);
             Host.Key("return");
-            Bekle(() => KKBaglanti.D != KKBaglanti.Durum.Kontrol);
+            Oyun.Bekle(() => KKBaglanti.D != KKBaglanti.Durum.Kontrol);
             Host.RunFrames(2);
             Assert.Equal(KKBaglanti.Durum.Gecersiz, KKBaglanti.D);
             Assert.NotNull(Oyun.Bul("Oyun kodu geçersiz."));
@@ -44,20 +44,20 @@ public class SunucuTests
         try
         {
             Oyun.Baslat().StartTikTok(false);
-            Bekle(() => !TikTokMod.BeklemeEkrani);
-            Bekle(() => s.Satirlar().Any(l => l.StartsWith("ws< ") && l.Contains("\"hazir\"")));
+            Oyun.Bekle(() => !TikTokMod.BeklemeEkrani);
+            Oyun.Bekle(() => s.Satirlar().Any(l => l.StartsWith("ws< ") && l.Contains("\"hazir\"")));
 
             s.Yaz("{\"type\":\"chat\",\"user\":{\"id\":\"u1\",\"name\":\"ayse\"},\"text\":\"selam\"}");
-            Bekle(() => Zombi("@ayse") != null);
+            Oyun.Bekle(() => Zombi("@ayse") != null);
             Assert.Same(KA.Z[0], Zombi("@ayse").zd);
 
             s.Yaz("{\"type\":\"gift\",\"user\":{\"id\":\"u2\",\"name\":\"mert\"},\"giftName\":\"Rose\",\"diamonds\":100,\"count\":1}");
-            Bekle(() => Zombi("@mert") != null);
+            Oyun.Bekle(() => Zombi("@mert") != null);
             Assert.Same(KA.Z[2], Zombi("@mert").zd);
 
             var sahada = Game.I.units.Where(u => u.isZombie && !u.dead).ToList();
             s.Yaz("{\"type\":\"gift\",\"user\":{\"id\":\"u2\",\"name\":\"mert\"},\"giftName\":\"Confetti\",\"diamonds\":1,\"count\":1}");
-            Bekle(() => TikTokMod.OlcSok > 0);
+            Oyun.Bekle(() => TikTokMod.OlcSok > 0);
             Assert.All(sahada.Where(u => !u.dead), u => Assert.True(u.stun > 0f));
         }
         finally { s.Durdur(); }
@@ -71,12 +71,12 @@ public class SunucuTests
         try
         {
             Oyun.Baslat().StartTikTok(false);
-            Bekle(() => !TikTokMod.BeklemeEkrani);
+            Oyun.Bekle(() => !TikTokMod.BeklemeEkrani);
             s.Yaz("{\"type\":\"ayarlar\",\"ayarlar\":{\"hediyeler\":[{\"hediye\":\"Rose\",\"aksiyon\":\"Sok\"}]}}");
-            Bekle(() => TikTokMod.OlcAyarlar.StartsWith("sunucu"));
+            Oyun.Bekle(() => TikTokMod.OlcAyarlar.StartsWith("sunucu"));
 
             s.Yaz("{\"type\":\"gift\",\"user\":{\"id\":\"u2\",\"name\":\"mert\"},\"giftName\":\"Rose\",\"diamonds\":1,\"count\":1}");
-            Bekle(() => TikTokMod.OlcSok > 0);
+            Oyun.Bekle(() => TikTokMod.OlcSok > 0);
             Assert.Null(Zombi("@mert"));
         }
         finally { s.Durdur(); }
@@ -95,7 +95,7 @@ public class SunucuTests
             Host.Type("LK-ABCD-1234");
             Host.RunFrames(2);
             Host.Key("return");
-            Bekle(() => KKBaglanti.D != KKBaglanti.Durum.Kontrol);
+            Oyun.Bekle(() => KKBaglanti.D != KKBaglanti.Durum.Kontrol);
             Host.RunFrames(2);
             foreach (var t in new[] { "GERİ", "AYARLAR", "Nasıl oynanır  ›", "Kapalı", "Sabit", "Anladım" })
             {
@@ -103,7 +103,7 @@ public class SunucuTests
                 Host.Click(int.Parse(p[0]) + int.Parse(p[2]) / 2f, int.Parse(p[1]) + int.Parse(p[3]) / 2f);
                 Host.RunFrames(3);
             }
-            Bekle(() => s.Satirlar().Any(l => l.StartsWith("rehber-onay ")));
+            Oyun.Bekle(() => s.Satirlar().Any(l => l.StartsWith("rehber-onay ")));
             Assert.Contains(s.Satirlar(), l => l == "rehber-onay {\"kod\":\"LK-ABCD-1234\",\"oyun\":\"lunapark\",\"mod\":\"sabit\"}");
             Host.Wait(0.5f);
             Assert.Equal("", typeof(Game).GetField("onayHata", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game.I));
@@ -112,17 +112,6 @@ public class SunucuTests
     });
 
     static Unit Zombi(string etiket) => Game.I.units.FirstOrDefault(u => u.isZombie && !u.dead && u.label == etiket);
-
-    // Real-time frames until the condition holds, at most 15 s.
-    static void Bekle(Func<bool> kosul)
-    {
-        var sw = Stopwatch.StartNew();
-        while (!kosul())
-        {
-            if (sw.Elapsed.TotalSeconds > 15) throw new TimeoutException("beklenen olmadı\n" + string.Join("\n", Host.Screen()));
-            Host.Wait(0.1f);
-        }
-    }
 
     // The stand-in process; the game is pointed at it as -sunucu does.
     class Sunucu
@@ -150,7 +139,7 @@ public class SunucuTests
                 if (sw.Elapsed.TotalSeconds > 30 || s.p.HasExited) { s.Durdur(); throw new Exception("sunucu açılmadı"); }
                 System.Threading.Thread.Sleep(50);
             }
-            typeof(KKBaglanti).GetField("sunucu", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "http://127.0.0.1:" + port);
+            Oyun.SunucuAdresi("http://127.0.0.1:" + port);
             return s;
         }
 
