@@ -30,7 +30,8 @@ public class SanatTests
         // Nameless walkers enter 2.5 m inside a gate (37.8 m out on an axis, at most 2.6 m across);
         // a Dev Makinist's summoned runners appear around it.
         var goruldu = new HashSet<Unit>();
-        for (int i = 0; i < 3000 && goruldu.Count < 3; i++)
+        // owned zombies of viewers who came before F7 lower the nameless target, redrawn every 20 s
+        for (int i = 0; i < 6000 && goruldu.Count < 3; i++)
         {
             Host.RunFrames(1);
             foreach (var u in g.units)
