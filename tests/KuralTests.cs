@@ -25,6 +25,15 @@ public class KuralTests
         Host.RunFrames(10);
     }
 
+    // Every other unit to the far wall and the streamer unhurt for 3 s, so no blow stuns it and
+    // nothing but its own skill reaches the zombie put beside it; a stun already running ends.
+    static void Uzaklastir(Game g)
+    {
+        foreach (Unit u in g.units) if (u != g.player) u.x = -38f;
+        g.player.inv = 3f;
+        Host.RunFrames(30);
+    }
+
     [Fact]
     public void OtoOynatMenudenVeF10IleAcilipKapanirVeKaydedilir() => Kutu.Calistir(() =>
     {
@@ -100,8 +109,10 @@ public class KuralTests
     {
         Game g = Baslat();
         Demo();
+        Host.Key("f7");
         Unit p = g.player;
         Assert.Equal("boksor", p.ch.id);
+        Uzaklastir(g);
         Unit z = g.SpawnZombie(2, p.x, p.z + 1.5f);   // a brute next to the streamer
         Host.Key("q");
         float enYuksek = 0f;
@@ -124,6 +135,7 @@ public class KuralTests
         Unit p = g.player;
         Assert.False(p.dead);
         Assert.Equal("basketbolcu", p.ch.id);
+        Uzaklastir(g);
         Unit z = g.SpawnZombie(2, p.x, p.z - 6f);            // behind, out of its reach
         int once = Game.OlcVerilenHasar;
         Host.Key("q");
