@@ -215,14 +215,14 @@ public class MenuTests
         Tik("Otomatik oynat: Kapalı");
         Tik("CANLI YAYINI BAŞLAT");
         Tik("ÜCRETSİZ DENE (DEMO)");
-        Host.RunFrames(1800);
+        for (int i = 0; i < 3600 && Alan<int>("zkills") < 3; i++) Host.RunFrames(1);   // auto-play kills a few
         Host.Key("escape");
         Tik("MENÜYE DÖN");
         int zk = Alan<int>("zkills"), altin = Alan<int>("earned");
-        Assert.True(zk > 0 && altin >= 4 * zk);
-        Assert.True(Var(@"Ulaşılan dalga: 1  (yeni rekor)\nÖldürülen zombi: " + zk + @"\nKazanılan altın: " + altin));
+        Assert.True(zk > 0 && altin >= 4 * zk, zk + " " + altin);
+        Assert.True(Var(@"Ulaşılan dalga: 1  (yeni rekor)\nÖldürülen zombi: " + zk + @"\nKazanılan altın: " + altin), string.Join("\n", Host.Screen()));
         Tik("GÜÇLENDİR / MENÜ");
-        Assert.True(Var("CANLI YAYINI BAŞLAT"));
+        Assert.True(Var("CANLI YAYINI BAŞLAT"), string.Join("\n", Host.Screen()));
 
         Host.Reset(Oyun.Klasor);
         Host.Boot(typeof(Game).Assembly);
@@ -234,11 +234,11 @@ public class MenuTests
         Host.Key("escape");
         Tik("MENÜYE DÖN");
         int altin2 = Alan<int>("earned");
-        Assert.True(Var(@"Ulaşılan dalga: 1\nÖldürülen zombi: " + Alan<int>("zkills") + @"\nKazanılan altın: " + altin2));
+        Assert.True(Var(@"Ulaşılan dalga: 1\nÖldürülen zombi: " + Alan<int>("zkills") + @"\nKazanılan altın: " + altin2), string.Join("\n", Host.Screen()));
         Assert.Equal(300 + altin + altin2, KA.Gold);
         Tik("TEKRAR OYNA");
         Assert.Equal(("Play", true, true), (Durum(), Game.I.tiktok, TikTokMod.I.demo));
-        Assert.True(Var("CANLI YAYIN BAŞLADI"));
+        Assert.True(Var("CANLI YAYIN BAŞLADI"), string.Join("\n", Host.Screen()));
     });
 
     // Clicks the centre of the n-th control drawn with exactly this text.
