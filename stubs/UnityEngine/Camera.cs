@@ -29,8 +29,6 @@ namespace UnityEngine
         public static int width { get; private set; } = 720;
         public static int height { get; private set; } = 1280;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
-        public static bool fullScreen { get => fullScreenMode != FullScreenMode.Windowed; set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
-        public static float dpi => 96f;
         public static Resolution currentResolution => new Resolution { width = DisplayW, height = DisplayH };
         public static DisplayInfo mainWindowDisplayInfo => new DisplayInfo { width = DisplayW, height = DisplayH, workArea = new RectInt(0, 0, DisplayW, DisplayH), name = "Stand-in display" };
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
@@ -65,7 +63,6 @@ namespace UnityEngine
         }
         public static Camera main => Live().Find(c => c.gameObject.tag == "MainCamera");
         public static Camera[] allCameras => Live().ToArray();
-        public static int allCamerasCount => Live().Count;
 
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
@@ -78,7 +75,6 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         float setAspect = -1f;
         public float aspect { get => setAspect > 0 ? setAspect : (float)Screen.width / Screen.height; set => setAspect = value; }
-        public void ResetAspect() { setAspect = -1f; }
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
 
@@ -117,8 +113,6 @@ namespace UnityEngine
             Vector3 v = WorldToViewportPoint(position);
             return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
         }
-        public Vector3 ScreenToViewportPoint(Vector3 position) => new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
-        public Vector3 ViewportToScreenPoint(Vector3 position) => new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
 
         // The ray starts on the near plane and goes through the far plane's point, as in the engine.
         public Ray ViewportPointToRay(Vector3 pos)
@@ -132,6 +126,5 @@ namespace UnityEngine
             Vector3 o = At(-1f);
             return new Ray(o, At(1f) - o);
         }
-        public Ray ScreenPointToRay(Vector3 pos) => ViewportPointToRay(ScreenToViewportPoint(pos));
     }
 }

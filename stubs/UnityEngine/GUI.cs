@@ -12,7 +12,6 @@ namespace UnityEngine
     public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
     public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
     public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum FilterMode { Point, Bilinear, Trilinear }
     public enum KeyCode
     {
         None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
@@ -66,7 +65,6 @@ namespace UnityEngine
         public static GUIContent none { get; } = new GUIContent("");
         public string text { get; set; }
         public Texture image { get; set; }
-        public string tooltip { get; set; }
         public GUIContent() { text = ""; }
         public GUIContent(string text) { this.text = text; }
     }
@@ -107,13 +105,6 @@ namespace UnityEngine
             string[] lines = Plain(content?.text).Split('\n');
             int n = 0; foreach (var l in lines) n = Math.Max(n, l.Length);
             return new Vector2(CharW * n, 1.3f * Size * lines.Length);
-        }
-        public float CalcHeight(GUIContent content, float width)
-        {
-            int rows = 0;
-            foreach (var l in Plain(content?.text).Split('\n'))
-                rows += wordWrap && width > 0 ? Math.Max(1, (int)Math.Ceiling(CharW * l.Length / width)) : 1;
-            return 1.3f * Size * rows;
         }
         public void Draw(Rect position, bool isHover, bool isActive, bool on, bool hasKeyboardFocus) { }
     }
@@ -252,7 +243,6 @@ namespace UnityEngine
         public virtual int width => w;
         public virtual int height => h;
         public TextureWrapMode wrapMode { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public virtual bool isReadable => false;
     }
 
@@ -280,7 +270,6 @@ namespace UnityEngine
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < w && y < h) Px()[y * w + x] = color; }
         public Color GetPixel(int x, int y) { x = Wrap(x, w); y = Wrap(y, h); return px == null ? fill : px[y * w + x]; }
         public void SetPixels(Color[] colors) { if (colors != null) Array.Copy(colors, Px(), Math.Min(colors.Length, w * h)); }
-        public Color[] GetPixels() => (Color[])Px().Clone();
         public Color GetPixelBilinear(float u, float v)
         {
             float x = u * w - 0.5f, y = v * h - 0.5f;

@@ -12,16 +12,15 @@ namespace UnityEngine.InputSystem.Controls
     public class ButtonControl : AxisControl
     {
         internal bool down;
-        internal int downFrame = -1, upFrame = -1;
+        internal int downFrame = -1;
         public bool isPressed => down;
         public bool wasPressedThisFrame => downFrame == InputDevice.frame;
-        public bool wasReleasedThisFrame => upFrame == InputDevice.frame;
         public override float ReadValue() => down ? 1f : 0f;
         internal void Set(bool d)
         {
             if (d == down) return;
             down = d;
-            if (d) downFrame = InputDevice.frame; else upFrame = InputDevice.frame;
+            if (d) downFrame = InputDevice.frame;
         }
     }
 
@@ -88,31 +87,30 @@ namespace UnityEngine.InputSystem
 
         public KeyControl aKey => K("a"); public KeyControl bKey => K("b"); public KeyControl cKey => K("c"); public KeyControl dKey => K("d");
         public KeyControl eKey => K("e"); public KeyControl fKey => K("f"); public KeyControl gKey => K("g"); public KeyControl hKey => K("h");
-        public KeyControl iKey => K("i"); public KeyControl jKey => K("j"); public KeyControl kKey => K("k"); public KeyControl lKey => K("l");
-        public KeyControl mKey => K("m"); public KeyControl nKey => K("n"); public KeyControl oKey => K("o"); public KeyControl pKey => K("p");
+        public KeyControl jKey => K("j"); public KeyControl kKey => K("k"); public KeyControl lKey => K("l");
+        public KeyControl nKey => K("n"); public KeyControl oKey => K("o"); public KeyControl pKey => K("p");
         public KeyControl qKey => K("q"); public KeyControl rKey => K("r"); public KeyControl sKey => K("s"); public KeyControl tKey => K("t");
-        public KeyControl uKey => K("u"); public KeyControl vKey => K("v"); public KeyControl wKey => K("w"); public KeyControl xKey => K("x");
+        public KeyControl vKey => K("v"); public KeyControl wKey => K("w"); public KeyControl xKey => K("x");
         public KeyControl yKey => K("y"); public KeyControl zKey => K("z");
-        public KeyControl digit0Key => K("digit0"); public KeyControl digit1Key => K("digit1"); public KeyControl digit2Key => K("digit2");
+        public KeyControl digit1Key => K("digit1"); public KeyControl digit2Key => K("digit2");
         public KeyControl digit3Key => K("digit3"); public KeyControl digit4Key => K("digit4"); public KeyControl digit5Key => K("digit5");
-        public KeyControl digit6Key => K("digit6"); public KeyControl digit7Key => K("digit7"); public KeyControl digit8Key => K("digit8");
-        public KeyControl digit9Key => K("digit9");
-        public KeyControl numpad0Key => K("numpad0"); public KeyControl numpad1Key => K("numpad1"); public KeyControl numpad2Key => K("numpad2");
+        public KeyControl digit7Key => K("digit7"); public KeyControl digit8Key => K("digit8");
+        public KeyControl numpad1Key => K("numpad1"); public KeyControl numpad2Key => K("numpad2");
         public KeyControl numpad3Key => K("numpad3"); public KeyControl numpad4Key => K("numpad4"); public KeyControl numpad5Key => K("numpad5");
-        public KeyControl numpad6Key => K("numpad6"); public KeyControl numpad7Key => K("numpad7"); public KeyControl numpad8Key => K("numpad8");
-        public KeyControl numpad9Key => K("numpad9"); public KeyControl numpadEnterKey => K("numpadEnter");
+        public KeyControl numpad7Key => K("numpad7"); public KeyControl numpad8Key => K("numpad8");
+        public KeyControl numpadEnterKey => K("numpadEnter");
         public KeyControl f1Key => K("f1"); public KeyControl f2Key => K("f2"); public KeyControl f3Key => K("f3"); public KeyControl f4Key => K("f4");
         public KeyControl f5Key => K("f5"); public KeyControl f6Key => K("f6"); public KeyControl f7Key => K("f7"); public KeyControl f8Key => K("f8");
         public KeyControl f9Key => K("f9"); public KeyControl f10Key => K("f10"); public KeyControl f11Key => K("f11"); public KeyControl f12Key => K("f12");
         public KeyControl spaceKey => K("space"); public KeyControl enterKey => K("enter"); public KeyControl escapeKey => K("escape");
-        public KeyControl backspaceKey => K("backspace"); public KeyControl tabKey => K("tab"); public KeyControl deleteKey => K("delete");
+        public KeyControl tabKey => K("tab"); public KeyControl deleteKey => K("delete");
         public KeyControl leftShiftKey => K("leftShift"); public KeyControl rightShiftKey => K("rightShift");
-        public KeyControl leftCtrlKey => K("leftCtrl"); public KeyControl rightCtrlKey => K("rightCtrl");
-        public KeyControl leftAltKey => K("leftAlt"); public KeyControl rightAltKey => K("rightAlt");
+        public KeyControl rightCtrlKey => K("rightCtrl");
+        public KeyControl rightAltKey => K("rightAlt");
         public KeyControl upArrowKey => K("upArrow"); public KeyControl downArrowKey => K("downArrow");
         public KeyControl leftArrowKey => K("leftArrow"); public KeyControl rightArrowKey => K("rightArrow");
-        public KeyControl homeKey => K("home"); public KeyControl endKey => K("end"); public KeyControl insertKey => K("insert");
-        public KeyControl pageUpKey => K("pageUp"); public KeyControl pageDownKey => K("pageDown");
+        public KeyControl endKey => K("end"); public KeyControl insertKey => K("insert");
+        public KeyControl pageDownKey => K("pageDown");
     }
 
     public class Pointer : InputDevice

@@ -22,7 +22,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime => udt;
         public static float time => (float)t;
         public static float unscaledTime => (float)ut;
-        public static float realtimeSinceStartup => (float)ut;
         public static int frameCount => frames;
         public static float timeScale { get => scale; set => scale = Math.Max(0f, value); }
         internal static void Step() { udt = 1f / 60f; dt = udt * scale; ut += udt; t += dt; frames++; }
