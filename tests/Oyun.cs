@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -43,5 +44,53 @@ public static class Oyun
             if (sw.Elapsed.TotalSeconds > saniye) throw new TimeoutException("beklenen olmadı\n" + string.Join("\n", Host.Screen()));
             Host.Wait(0.1f);
         }
+    }
+}
+
+// The server stand-in process (stubs/Sunucu) on its own 127.0.0.1 port, fed through its standard
+// input; the game is pointed at it as -sunucu does.
+public sealed class Sunucu : IDisposable
+{
+    Process p;
+    readonly List<string> satirlar = new List<string>();
+
+    public static Sunucu Baslat(int port)
+    {
+        var s = new Sunucu();
+        s.p = new Process
+        {
+            StartInfo = new ProcessStartInfo("dotnet")
+            {
+                ArgumentList = { Dll(), "--urls", "http://127.0.0.1:" + port },
+                RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
+            }
+        };
+        s.p.OutputDataReceived += (o, e) => { if (e.Data != null) lock (s.satirlar) s.satirlar.Add(e.Data); };
+        s.p.Start();
+        s.p.BeginOutputReadLine();
+        var sw = Stopwatch.StartNew();
+        while (!s.Satirlar().Any(l => l.Contains("Now listening")))
+        {
+            if (sw.Elapsed.TotalSeconds > 30 || s.p.HasExited) { s.Dispose(); throw new Exception("sunucu açılmadı"); }
+            System.Threading.Thread.Sleep(50);
+        }
+        Oyun.SunucuAdresi("http://127.0.0.1:" + port);
+        return s;
+    }
+
+    public List<string> Satirlar() { lock (satirlar) return satirlar.ToList(); }
+    // How many "hazir" messages the game has sent.
+    public int Hazir => Satirlar().Count(l => l.StartsWith("ws< ") && l.Contains("\"hazir\""));
+    public void Yaz(string satir) { p.StandardInput.WriteLine(satir); p.StandardInput.Flush(); }
+    public void Dispose() { try { p.Kill(true); p.WaitForExit(5000); } catch (Exception) { } p.Dispose(); }
+
+    // Sunucu.dll as `dotnet build` leaves it, beside the repo (bin/Debug) or under an artifacts path.
+    static string Dll()
+    {
+        for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
+            foreach (var yol in new[] { Path.Combine(d.FullName, "stubs", "Sunucu", "bin", "Debug", "net10.0", "Sunucu.dll"),
+                                        Path.Combine(d.FullName, "Sunucu", "debug", "Sunucu.dll") })
+                if (File.Exists(yol)) return yol;
+        throw new FileNotFoundException("Sunucu.dll");
     }
 }

@@ -1,21 +1,16 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.WebSockets;
 using System.Reflection;
 using System.Text;
-using System.Threading;
-using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
 // Play from the player: the streamer's controls, stream shortcuts, demo keys, auto-play, the
 // announcer, the gift table and the leaderboard. Demo matches start from the menu buttons; live
-// matches call StartTikTok(false) (no code passes the licence check) against a server the test
-// starts on 127.0.0.1.
+// matches call StartTikTok(false) (no code passes the licence check) against the server stand-in,
+// which the test starts on 127.0.0.1.
 public class OyunTests
 {
     // Mouse movement turns the camera while locked and W then walks the new way, the wheel zooms,
@@ -62,10 +57,10 @@ public class OyunTests
     [Fact]
     public void YayinKisayollari() => Kutu.Calistir(() =>
     {
-        using var s = new Sunucu(5681);
+        using var s = Sunucu.Baslat(5681);
         Game g = Canli(s);
-        s.Gonder("{\"type\":\"chat\",\"user\":{\"id\":\"u1\",\"name\":\"ayse\"},\"text\":\"selam\"}");
-        s.Gonder("{\"type\":\"gift\",\"user\":{\"id\":\"u2\",\"name\":\"mert\"},\"giftName\":\"Rose\",\"diamonds\":1,\"count\":1}");
+        s.Yaz("{\"type\":\"chat\",\"user\":{\"id\":\"u1\",\"name\":\"ayse\"},\"text\":\"selam\"}");
+        s.Yaz("{\"type\":\"gift\",\"user\":{\"id\":\"u2\",\"name\":\"mert\"},\"giftName\":\"Rose\",\"diamonds\":1,\"count\":1}");
         Oyun.Bekle(() => Oyun.Bul("@mert") != null, 5f);   // the gift came, so the chat before it too
 
         Host.Key("digit1");
@@ -167,21 +162,21 @@ public class OyunTests
     });
 
     // The gift table in a live match: rows for the mapped gifts whose images come through the
-    // server; the stream's "ayarlar" remaps them and "giftlist" adds an image for a new gift.
+    // server (stubs/Sunucu/hediye-resimleri.json); the stream's "ayarlar" remaps them, a mapped gift
+    // with no image (Lion) has no row, and "giftlist" adds its image.
     [Fact]
     public void HediyeTablosu() => Kutu.Calistir(() =>
     {
-        using var s = new Sunucu(5682);
+        using var s = Sunucu.Baslat(5682);
         Canli(s);
-        Oyun.Bekle(() => Satir("ZOMBİ OL") != null && Satir("CAN") != null, 8f);   // Rose, Finger Heart
-        Assert.Null(Satir("ŞOK"));
+        Oyun.Bekle(() => Satir("ZOMBİ OL") != null && Satir("CAN") != null && Satir("ŞOK") != null, 8f);   // Rose, Finger Heart, Confetti
 
-        s.Gonder("{\"type\":\"ayarlar\",\"ayarlar\":{\"hediyeler\":[{\"hediye\":\"Lion\",\"aksiyon\":\"Can\"},{\"hediye\":\"Rose\",\"aksiyon\":\"Sok\"}]}}");
-        Oyun.Bekle(() => Satir("ŞOK") != null, 4f);
+        s.Yaz("{\"type\":\"ayarlar\",\"ayarlar\":{\"hediyeler\":[{\"hediye\":\"Lion\",\"aksiyon\":\"Can\"},{\"hediye\":\"Rose\",\"aksiyon\":\"Sok\"}]}}");
+        Oyun.Bekle(() => Satir("ZOMBİ OL") == null, 4f);
+        Assert.NotNull(Satir("ŞOK"));
         Assert.Null(Satir("CAN"));
-        Assert.Null(Satir("ZOMBİ OL"));
 
-        s.Gonder("{\"type\":\"giftlist\",\"gifts\":[{\"giftName\":\"Lion\",\"giftImage\":\"https://hediye.example/lion.png\"}]}");
+        s.Yaz("{\"type\":\"giftlist\",\"gifts\":[{\"giftName\":\"Lion\",\"giftImage\":\"https://hediye.example/lion.png\"}]}");
         Oyun.Bekle(() => Satir("CAN") != null, 6f);
     });
 
@@ -190,10 +185,10 @@ public class OyunTests
     [Fact]
     public void EnCokVuranlar() => Kutu.Calistir(() =>
     {
-        using var s = new Sunucu(5683);
+        using var s = Sunucu.Baslat(5683);
         Game g = Canli(s);
         Gor("Yorum: katıl");
-        s.Gonder("{\"type\":\"chat\",\"user\":{\"id\":\"u1\",\"name\":\"ayse\"},\"text\":\"selam\"}");
+        s.Yaz("{\"type\":\"chat\",\"user\":{\"id\":\"u1\",\"name\":\"ayse\"},\"text\":\"selam\"}");
         Oyun.Bekle(() => Puan("@ayse") > 0, 10f);
         int puan = Puan("@ayse");
         g.player.hp = 1f;
@@ -216,10 +211,9 @@ public class OyunTests
         return Game.I;
     }
 
-    // A live match against the test's server, once the stream is connected (status "bagli").
+    // A live match against the server stand-in, once the stream is connected (status "bagli").
     static Game Canli(Sunucu s)
     {
-        Oyun.SunucuAdresi(s.Adres);
         Game g = Oyun.Baslat();
         g.StartTikTok(false);
         Oyun.Bekle(() => s.Hazir == 1 && !TikTokMod.BeklemeEkrani, 5f);
@@ -278,77 +272,5 @@ public class OyunTests
         w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
         w.Write(Encoding.ASCII.GetBytes("data")); w.Write(n); w.Write(new byte[n]);
         return m.ToArray();
-    }
-
-    // The game server as the live match uses it: the gift image map (Rose and Finger Heart),
-    // /img with a 64x64 PNG, and /ws, which answers "hazir" with status "bagli" and sends what
-    // Gonder is given.
-    sealed class Sunucu : IDisposable
-    {
-        const string Harita = "{\"rose\": \"https://hediye.example/rose.png\", \"fingerheart\": \"https://hediye.example/finger-heart.png\"}";
-        static readonly byte[] Png = Convert.FromBase64String(
-            "iVBORw0KGgoAAAANSUhEUgAAAEAAAABACAYAAACqaXHeAAAAJ0lEQVR42u3BAQ0AAADCoPdPbQ43oAAAAAAAAAAAAAAAAAAAAIB3A0BAAAGveg7oAAAAAElFTkSuQmCC");
-        readonly HttpListener http = new HttpListener();
-        WebSocket ws;
-        int hazir;
-        public readonly string Adres;
-        public int Hazir => Volatile.Read(ref hazir);
-
-        public Sunucu(int port)
-        {
-            Adres = "http://127.0.0.1:" + port;
-            http.Prefixes.Add(Adres + "/");
-            http.Start();
-            Task.Run(async () =>
-            {
-                while (http.IsListening)
-                {
-                    HttpListenerContext c;
-                    try { c = await http.GetContextAsync(); } catch (Exception) { return; }
-                    _ = Task.Run(() => Yanitla(c));
-                }
-            });
-        }
-
-        async Task Yanitla(HttpListenerContext c)
-        {
-            string yol = c.Request.Url.AbsolutePath;
-            if (yol == "/ws" && c.Request.IsWebSocketRequest)
-            {
-                var soket = (await c.AcceptWebSocketAsync(null)).WebSocket;
-                ws = soket;
-                var tampon = new byte[8192];
-                try
-                {
-                    while (soket.State == WebSocketState.Open)
-                    {
-                        var r = await soket.ReceiveAsync(tampon, CancellationToken.None);
-                        if (r.MessageType == WebSocketMessageType.Close) break;
-                        if (Encoding.UTF8.GetString(tampon, 0, r.Count).Contains("\"hazir\""))
-                        {
-                            Interlocked.Increment(ref hazir);
-                            Gonder("{\"type\":\"status\",\"ok\":true,\"durum\":\"bagli\"}");
-                        }
-                    }
-                }
-                catch (Exception) { }
-                return;
-            }
-            byte[] b = yol == "/api/hediye-resimleri" ? Encoding.UTF8.GetBytes(Harita) : yol == "/img" ? Png : null;
-            c.Response.StatusCode = b == null ? 404 : 200;
-            if (b != null) c.Response.OutputStream.Write(b, 0, b.Length);
-            c.Response.Close();
-        }
-
-        public void Gonder(string metin)
-        {
-            lock (this) ws.SendAsync(Encoding.UTF8.GetBytes(metin), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
-        }
-
-        public void Dispose()
-        {
-            try { ws?.Abort(); } catch (Exception) { }
-            http.Close();
-        }
     }
 }

@@ -1,7 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -15,22 +12,18 @@ public class SunucuTests
     [Fact]
     public void KodReddedilir() => Kutu.Calistir(() =>
     {
-        var s = Sunucu.Baslat(5381);
-        try
-        {
-            Oyun.Baslat();
-            Oyun.Tikla("CANLI YAYINI BAŞLAT");
-            Host.RunFrames(3);
-            Host.Type("LK-ABCD-1234");
-            Host.RunFrames(2);
-            Host.Key("return");
-            Oyun.Bekle(() => KKBaglanti.D != KKBaglanti.Durum.Kontrol);
-            Host.RunFrames(2);
-            Assert.Equal(KKBaglanti.Durum.Gecersiz, KKBaglanti.D);
-            Assert.NotNull(Oyun.Bul("Oyun kodu geçersiz."));
-            Assert.Null(TikTokMod.I);
-        }
-        finally { s.Durdur(); }
+        using var s = Sunucu.Baslat(5381);
+        Oyun.Baslat();
+        Oyun.Tikla("CANLI YAYINI BAŞLAT");
+        Host.RunFrames(3);
+        Host.Type("LK-ABCD-1234");
+        Host.RunFrames(2);
+        Host.Key("return");
+        Oyun.Bekle(() => KKBaglanti.D != KKBaglanti.Durum.Kontrol);
+        Host.RunFrames(2);
+        Assert.Equal(KKBaglanti.Durum.Gecersiz, KKBaglanti.D);
+        Assert.NotNull(Oyun.Bul("Oyun kodu geçersiz."));
+        Assert.Null(TikTokMod.I);
     });
 
     // A live match started directly behind the check: the stand-in answers "hazir" and the waiting
@@ -40,121 +33,64 @@ public class SunucuTests
     [Fact]
     public void CanliMacOlaylari() => Kutu.Calistir(() =>
     {
-        var s = Sunucu.Baslat(5382);
-        try
-        {
-            Oyun.Baslat().StartTikTok(false);
-            Oyun.Bekle(() => !TikTokMod.BeklemeEkrani);
-            Oyun.Bekle(() => s.Satirlar().Any(l => l.StartsWith("ws< ") && l.Contains("\"hazir\"")));
+        using var s = Sunucu.Baslat(5382);
+        Oyun.Baslat().StartTikTok(false);
+        Oyun.Bekle(() => !TikTokMod.BeklemeEkrani);
+        Oyun.Bekle(() => s.Hazir > 0);
 
-            s.Yaz("{\"type\":\"chat\",\"user\":{\"id\":\"u1\",\"name\":\"ayse\"},\"text\":\"selam\"}");
-            Oyun.Bekle(() => Zombi("@ayse") != null);
-            Assert.Same(KA.Z[0], Zombi("@ayse").zd);
+        s.Yaz("{\"type\":\"chat\",\"user\":{\"id\":\"u1\",\"name\":\"ayse\"},\"text\":\"selam\"}");
+        Oyun.Bekle(() => Zombi("@ayse") != null);
+        Assert.Same(KA.Z[0], Zombi("@ayse").zd);
 
-            s.Yaz("{\"type\":\"gift\",\"user\":{\"id\":\"u2\",\"name\":\"mert\"},\"giftName\":\"Rose\",\"diamonds\":100,\"count\":1}");
-            Oyun.Bekle(() => Zombi("@mert") != null);
-            Assert.Same(KA.Z[2], Zombi("@mert").zd);
+        s.Yaz("{\"type\":\"gift\",\"user\":{\"id\":\"u2\",\"name\":\"mert\"},\"giftName\":\"Rose\",\"diamonds\":100,\"count\":1}");
+        Oyun.Bekle(() => Zombi("@mert") != null);
+        Assert.Same(KA.Z[2], Zombi("@mert").zd);
 
-            var sahada = Game.I.units.Where(u => u.isZombie && !u.dead).ToList();
-            s.Yaz("{\"type\":\"gift\",\"user\":{\"id\":\"u2\",\"name\":\"mert\"},\"giftName\":\"Confetti\",\"diamonds\":1,\"count\":1}");
-            Oyun.Bekle(() => TikTokMod.OlcSok > 0);
-            Assert.All(sahada.Where(u => !u.dead), u => Assert.True(u.stun > 0f));
-        }
-        finally { s.Durdur(); }
+        var sahada = Game.I.units.Where(u => u.isZombie && !u.dead).ToList();
+        s.Yaz("{\"type\":\"gift\",\"user\":{\"id\":\"u2\",\"name\":\"mert\"},\"giftName\":\"Confetti\",\"diamonds\":1,\"count\":1}");
+        Oyun.Bekle(() => TikTokMod.OlcSok > 0);
+        Assert.All(sahada.Where(u => !u.dead), u => Assert.True(u.stun > 0f));
     });
 
     // The server's "ayarlar" message overrides the local gift mapping: "Rose" now shocks.
     [Fact]
     public void SunucuEslemesiUstunGelir() => Kutu.Calistir(() =>
     {
-        var s = Sunucu.Baslat(5383);
-        try
-        {
-            Oyun.Baslat().StartTikTok(false);
-            Oyun.Bekle(() => !TikTokMod.BeklemeEkrani);
-            s.Yaz("{\"type\":\"ayarlar\",\"ayarlar\":{\"hediyeler\":[{\"hediye\":\"Rose\",\"aksiyon\":\"Sok\"}]}}");
-            Oyun.Bekle(() => TikTokMod.OlcAyarlar.StartsWith("sunucu"));
+        using var s = Sunucu.Baslat(5383);
+        Oyun.Baslat().StartTikTok(false);
+        Oyun.Bekle(() => !TikTokMod.BeklemeEkrani);
+        s.Yaz("{\"type\":\"ayarlar\",\"ayarlar\":{\"hediyeler\":[{\"hediye\":\"Rose\",\"aksiyon\":\"Sok\"}]}}");
+        Oyun.Bekle(() => TikTokMod.OlcAyarlar.StartsWith("sunucu"));
 
-            s.Yaz("{\"type\":\"gift\",\"user\":{\"id\":\"u2\",\"name\":\"mert\"},\"giftName\":\"Rose\",\"diamonds\":1,\"count\":1}");
-            Oyun.Bekle(() => TikTokMod.OlcSok > 0);
-            Assert.Null(Zombi("@mert"));
-        }
-        finally { s.Durdur(); }
+        s.Yaz("{\"type\":\"gift\",\"user\":{\"id\":\"u2\",\"name\":\"mert\"},\"giftName\":\"Rose\",\"diamonds\":1,\"count\":1}");
+        Oyun.Bekle(() => TikTokMod.OlcSok > 0);
+        Assert.Null(Zombi("@mert"));
     });
 
     // The guide page's "Sabit" confirmation, after a code was typed, reaches /api/rehber-onay.
     [Fact]
     public void RehberOnayiSunucuyaGider() => Kutu.Calistir(() =>
     {
-        var s = Sunucu.Baslat(5384);
-        try
+        using var s = Sunucu.Baslat(5384);
+        Oyun.Baslat();
+        Oyun.Tikla("CANLI YAYINI BAŞLAT");
+        Host.RunFrames(3);
+        Host.Type("LK-ABCD-1234");
+        Host.RunFrames(2);
+        Host.Key("return");
+        Oyun.Bekle(() => KKBaglanti.D != KKBaglanti.Durum.Kontrol);
+        Host.RunFrames(2);
+        foreach (var t in new[] { "GERİ", "AYARLAR", "Nasıl oynanır  ›", "Kapalı", "Sabit", "Anladım" })
         {
-            Oyun.Baslat();
-            Oyun.Tikla("CANLI YAYINI BAŞLAT");
+            var p = Host.Screen().First(l => l.Split(' ', 5)[4] == t).Split(' ');
+            Host.Click(int.Parse(p[0]) + int.Parse(p[2]) / 2f, int.Parse(p[1]) + int.Parse(p[3]) / 2f);
             Host.RunFrames(3);
-            Host.Type("LK-ABCD-1234");
-            Host.RunFrames(2);
-            Host.Key("return");
-            Oyun.Bekle(() => KKBaglanti.D != KKBaglanti.Durum.Kontrol);
-            Host.RunFrames(2);
-            foreach (var t in new[] { "GERİ", "AYARLAR", "Nasıl oynanır  ›", "Kapalı", "Sabit", "Anladım" })
-            {
-                var p = Host.Screen().First(l => l.Split(' ', 5)[4] == t).Split(' ');
-                Host.Click(int.Parse(p[0]) + int.Parse(p[2]) / 2f, int.Parse(p[1]) + int.Parse(p[3]) / 2f);
-                Host.RunFrames(3);
-            }
-            Oyun.Bekle(() => s.Satirlar().Any(l => l.StartsWith("rehber-onay ")));
-            Assert.Contains(s.Satirlar(), l => l == "rehber-onay {\"kod\":\"LK-ABCD-1234\",\"oyun\":\"lunapark\",\"mod\":\"sabit\"}");
-            Host.Wait(0.5f);
-            Assert.Equal("", typeof(Game).GetField("onayHata", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game.I));
         }
-        finally { s.Durdur(); }
+        Oyun.Bekle(() => s.Satirlar().Any(l => l.StartsWith("rehber-onay ")));
+        Assert.Contains(s.Satirlar(), l => l == "rehber-onay {\"kod\":\"LK-ABCD-1234\",\"oyun\":\"lunapark\",\"mod\":\"sabit\"}");
+        Host.Wait(0.5f);
+        Assert.Equal("", typeof(Game).GetField("onayHata", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game.I));
     });
 
     static Unit Zombi(string etiket) => Game.I.units.FirstOrDefault(u => u.isZombie && !u.dead && u.label == etiket);
-
-    // The stand-in process; the game is pointed at it as -sunucu does.
-    class Sunucu
-    {
-        Process p;
-        readonly List<string> satirlar = new List<string>();
-
-        public static Sunucu Baslat(int port)
-        {
-            var s = new Sunucu();
-            s.p = new Process
-            {
-                StartInfo = new ProcessStartInfo("dotnet")
-                {
-                    ArgumentList = { Dll(), "--urls", "http://127.0.0.1:" + port },
-                    RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
-                }
-            };
-            s.p.OutputDataReceived += (o, e) => { if (e.Data != null) lock (s.satirlar) s.satirlar.Add(e.Data); };
-            s.p.Start();
-            s.p.BeginOutputReadLine();
-            var sw = Stopwatch.StartNew();
-            while (!s.Satirlar().Any(l => l.Contains("Now listening")))
-            {
-                if (sw.Elapsed.TotalSeconds > 30 || s.p.HasExited) { s.Durdur(); throw new Exception("sunucu açılmadı"); }
-                System.Threading.Thread.Sleep(50);
-            }
-            Oyun.SunucuAdresi("http://127.0.0.1:" + port);
-            return s;
-        }
-
-        public List<string> Satirlar() { lock (satirlar) return satirlar.ToList(); }
-        public void Yaz(string satir) { p.StandardInput.WriteLine(satir); p.StandardInput.Flush(); }
-        public void Durdur() { try { p.Kill(true); p.WaitForExit(5000); } catch (Exception) { } p.Dispose(); }
-
-        // Sunucu.dll as `dotnet build` leaves it, beside the repo (bin/Debug) or under an artifacts path.
-        static string Dll()
-        {
-            for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
-                foreach (var yol in new[] { Path.Combine(d.FullName, "stubs", "Sunucu", "bin", "Debug", "net10.0", "Sunucu.dll"),
-                                            Path.Combine(d.FullName, "Sunucu", "debug", "Sunucu.dll") })
-                    if (File.Exists(yol)) return yol;
-            throw new FileNotFoundException("Sunucu.dll");
-        }
-    }
 }
