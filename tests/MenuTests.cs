@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Text;
 using UnityEngine;
 using Xunit;
+using static Oyun;
 
 // The menu jobs as the player clicks them: settings, the settings file, the guide, wish and about
 // pages, the in-match Esc menu and the end screen.
@@ -241,14 +242,6 @@ public class MenuTests
         Assert.True(Var("CANLI YAYIN BAŞLADI"), string.Join("\n", Host.Screen()));
     });
 
-    // Clicks the centre of the n-th control drawn with exactly this text.
-    static void Tik(string metin, int sira = 0)
-    {
-        var s = Host.Screen().Where(l => Metin(l) == metin).Skip(sira).FirstOrDefault();
-        if (s == null) throw new Exception("ekranda yok: " + metin + "\n" + string.Join("\n", Host.Screen()));
-        var p = s.Split(' ');
-        Host.Click(int.Parse(p[0]) + int.Parse(p[2]) / 2f, int.Parse(p[1]) + int.Parse(p[3]) / 2f);
-    }
     static string Metin(string satir) => satir.Split(' ', 5)[4];
     static bool Var(string metin) => Host.Screen().Any(l => Metin(l) == metin);
     static AyarVeri Dosya()

@@ -23,9 +23,14 @@ public static class Oyun
 
     public static string Bul(string metin) => Host.Screen().FirstOrDefault(s => s.Contains(metin));
 
-    public static void Tikla(string metin)
+    public static void Tikla(string metin) => Ortala(Bul(metin), metin);
+
+    // Clicks the centre of the n-th control drawn with exactly this text.
+    public static void Tik(string metin, int sira = 0) =>
+        Ortala(Host.Screen().Where(l => l.Split(' ', 5)[4] == metin).Skip(sira).FirstOrDefault(), metin);
+
+    static void Ortala(string s, string metin)
     {
-        string s = Bul(metin);
         if (s == null) throw new Exception("ekranda yok: " + metin + "\n" + string.Join("\n", Host.Screen()));
         var p = s.Split(' ');
         Host.Click(int.Parse(p[0]) + int.Parse(p[2]) / 2f, int.Parse(p[1]) + int.Parse(p[3]) / 2f);

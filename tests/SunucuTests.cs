@@ -13,14 +13,7 @@ public class SunucuTests
     public void KodReddedilir() => Kutu.Calistir(() =>
     {
         using var s = Sunucu.Baslat(5381);
-        Oyun.Baslat();
-        Oyun.Tikla("CANLI YAYINI BAŞLAT");
-        Host.RunFrames(3);
-        Host.Type("LK-ABCD-1234");
-        Host.RunFrames(2);
-        Host.Key("return");
-        Oyun.Bekle(() => KKBaglanti.D != KKBaglanti.Durum.Kontrol);
-        Host.RunFrames(2);
+        KodGir();
         Assert.Equal(KKBaglanti.Durum.Gecersiz, KKBaglanti.D);
         Assert.NotNull(Oyun.Bul("Oyun kodu geçersiz."));
         Assert.Null(TikTokMod.I);
@@ -72,6 +65,21 @@ public class SunucuTests
     public void RehberOnayiSunucuyaGider() => Kutu.Calistir(() =>
     {
         using var s = Sunucu.Baslat(5384);
+        KodGir();
+        foreach (var t in new[] { "GERİ", "AYARLAR", "Nasıl oynanır  ›", "Kapalı", "Sabit", "Anladım" })
+        {
+            Oyun.Tik(t);
+            Host.RunFrames(3);
+        }
+        Oyun.Bekle(() => s.Satirlar().Any(l => l.StartsWith("rehber-onay ")));
+        Assert.Contains(s.Satirlar(), l => l == "rehber-onay {\"kod\":\"LK-ABCD-1234\",\"oyun\":\"lunapark\",\"mod\":\"sabit\"}");
+        Host.Wait(0.5f);
+        Assert.Equal("", typeof(Game).GetField("onayHata", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game.I));
+    });
+
+    // The code screen as the player fills it: a well-formed code and Enter, until the check ends.
+    static void KodGir()
+    {
         Oyun.Baslat();
         Oyun.Tikla("CANLI YAYINI BAŞLAT");
         Host.RunFrames(3);
@@ -80,17 +88,7 @@ public class SunucuTests
         Host.Key("return");
         Oyun.Bekle(() => KKBaglanti.D != KKBaglanti.Durum.Kontrol);
         Host.RunFrames(2);
-        foreach (var t in new[] { "GERİ", "AYARLAR", "Nasıl oynanır  ›", "Kapalı", "Sabit", "Anladım" })
-        {
-            var p = Host.Screen().First(l => l.Split(' ', 5)[4] == t).Split(' ');
-            Host.Click(int.Parse(p[0]) + int.Parse(p[2]) / 2f, int.Parse(p[1]) + int.Parse(p[3]) / 2f);
-            Host.RunFrames(3);
-        }
-        Oyun.Bekle(() => s.Satirlar().Any(l => l.StartsWith("rehber-onay ")));
-        Assert.Contains(s.Satirlar(), l => l == "rehber-onay {\"kod\":\"LK-ABCD-1234\",\"oyun\":\"lunapark\",\"mod\":\"sabit\"}");
-        Host.Wait(0.5f);
-        Assert.Equal("", typeof(Game).GetField("onayHata", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game.I));
-    });
+    }
 
     static Unit Zombi(string etiket) => Game.I.units.FirstOrDefault(u => u.isZombie && !u.dead && u.label == etiket);
 }
