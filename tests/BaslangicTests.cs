@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -37,17 +36,16 @@ public class BaslangicTests
         Application.logMessageReceived += (m, iz, t) => { if (t == LogType.Exception || t == LogType.Error) hatalar.Add(m); };
         Oyun.Tikla("CANLI YAYINI BAŞLAT");
         Oyun.Tikla("ÜCRETSİZ DENE (DEMO)");
-        var alan = typeof(TikTokMod).GetField("sayilanZombi", BindingFlags.NonPublic | BindingFlags.Instance);
         bool katildi = false;
         for (int i = 0; i < 60; i++)
         {
             Host.RunFrames(60);
-            katildi |= g.units.Any(((HashSet<Unit>)alan.GetValue(TikTokMod.I)).Contains);
+            katildi |= g.units.Any(Oyun.Alan<HashSet<Unit>>(TikTokMod.I, "sayilanZombi").Contains);
         }
         Assert.Contains(Host.Screen(), s => s.EndsWith(" DEMO"));
         Assert.True(katildi);
         Assert.True(Game.OlcAlinanVurus >= 20, "vuruş " + Game.OlcAlinanVurus);
-        Assert.False((bool)typeof(Game).GetField("hataEkrani", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g));
+        Assert.False(Oyun.Alan<bool>(g, "hataEkrani"));
         Assert.Empty(hatalar);
     });
 }

@@ -8,7 +8,7 @@ public class KuralTests
 {
     const BindingFlags Her = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
-    static object Al(string ad) => typeof(Game).GetField(ad, Her).GetValue(Game.I);
+    static object Al(string ad) => Oyun.Alan<object>(Game.I, ad);
 
     // Starts the game with the server pointed at 127.0.0.1 (as -sunucu would), on the main menu.
     static Game Baslat()

@@ -250,6 +250,6 @@ public class MenuTests
         JsonUtility.FromJsonOverwrite(File.ReadAllText(Path.Combine(Oyun.Klasor, "Ayarlar.json")), v);
         return v;
     }
-    static T Alan<T>(string ad) => (T)typeof(Game).GetField(ad, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game.I);
+    static T Alan<T>(string ad) => Oyun.Alan<T>(Game.I, ad);
     static string Durum() => Alan<object>("state").ToString();
 }

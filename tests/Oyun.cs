@@ -40,6 +40,10 @@ public static class Oyun
     public static void SunucuAdresi(string adres) =>
         typeof(KKBaglanti).GetField("sunucu", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, adres);
 
+    // A field of o, private or public.
+    public static T Alan<T>(object o, string ad) =>
+        (T)o.GetType().GetField(ad, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
+
     // Real-time frames until the condition holds; fails, showing the last frame, after the given seconds.
     public static void Bekle(Func<bool> kosul, float saniye = 15f)
     {

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using UnityEngine;
 using Xunit;
+using static Oyun;
 
 // Play from the player: the streamer's controls, stream shortcuts, demo keys, auto-play, the
 // announcer, the gift table and the leaderboard. Demo matches start from the menu buttons; live
@@ -240,9 +240,6 @@ public class OyunTests
         foreach (Unit u in g.units) if (u != g.player && u != z) u.x = -38f;
         g.player.inv = 3f;
     }
-
-    static T Alan<T>(object o, string ad) =>
-        (T)o.GetType().GetField(ad, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
 
     // Fails, showing the last frame, unless a text containing metin was drawn in it.
     static void Gor(string metin)

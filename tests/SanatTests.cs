@@ -13,7 +13,7 @@ public class SanatTests
     // Menu → code screen → free demo; requests (none expected in demo) stay on this machine.
     static void DemoBaslat()
     {
-        typeof(KKBaglanti).GetField("sunucu", Gizli).SetValue(null, "http://127.0.0.1:9");
+        Oyun.SunucuAdresi("http://127.0.0.1:9");
         Oyun.Tikla("CANLI YAYINI BAŞLAT");
         Host.RunFrames(2);
         Oyun.Tikla("ÜCRETSİZ DENE (DEMO)");

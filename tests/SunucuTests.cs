@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -74,7 +73,7 @@ public class SunucuTests
         Oyun.Bekle(() => s.Satirlar().Any(l => l.StartsWith("rehber-onay ")));
         Assert.Contains(s.Satirlar(), l => l == "rehber-onay {\"kod\":\"LK-ABCD-1234\",\"oyun\":\"lunapark\",\"mod\":\"sabit\"}");
         Host.Wait(0.5f);
-        Assert.Equal("", typeof(Game).GetField("onayHata", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game.I));
+        Assert.Equal("", Oyun.Alan<string>(Game.I, "onayHata"));
     });
 
     // The code screen as the player fills it: a well-formed code and Enter, until the check ends.
