@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Net;
 using System.Reflection;
 using System.Text;
@@ -56,7 +55,6 @@ public class KodTests
     static void Dogrula(string kod)
     {
         Game.I.StartCoroutine(KKBaglanti.Dogrula(kod));
-        var sw = Stopwatch.StartNew();
-        while (KKBaglanti.D == KKBaglanti.Durum.Kontrol && sw.Elapsed.TotalSeconds < 12) Host.Wait(0.05f);
+        Oyun.Bekle(() => KKBaglanti.D != KKBaglanti.Durum.Kontrol, 12f);
     }
 }
