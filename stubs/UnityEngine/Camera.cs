@@ -71,8 +71,6 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60f;   // vertical, degrees
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
         float setAspect = -1f;
         public float aspect { get => setAspect > 0 ? setAspect : (float)Screen.width / Screen.height; set => setAspect = value; }
         public int pixelWidth => Screen.width;
@@ -88,12 +86,8 @@ namespace UnityEngine
                 if (customProj) return proj;
                 float n = nearClipPlane, f = farClipPlane, a = aspect;
                 var m = new Matrix4x4();
-                if (orthographic) { m.m00 = 1f / (orthographicSize * a); m.m11 = 1f / orthographicSize; m.m22 = -2f / (f - n); m.m23 = -(f + n) / (f - n); m.m33 = 1f; }
-                else
-                {
-                    float t = (float)Math.Tan(fieldOfView * 0.5 * Math.PI / 180.0);
-                    m.m00 = 1f / (t * a); m.m11 = 1f / t; m.m22 = -(f + n) / (f - n); m.m23 = -2f * f * n / (f - n); m.m32 = -1f;
-                }
+                float t = (float)Math.Tan(fieldOfView * 0.5 * Math.PI / 180.0);
+                m.m00 = 1f / (t * a); m.m11 = 1f / t; m.m22 = -(f + n) / (f - n); m.m23 = -2f * f * n / (f - n); m.m32 = -1f;
                 return m;
             }
             set { proj = value; customProj = true; }

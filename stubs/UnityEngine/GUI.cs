@@ -29,13 +29,11 @@ namespace UnityEngine
         public static Event current { get; set; } = new Event(EventType.Layout, new Vector2(-1000, -1000));
         internal Vector2 screenPos;   // screen pixels from the top-left
         public Event() { }
-        internal Event(EventType t, Vector2 screen) { type = rawType = t; screenPos = screen; }
+        internal Event(EventType t, Vector2 screen) { type = t; screenPos = screen; }
         public EventType type { get; set; }
-        public EventType rawType { get; private set; }
         public KeyCode keyCode { get; set; }
         public char character { get; set; }
         public int button { get; set; }
-        public int clickCount { get; set; }
         public Vector2 mousePosition { get => GUI.ToGui(screenPos); set => screenPos = GUI.ToScreen(value); }
         public void Use() { type = EventType.Used; }
     }

@@ -55,7 +55,7 @@ namespace UnityEngine
         }
         static void GuiEvent(Event e) { Event.current = e; GUI.BeginPass(); CallOnGUI(); }
 
-        static Event Ev(EventType t, int button = 0) => new Event(t, mouseAt) { button = button, clickCount = t == EventType.MouseDown ? 1 : 0 };
+        static Event Ev(EventType t, int button = 0) => new Event(t, mouseAt) { button = button };
         static void Step() { if (!Quit) Frame(); }
 
         // mouse.left / mouse.right / mouse.middle, or a key name (see Keyboard.Find); null if unknown.

@@ -85,32 +85,22 @@ namespace UnityEngine.InputSystem
         }
         KeyControl K(string n) => keys[n];
 
-        public KeyControl aKey => K("a"); public KeyControl bKey => K("b"); public KeyControl cKey => K("c"); public KeyControl dKey => K("d");
-        public KeyControl eKey => K("e"); public KeyControl fKey => K("f"); public KeyControl gKey => K("g"); public KeyControl hKey => K("h");
-        public KeyControl jKey => K("j"); public KeyControl kKey => K("k"); public KeyControl lKey => K("l");
-        public KeyControl nKey => K("n"); public KeyControl oKey => K("o"); public KeyControl pKey => K("p");
-        public KeyControl qKey => K("q"); public KeyControl rKey => K("r"); public KeyControl sKey => K("s"); public KeyControl tKey => K("t");
-        public KeyControl vKey => K("v"); public KeyControl wKey => K("w"); public KeyControl xKey => K("x");
-        public KeyControl yKey => K("y"); public KeyControl zKey => K("z");
+        public KeyControl aKey => K("a"); public KeyControl dKey => K("d");
+        public KeyControl eKey => K("e");
+        public KeyControl qKey => K("q"); public KeyControl sKey => K("s");
+        public KeyControl wKey => K("w");
+        public KeyControl yKey => K("y");
         public KeyControl digit1Key => K("digit1"); public KeyControl digit2Key => K("digit2");
         public KeyControl digit3Key => K("digit3"); public KeyControl digit4Key => K("digit4"); public KeyControl digit5Key => K("digit5");
-        public KeyControl digit7Key => K("digit7"); public KeyControl digit8Key => K("digit8");
         public KeyControl numpad1Key => K("numpad1"); public KeyControl numpad2Key => K("numpad2");
         public KeyControl numpad3Key => K("numpad3"); public KeyControl numpad4Key => K("numpad4"); public KeyControl numpad5Key => K("numpad5");
-        public KeyControl numpad7Key => K("numpad7"); public KeyControl numpad8Key => K("numpad8");
-        public KeyControl numpadEnterKey => K("numpadEnter");
-        public KeyControl f1Key => K("f1"); public KeyControl f2Key => K("f2"); public KeyControl f3Key => K("f3"); public KeyControl f4Key => K("f4");
-        public KeyControl f5Key => K("f5"); public KeyControl f6Key => K("f6"); public KeyControl f7Key => K("f7"); public KeyControl f8Key => K("f8");
-        public KeyControl f9Key => K("f9"); public KeyControl f10Key => K("f10"); public KeyControl f11Key => K("f11"); public KeyControl f12Key => K("f12");
-        public KeyControl spaceKey => K("space"); public KeyControl enterKey => K("enter"); public KeyControl escapeKey => K("escape");
-        public KeyControl tabKey => K("tab"); public KeyControl deleteKey => K("delete");
+        public KeyControl f1Key => K("f1"); public KeyControl f3Key => K("f3"); public KeyControl f4Key => K("f4");
+        public KeyControl f5Key => K("f5"); public KeyControl f7Key => K("f7"); public KeyControl f8Key => K("f8");
+        public KeyControl f9Key => K("f9"); public KeyControl f10Key => K("f10"); public KeyControl f12Key => K("f12");
+        public KeyControl spaceKey => K("space"); public KeyControl escapeKey => K("escape");
         public KeyControl leftShiftKey => K("leftShift"); public KeyControl rightShiftKey => K("rightShift");
-        public KeyControl rightCtrlKey => K("rightCtrl");
-        public KeyControl rightAltKey => K("rightAlt");
         public KeyControl upArrowKey => K("upArrow"); public KeyControl downArrowKey => K("downArrow");
         public KeyControl leftArrowKey => K("leftArrow"); public KeyControl rightArrowKey => K("rightArrow");
-        public KeyControl endKey => K("end"); public KeyControl insertKey => K("insert");
-        public KeyControl pageDownKey => K("pageDown");
     }
 
     public class Pointer : InputDevice
