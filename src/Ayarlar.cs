@@ -82,7 +82,7 @@ public static class Ayarlar
     {
         veri = new AyarVeri();
         bool var = false;
-        try { if (File.Exists(Yol)) { JsonUtility.FromJsonOverwrite(File.ReadAllText(Yol), veri); var = true; } }
+        try { if (File.Exists(Yol)) { var = true; JsonUtility.FromJsonOverwrite(File.ReadAllText(Yol), veri); } }
         catch (Exception e) { Debug.LogWarning("Ayarlar.json okunamadi: " + e.Message); }
         if (veri.hediyeEslemesi == null) veri.hediyeEslemesi = new HediyeEsleme[0];
         if (EskiVarsayilanMi(veri.hediyeEslemesi)) { veri.hediyeEslemesi = VarsayilanEsleme(); if (var) Kaydet(); }

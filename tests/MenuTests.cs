@@ -57,8 +57,9 @@ public class MenuTests
     });
 
     // First run writes the defaults; on the next start the file's values win, missing keys keep
-    // their defaults and the old default gift mapping becomes the new one (an edited one stays);
-    // -pencere on the player's command line wins over the file.
+    // their defaults and the old default gift mapping becomes the new one (an edited one stays); a
+    // file that can't be read is not overwritten; -pencere on the player's command line wins over
+    // the file.
     [Fact]
     public void AyarDosyasi() => Kutu.Calistir(() =>
     {
@@ -88,6 +89,12 @@ public class MenuTests
         File.WriteAllText(yol, "{\"hediyeEslemesi\":" + Esleme(eski) + "}");
         Ayarlar.Yukle();
         Assert.Equal(("Finger Heart", "CanTam", 17), (Ayarlar.V.hediyeEslemesi[0].hediye, Ayarlar.V.hediyeEslemesi[0].etki, Ayarlar.V.hediyeEslemesi.Length));
+
+        // a file with a syntax error runs on the defaults and is left as written
+        File.WriteAllText(yol, "{\"zorluk\":\"zor\",,}");
+        Ayarlar.Yukle();
+        Assert.Equal(8, Ayarlar.AyniAndaSaldiran);
+        Assert.Equal("{\"zorluk\":\"zor\",,}", File.ReadAllText(yol));
 
         // the player process itself, with the file asking for 540x960
         string dir = Path.Combine(Oyun.Klasor, "oyuncu");
