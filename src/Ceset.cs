@@ -4,7 +4,7 @@ using UnityEngine;
 // Ölen canavarın modelinin kopyası; ölüm animasyonunu oynar ya da devrilir, sonra zemine gömülüp silinir
 public class Ceset : MonoBehaviour
 {
-    Vector3 hiz; float t, omur, devrilme; bool animli; Quaternion bas;
+    Vector3 hiz, ekseni; float t, omur, devrilme; bool animli; Quaternion bas;
     static readonly List<Ceset> hepsi = new List<Ceset>();
 
     /// <summary>
@@ -53,9 +53,10 @@ public class Ceset : MonoBehaviour
         if (!animli)
         {
             devrilme = Mathf.Min(1, devrilme + dt * 3.2f);
-            // Tips around an axis across the push, falling away from it. When nearly still it uses
-            // forward, then right as a fallback.
-            var ekseni = Vector3.Cross(Vector3.up, hiz.sqrMagnitude > 0.01f ? hiz.normalized : transform.forward);
+            // Tips around an axis across the push, falling away from it, and keeps that axis once the
+            // push dies down. A body never pushed uses its forward, then right as a fallback.
+            if (hiz.sqrMagnitude > 0.01f || ekseni == Vector3.zero)
+                ekseni = Vector3.Cross(Vector3.up, hiz.sqrMagnitude > 0.01f ? hiz.normalized : transform.forward);
             // Built from the starting rotation each frame, so the tilt never accumulates past 85
             // degrees.
             transform.rotation = Quaternion.AngleAxis(-85f * Mathf.SmoothStep(0, 1, devrilme), ekseni.sqrMagnitude > 0.01f ? ekseni.normalized : transform.right) * bas;

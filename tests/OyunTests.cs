@@ -15,7 +15,7 @@ public class OyunTests
 {
     // Mouse movement turns the camera while locked and W then walks the new way, the wheel zooms,
     // the left button and the right button's charged hold hurt a zombie in reach, E puts a carried
-    // box over the nearest zombie, Space jumps, Q the skill.
+    // box over the nearest zombie, Space jumps, Q the skill; a zombie finished off falls one way.
     [Fact]
     public void YayinciKontrolleri() => Kutu.Calistir(() =>
     {
@@ -49,6 +49,15 @@ public class OyunTests
         Assert.True(p.y > 0f);
         Host.Key("q");
         Assert.True(p.scd > 0f);
+
+        // a zombie finished off leaves a pushed corpse that stays fallen the same way as it slows
+        zm = Onune(g);
+        g.Hurt(zm, 1e6f, p, false);
+        Transform ceset = Alan<Transform>(g, "matchRoot").GetComponentsInChildren<Ceset>().Last().transform;
+        Host.RunFrames(30);       // past the hit-stop, fallen, still sliding
+        Vector3 dusus = ceset.up;
+        Host.RunFrames(60);
+        Assert.True(Vector3.Angle(dusus, ceset.up) < 5f, "ceset döndü: " + Vector3.Angle(dusus, ceset.up));
     });
 
     // In a live match with a viewer and a gifter: 1 greets, 2 thanks, 3 plays the effect (a second
