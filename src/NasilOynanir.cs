@@ -89,10 +89,11 @@ public class NasilOynanir : MonoBehaviour
         aktif = true; demo = demoMod; sonraki = 0f; kapanis = 0f; gorunur = false; gorunurlukA = 0f;
         // Demoda resim haritası yalnız "-rehberresim" argümanıyla çekilir.
         bool zorla = System.Array.IndexOf(System.Environment.GetCommandLineArgs(), "-rehberresim") >= 0;
-        // Stopping all coroutines first keeps a single map loop running across repeated calls.
-        if (!demo || zorla) { StopAllCoroutines(); StartCoroutine(HaritaDongusu()); }
+        // Stopping all coroutines first keeps a single map loop running across repeated calls; the
+        // downloads they cut off are forgotten so they start again.
+        if (!demo || zorla) { StopAllCoroutines(); iniyor.Clear(); StartCoroutine(HaritaDongusu()); }
     }
-    public void Bitir() { aktif = false; gorunur = false; StopAllCoroutines(); }
+    public void Bitir() { aktif = false; gorunur = false; StopAllCoroutines(); iniyor.Clear(); }
 
     // ---------------- Resimler ----------------
 

@@ -171,13 +171,18 @@ public class OyunTests
     });
 
     // The gift table in a live match: rows for the mapped gifts whose images come through the
-    // server (stubs/Sunucu/hediye-resimleri.json); the stream's "ayarlar" remaps them, a mapped gift
+    // server (stubs/Sunucu/hediye-resimleri.json), a restart mid-download included; the stream's "ayarlar" remaps them, a mapped gift
     // with no image (Lion) has no row, and "giftlist" adds its image.
     [Fact]
     public void HediyeTablosu() => Kutu.Calistir(() =>
     {
         using var s = Sunucu.Baslat(5682);
-        Canli(s);
+        Game g = Canli(s);
+        // the stream restarted while the images are still on their way: they come all the same
+        var iniyor = Alan<HashSet<string>>(NasilOynanir.I, "iniyor");
+        for (int i = 0; i < 2000 && iniyor.Count == 0; i++) { Host.RunFrames(1); System.Threading.Thread.Sleep(5); }
+        Assert.NotEmpty(iniyor);
+        g.StartTikTok(false);
         Oyun.Bekle(() => Satir("ZOMBİ OL") != null && Satir("CAN") != null && Satir("ŞOK") != null, 8f);   // Rose, Finger Heart, Confetti
 
         s.Yaz("{\"type\":\"ayarlar\",\"ayarlar\":{\"hediyeler\":[{\"hediye\":\"Lion\",\"aksiyon\":\"Can\"},{\"hediye\":\"Rose\",\"aksiyon\":\"Sok\"}]}}");
