@@ -216,9 +216,9 @@ public class BacakDuzelt : MonoBehaviour
         // Mean leg spread times Oran, clamped to 0..9 degrees. Example: 10° and 12° with Oran 0.4
         // give 11 × 0.4 = 4.4°.
         aci = Mathf.Clamp((l + r) * 0.5f * Oran, 0f, 9f);
-        // Fixes the turn sign from the rig's axes: +1 when a positive turn about forward swings
-        // the down vector toward right.
-        isaret = Vector3.Dot(Quaternion.AngleAxis(1f, fwd) * -up, right) > 0f ? 1f : -1f;
+        // Fixes the turn sign from the rig's axes: -1 when a positive turn about forward swings
+        // the down vector toward right, so the left thigh turns out to the left.
+        isaret = Vector3.Dot(Quaternion.AngleAxis(1f, fwd) * -up, right) > 0f ? -1f : 1f;
         // A forced angle skips both the measured value and the under-1° disable below.
         if (!float.IsNaN(zorla)) { aci = zorla; return; }
         if (aci < 1) enabled = false;
