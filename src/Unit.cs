@@ -935,7 +935,7 @@ public class Unit : MonoBehaviour {
         return true;
     }
 
-    /// Göğüs gerip etraftaki düşmanları iter (sumo).
+    /// Göğüs gerip etraftaki düşmanları üstüne çeker (sumo; bkz. karakter tanımı).
     void GogusGer() {
         // This gives at least 3 s of invulnerability. It affects non-boss enemies within 7.5
         // units, stunning them for at least 0.8 s.
