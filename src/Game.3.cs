@@ -121,7 +121,7 @@ public partial class Game : MonoBehaviour
                         Fx.I.Ring(new Vector3(o.x, 0.15f, o.z), 2.2f, Color.white, 0.25f);
                         if (p.src != null && p.src.isPlayer)
                         {
-                            HitStop(Hassasiyet); shake = Mathf.Max(shake, 0.6f);
+                            HitStop(0.12f); shake = Mathf.Max(shake, 0.6f);
                         }
                     }
                     if (p.pierce) { p.hit.Add(o); } // pass through the unit

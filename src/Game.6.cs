@@ -146,7 +146,7 @@ public partial class Game : MonoBehaviour
                     Lbl(new Rect(bx, 94 + ust, bw, 30), bloket, tiktok && VW < 1000 ? 17 : 22, new Color(1f, .62f, .86f));
                 Yuvar(new Rect(bx - 4, 126 + ust, bw + 8, 26), CamKoyu, 13f);
                 float h = Mathf.Clamp01(boss.hp / boss.maxhp);
-                if (h > .02f) { Yuvar(new Rect(bx, 130 + ust, bw * h, 18), new Color(.75f, Hassasiyet, .42f), 9f); Yuvar(new Rect(bx, 130 + ust, bw * h, 18), new Color(1, .5f, .76f), 9f, Grad()); }
+                if (h > .02f) { Yuvar(new Rect(bx, 130 + ust, bw * h, 18), new Color(.75f, .12f, .42f), 9f); Yuvar(new Rect(bx, 130 + ust, bw * h, 18), new Color(1, .5f, .76f), 9f, Grad()); }
             }
         }
 
@@ -307,7 +307,7 @@ public partial class Game : MonoBehaviour
             // p grows from 1 to 3 as comboT goes from 2.4 to 3.4. For example, comboT 2.9 gives p
             // = 2, so the splash is twice its base size.
             float p = 1 + Mathf.Clamp01(comboT - 2.4f) * 2f;
-            float s = 150 * p * OmuzYukseklik;
+            float s = 150 * p * 1.5f;
             Resim(new Rect((VW - 170) - s / 2 + 5, 250 - s / 2 + 7, s, s), "leke", new Color(0, .2f, 0, .5f));
             Resim(new Rect((VW - 170) - s / 2, 250 - s / 2, s, s), "leke", combo >= 10 ? new Color(1, .62f, .1f) : new Color(.3f, .88f, .2f));
             Lbl(new Rect(VW - 300, 196, 260, 90), combo.ToString(), 80, Color.white);

@@ -40,7 +40,7 @@ public partial class Game : MonoBehaviour
         bloom.threshold.value = 0.95f;
         bloom.scatter.value = 0.65f;
         var vig = profile.Add<Vignette>(true);
-        vig.intensity.value = KamAlanUst;
+        vig.intensity.value = 0.3f;
         var tm = profile.Add<Tonemapping>(true);
         tm.mode.value = TonemappingMode.ACES;
         postFx.profile = profile;
