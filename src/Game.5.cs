@@ -136,8 +136,8 @@ public partial class Game : MonoBehaviour
         if (!string.IsNullOrEmpty(msg)) Lbl(new Rect(0, butonY + 324, VW, 44), msg, 24, msgCol, TextAnchor.MiddleCenter, true);
         if (flash > 0) Fill(new Rect(0, 0, VW, 1080), new Color(1, 1, 1, flash * 0.5f));
         // The timer runs at half real-time speed, so a draw of 6–10 means 12–20 s between victory
-        // animations. It only advances while this menu itself is drawn.
-        zaferT -= Time.unscaledDeltaTime * .5f; if (zaferT <= 0f) { zaferT = Random.Range(6f, 10f); if (previewRig != null) previewRig.Tetik("Zafer"); }
+        // animations. It only advances on the repaint pass of this menu, once a frame.
+        if (Event.current.type == EventType.Repaint) zaferT -= Time.unscaledDeltaTime * .5f; if (zaferT <= 0f) { zaferT = Random.Range(6f, 10f); if (previewRig != null) previewRig.Tetik("Zafer"); }
     }
 
     void MenuGUI() { SadeMenuGUI(); }

@@ -356,7 +356,8 @@ public static class Lunapark
                 // restarting on each string.
                 ampuller.Add(Models.Prim(PrimitiveType.Sphere, kok, p, Vector3.one * .17f, Models.Mat(KA.Hex(Ampul[ai++ % Ampul.Length]), 3.2f)).transform);
             }
-            if (i % 2 == 0)
+            // Poles 0 and 2 only: 4 and 6 would draw the same two strings again.
+            if (i % 2 == 0 && i < 4)
                 for (int j = 1; j < 13; j++)                                    // karşı direğe çapraz şerit
                 {
                     float f = j / 13f;

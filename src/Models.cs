@@ -420,14 +420,15 @@ public static class Models
             mask = Resources.Load<Texture2D>("Maske/" + model);
             maskeler[model] = mask;
             var refDosya = Resources.Load<TextAsset>("Maske/" + model + "_ref");
-            // Six values in pairs: [0,1] feed _TenRef, [2,3] _SacRef and [4,5] _KiyRef. A missing
-            // file or a shorter list keeps these defaults for the remaining slots.
+            // Six values in pairs, split on any whitespace: [0,1] feed _TenRef, [2,3] _SacRef and
+            // [4,5] _KiyRef. A missing file, a shorter list or a value that doesn't parse keeps
+            // these defaults for those slots.
             var refler = new float[] { 0.9f, 0.6f, 0.25f, 0.55f, 0.78f, 0.95f };
             if (refDosya != null)
             {
-                string[] degerler = refDosya.text.Trim().Split(' ');
+                string[] degerler = refDosya.text.Split((char[])null, System.StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 0; i < refler.Length && i < degerler.Length; i++)
-                    float.TryParse(degerler[i], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out refler[i]);
+                    if (float.TryParse(degerler[i], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float v)) refler[i] = v;
             }
             maskeRef[model] = refler;
         }

@@ -337,7 +337,7 @@ public static class Sehir
         for (float k = -63f; k < 64f; k += 3.5f)
         {
             // Skips dashes within 7 m of the centre, leaving the crossing and crosswalks bare.
-            if (Mathf.Abs(k) < 7f) continue;
+            if (Mathf.Abs(k) <= 7f) continue;
             // Şerit işaretleri
             Models.Prim(PrimitiveType.Cube, kok, new Vector3(0f, 0.03f, k), new Vector3(0.16f, 0.02f, 1.8f), izgara);
             Models.Prim(PrimitiveType.Cube, kok, new Vector3(k, 0.03f, 0f), new Vector3(1.8f, 0.02f, 0.16f), izgara);
