@@ -673,12 +673,14 @@ public class TikTokMod : MonoBehaviour
                         try { byte[] a = Encoding.UTF8.GetBytes("{\"type\":\"hazir\"}"); await ws.SendAsync(new ArraySegment<byte>(a), WebSocketMessageType.Text, true, tok); }
                         catch (Exception) { }
                         var tampon = new byte[65536];
+                        // One decoder per connection keeps a character split across two chunks whole.
+                        var cozucu = Encoding.UTF8.GetDecoder(); var harfler = new char[Encoding.UTF8.GetMaxCharCount(tampon.Length)];
                         StringBuilder sb = new StringBuilder();
                         while (ws.State == WebSocketState.Open && !tok.IsCancellationRequested)
                         {
                             var r = await ws.ReceiveAsync(new ArraySegment<byte>(tampon), tok);
                             if (r.MessageType == WebSocketMessageType.Close) break;
-                            sb.Append(Encoding.UTF8.GetString(tampon, 0, r.Count));
+                            sb.Append(harfler, 0, cozucu.GetChars(tampon, 0, r.Count, harfler, 0, r.EndOfMessage));
                             if (!r.EndOfMessage) continue;
                             string ham = sb.ToString();
                             sb.Clear();
