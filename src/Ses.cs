@@ -49,7 +49,7 @@ public static class Ses
     {
         Genel = Mathf.Clamp01(genel);
         MuzikCarpan = Mathf.Clamp01(muzikC);
-        if (muzik) { muzik.volume = muzikTaban * Genel * MuzikCarpan / 0.6f * Kis; muzik.mute = !MuzikAcik; }
+        if (muzik) { KisUygula(Kis); muzik.mute = !MuzikAcik; }
     }
 
     /// <summary>Aynı gruptan en fazla bu kadar ses aynı anda çalar — çok sesin üst üste
@@ -199,14 +199,14 @@ public static class Ses
         if (ses < 0f) ses = MuzikSes; // temanın kendi seviyesi
         // Aynı müzik zaten çalıyorsa klibi yeniden atayıp başa sarma; yalnız seviyeyi güncelle.
         muzikTaban = ses; muzik.mute = !MuzikAcik;
-        if (calanMuzik == ad && muzik.isPlaying) { muzik.volume = ses * Genel * MuzikCarpan / 0.6f * Kis; return; }
+        if (calanMuzik == ad && muzik.isPlaying) { KisUygula(Kis); return; }
         // A missing theme stops the music and clears the name, so a later call for it starts
         // fresh.
         if (!gruplar.TryGetValue(ad, out var l) || l.Count == 0) { muzik.Stop(); calanMuzik = ""; return; }
         calanMuzik = ad;
         // Music always uses the first variant; there is no random pick.
         muzik.clip = l[0];
-        muzik.volume = ses * Genel * MuzikCarpan / 0.6f * Kis;
+        KisUygula(Kis);
         muzik.Play();
     }
 }

@@ -171,8 +171,9 @@ public class OyunTests
     });
 
     // The gift table in a live match: rows for the mapped gifts whose images come through the
-    // server (stubs/Sunucu/hediye-resimleri.json), a restart mid-download included; the stream's "ayarlar" remaps them, a mapped gift
-    // with no image (Lion) has no row, and "giftlist" adds its image.
+    // server (stubs/Sunucu/hediye-resimleri.json), a restart mid-download included; the stream's
+    // "ayarlar" remaps them, a mapped gift with no image (Lion) has no row, and "giftlist" adds its
+    // image.
     [Fact]
     public void HediyeTablosu() => Kutu.Calistir(() =>
     {
