@@ -12,7 +12,7 @@ public partial class Game : MonoBehaviour {
         }
         if (!zombieMode) {
             e.x = e.spawnX + UnityEngine.Random.Range(-1f, 1f);
-            e.z = e.team == 1 ? KamEgim : -KamEgim;
+            e.z = e.team == 1 ? 21f : -21f;
         } else if (tiktok) {
             // TikTok modu: herkes ortaya yakın doğar.
             e.x = UnityEngine.Random.Range(-2f, 2f);
@@ -97,7 +97,7 @@ public partial class Game : MonoBehaviour {
     void KasaEkle() {
         // Rastgele boş bir yer bul, oraya kasayı yerleştir (oyuncunun hemen yanına koymaz)
         for (int g = 0; g < 30; g++) {
-            float x = UnityEngine.Random.Range(-KamEgim, KamEgim);
+            float x = UnityEngine.Random.Range(-21f, 21f);
             float z = UnityEngine.Random.Range(-18f, 18f);
             if (InObs(x, z, 1.7f)) continue;
             if (player != null && (x-player.x)*(x-player.x)+(z-player.z)*(z-player.z) < 9f) continue;
@@ -143,9 +143,9 @@ public partial class Game : MonoBehaviour {
                 // InObs placement checks.
                 obs.Remove(c.o); Destroy(c.go); kasalar.RemoveAt(i);
                 float u = UnityEngine.Random.value;
-                // The bands are u below KamAlanUst for type 3, then below 0.55 for 4, 0.55–0.75
+                // The bands are u below 0.3 for type 3, then below 0.55 for 4, 0.55–0.75
                 // for 0 (20%), 0.75–0.9 for 1 (15%) and the rest for 2 (10%).
-                AddPick(c.x, c.z, u < KamAlanUst ? 3 : u < 0.55f ? 4 : u < 0.75f ? 0 : u < 0.9f ? 1 : 2);
+                AddPick(c.x, c.z, u < 0.3f ? 3 : u < 0.55f ? 4 : u < 0.75f ? 0 : u < 0.9f ? 1 : 2);
             }
         }
     }

@@ -199,10 +199,10 @@ public partial class Game : MonoBehaviour
                     Hurt(o, z.dmg, z.src, false);
                     if (!o.dead) o.Kay(fx, fz, 7f + sp * 0.45f, z.team);
                     if (o.isPlayer) Text(new Vector3(o.x, 2.6f, o.z), "KAYDIN!", KA.Hex("ffd92e"), true);
-                    Fx.I.Burst(new Vector3(o.x, KamAlanUst, o.z), KA.Hex("ffe14a"), 14, 6f);
+                    Fx.I.Burst(new Vector3(o.x, 0.3f, o.z), KA.Hex("ffe14a"), 14, 6f);
                     z.kalan--;
                 }
-                if (Random.value < dt * 2f) Fx.I.Spark(new Vector3(z.x + Random.Range(-0.6f, 0.6f), KamAlanUst, z.z + Random.Range(-0.6f, 0.6f)), KA.Hex("ffe14a")); // üstü sarı
+                if (Random.value < dt * 2f) Fx.I.Spark(new Vector3(z.x + Random.Range(-0.6f, 0.6f), 0.3f, z.z + Random.Range(-0.6f, 0.6f)), KA.Hex("ffe14a")); // üstü sarı
                 if (z.kalan <= 0) kill = true;
             }
             if (patladi)
@@ -536,9 +536,9 @@ public partial class Game : MonoBehaviour
         bool hov = enabled && r.Contains(Event.current.mousePosition);
         if (hov) r = new Rect(r.x - 3, r.y - 3, r.width + 6, r.height + 6); // üzerine gelinince büyür
         Fill(new Rect(r.x, r.y + 6, r.width, r.height), new Color(0, 0, 0, 0.45f)); // gölge
-        Fill(r, enabled ? Color.Lerp(bg, Color.black, 0.35f) : new Color(0.1f, Hassasiyet, 0.17f));
+        Fill(r, enabled ? Color.Lerp(bg, Color.black, 0.35f) : new Color(0.1f, 0.12f, 0.17f));
         Fill(new Rect(r.x + 3, r.y + 3, r.width - 6, r.height - 9), enabled
-            ? (hov ? Color.Lerp(bg, Color.white, 0.2f) : bg) : new Color(KamAlanKayma, 0.19f, 0.27f));
+            ? (hov ? Color.Lerp(bg, Color.white, 0.2f) : bg) : new Color(0.16f, 0.19f, 0.27f));
         if (parlakSt != null && r.height >= 40f && Event.current.type == EventType.Repaint)
         {
             Color ocg = GUI.color; GUI.color = new Color(1, 1, 1, enabled ? 1f : 0.4f);

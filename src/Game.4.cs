@@ -143,7 +143,7 @@ public partial class Game : MonoBehaviour
             bool ustu = Ustunde(kr);
             if (i == secili)
                 Yuvar(new Rect(kr.x - 5, kr.y - 5, kr.width + 10, kr.height + 10),
-                      Color.white, KamEgim);
+                      Color.white, 21f);
             else if (ustu)
                 Yuvar(new Rect(kr.x - 3, kr.y - 3, kr.width + 6, kr.height + 6),
                       new Color(1, 1, 1, 0.5f), 19f);
@@ -406,7 +406,7 @@ public partial class Game : MonoBehaviour
             17, new Color(1, 1, 1, 0.65f), TextAnchor.MiddleCenter, true);
         Lbl(new Rect(x0, 150f, gen, 28f), "Sabit (varsayılan): hep görünür.",
             17, new Color(1, 1, 1, 0.65f), TextAnchor.MiddleCenter, true);
-        NasilOynanirSatirlari(StageX, x0, gen);
+        NasilOynanirSatirlari(200f, x0, gen);
         if (Dugme(new Rect(VW / 2f - 150f, 560f, 300f, 66f), "GERİ", KA.Hex("3a4660"), KA.Hex("262e42"), 28))
             rehberAcik = false;
     }

@@ -178,7 +178,7 @@ public partial class Game : MonoBehaviour
                 if (Dugme(r, "", new Color(.16f, .19f, .28f, .55f), new Color(.1f, .12f, .18f, .55f), 10))
                     YayinciPanelAc();
                 float h = Mathf.Clamp01(player.hp / player.maxhp);
-                Yuvar(new Rect(r.x + 15, r.y + 15, 20, 20), h < KamAlanUst ? new Color(1, .4f, .32f, .9f) : new Color(.47f, .93f, .46f, .8f), 10f);
+                Yuvar(new Rect(r.x + 15, r.y + 15, 20, 20), h < 0.3f ? new Color(1, .4f, .32f, .9f) : new Color(.47f, .93f, .46f, .8f), 10f);
             }
             else
             {
@@ -197,7 +197,7 @@ public partial class Game : MonoBehaviour
                     // 15 corner radius, so the rounded ends still fit. At 2% health, (352-6)*0.02
                     // = 7 widens to 30.
                     var dol = new Rect(cub.x + 3, cub.y + 3, Mathf.Max(30, (cub.width - 6) * yh), cub.height - 6);
-                    bool kr = yh < KamAlanUst;
+                    bool kr = yh < 0.3f;
                     Yuvar(dol, kr ? new Color(.76f, .13f, .11f) : new Color(.14f, .6f, .25f), 15f);
                     Yuvar(dol, kr ? new Color(1, .47f, .36f) : new Color(.47f, .93f, .46f), 15f, Grad());
                 }

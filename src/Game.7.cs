@@ -24,7 +24,7 @@ public partial class Game : MonoBehaviour
     string banner = "", msg = "", endTitle = "", endText = "";
     Color msgCol = Color.white, endCol = Color.white;
     Color zeminRenk = new Color(0.16f, 0.5f, 0.9f);
-    float camPitch = 21f, camDist = 3f, camCur = 3f;
+    float camPitch = KamEgim, camDist = 3f, camCur = 3f;
     readonly List<float> seriZaman = new List<float>();
     float sonSeriAnons = -999f;
     float yayinciPanelT = -1f;
@@ -307,7 +307,7 @@ public partial class Game : MonoBehaviour
         // Wrapping is turned on only for the end text and turned off again, since st is shared by
         // other labels.
         st.wordWrap = true;
-        Lbl(new Rect(cx - StudyoX, 400, 800, 240), endText, 32, Color.white, TextAnchor.UpperCenter, true);
+        Lbl(new Rect(cx - 400, 400, 800, 240), endText, 32, Color.white, TextAnchor.UpperCenter, true);
         st.wordWrap = false;
         if (Btn(new Rect(cx - 330, 700, 320, 96), "TEKRAR OYNA", new Color(0.8f, 0.2f, 0.13f), 32, true))
         {

@@ -26,10 +26,8 @@ public partial class Game : MonoBehaviour
     }
 
     // ---------- sabitler ----------
-    // The values are shared by unrelated uses elsewhere (spawn line, crate range, colours,
-    // GUI offsets), so each must stay at exactly this value.
     const float KamEgim = 21f;          // varsayılan kamera eğimi (derece)
-    const float KamAlanUst = 0.3f;      // kamera alanının kapladığı üst pay (ekran boyunun oranı)
+    public const float KamAlanUst = 0.3f;      // kamera alanının kapladığı üst pay (ekran boyunun oranı)
     const float Hassasiyet = 0.12f;     // fare bakış hassasiyeti (derece / piksel)
     const float KamAlanKayma = 0.16f;   // kamera alanı açıkken görüntünün ve arayüzün aşağı kayması
     const float StudyoX = 400f;         // menü stüdyosunun dünya x'i

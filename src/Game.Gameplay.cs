@@ -63,7 +63,7 @@ public partial class Game : MonoBehaviour {
                 // floor(7.0)=7, and 18 wins gives floor(12.6), which is capped to 12.
                 int bw = Mathf.Min(12, Mathf.FloorToInt(KA.Wins*0.7f));
                 for (int i=0;i<3;i++){ CharDef r=KA.Chars[Random.Range(0,KA.Chars.Length)];
-                    Unit e=SpawnFighter(r,1,bw,bw,false,names[2+i],(i-1)*4f, KamEgim); e.dm=0.72f;
+                    Unit e=SpawnFighter(r,1,bw,bw,false,names[2+i],(i-1)*4f, 21f); e.dm=0.72f;
                 }
                 Banner("BAŞLA!");
             } else { inter = 1.5f; }
@@ -154,7 +154,7 @@ public partial class Game : MonoBehaviour {
 
     // ---------------- Combat ----------------
     public void Text(Vector3 pos,string s,Color col,bool big){ if (texts.Count>80) return;
-        pos.x += Random.Range(-0.3f,KamAlanUst); texts.Add(new FText{pos=pos,s=s,col=col,life=0.9f,big=big}); }
+        pos.x += Random.Range(-0.3f,0.3f); texts.Add(new FText{pos=pos,s=s,col=col,life=0.9f,big=big}); }
 
     public bool AimPoint(out Vector3 p) { p = aim; return aimOk; }
 
@@ -267,14 +267,14 @@ public partial class Game : MonoBehaviour {
     // Ileriye bir yumruk yagmuru; k dolulukla buyur
     public void YumrukYagmuru(Unit src, float k) {
         float vx = Mathf.Cos(src.ang), vz = Mathf.Sin(src.ang);
-        float hiz = KamEgim;
+        float hiz = 21f;
         // Example: k=1 gives a reach of 14.
         float menzil = 8f + 6f*k;            // daha uzaga gider
         // One damage and crit roll is shared by all five fists.
         bool crit; float dmg = DmgOf(src, 2.1f + 1.3f*k, out crit);
         // All five fists share one hit set, so hits are tracked across the whole volley.
         HashSet<Unit> seti = new HashSet<Unit>();
-        Color mavi = new Color(1f, 0.62f, Hassasiyet);
+        Color mavi = new Color(1f, 0.62f, 0.12f);
 
         // Sade modelin eldivenli yumrugu — yoksa duz kure
         for (int s = -2; s <= 2; s++) {
@@ -296,9 +296,9 @@ public partial class Game : MonoBehaviour {
         Vector3 cp = new Vector3(src.x + vx*1.1f, 1.2f, src.z + vz*1.1f);
         Fx.I.Burst(cp, mavi, 30, 12f);
         Fx.I.Burst(cp, Color.white, 12, 7f);
-        Fx.I.Ring(new Vector3(src.x+vx*0.8f,0.15f,src.z+vz*0.8f), 2.4f, mavi, KamAlanUst);
+        Fx.I.Ring(new Vector3(src.x+vx*0.8f,0.15f,src.z+vz*0.8f), 2.4f, mavi, 0.3f);
         Ses.Cal("vurus", cp, 1f, 0.7f, 0.08f);
-        if (src.isPlayer) shake = Mathf.Max(shake, 0.45f + KamAlanUst*k);
+        if (src.isPlayer) shake = Mathf.Max(shake, 0.45f + 0.3f*k);
     }
 
     public void Hurt(Unit tg,float v,Unit src,bool crit) {
@@ -309,7 +309,7 @@ public partial class Game : MonoBehaviour {
         // Yayinda yayinci zombilerden daha az hasar alir
         if (tiktok && tg.isPlayer && src!=null && src.isZombie) v *= Mathf.Max(0.05f, Ayarlar.V.denge.zombiHasari);
         // Ofke aktifken zombi vuruslari %50 daha sert
-        if (tiktok && !tg.isZombie && src!=null && src.isZombie && TikTokMod.OfkeKalan > 0f) v *= 1.5f;
+        if (tiktok && !tg.isZombie && src!=null && src.isZombie && TikTokMod.OfkeKalan > 0f) v *= TikTokMod.OfkeHasar;
         // Every hit deals at least 1. Example: 0.3 rounds to 0 and is raised to 1.
         int dSayi = Mathf.Max(1, Mathf.RoundToInt(v));
         tg.hp -= dSayi; tg.pop=0.1f; tg.Parla();
@@ -326,7 +326,7 @@ public partial class Game : MonoBehaviour {
         // Ses: vurus ve zombi iniltisi
         Vector3 ssP = new Vector3(tg.x, 1.2f, tg.z);
         if (src != null && !src.isZombie) { Ses.Cal(crit||dSayi>150 ? "vurus":"vurus_hafif", ssP, crit?1.0f:0.8f, 1f, 0.08f); if (src.isPlayer) HitStop(crit ? 0.11f : 0.065f); }
-        if (tg.isZombie && tg.hp > 0 && Random.value < 0.25f) Ses.Cal("inilti", ssP, 0.5f, tg.boss ? 0.55f : (tg.zd!=null&&tg.zd.id=="brute") ? 0.75f : 1f, Hassasiyet);
+        if (tg.isZombie && tg.hp > 0 && Random.value < 0.25f) Ses.Cal("inilti", ssP, 0.5f, tg.boss ? 0.55f : (tg.zd!=null&&tg.zd.id=="brute") ? 0.75f : 1f, 0.12f);
         // In the stream only crits and hits involving the player show numbers, which keeps the
         // text count down.
         if (!tiktok || crit || tg.isPlayer || (src!=null && src.isPlayer))
@@ -358,7 +358,7 @@ public partial class Game : MonoBehaviour {
             if (dt != null) dt.Vur(dir, guclu ? 1.6f : 1f);
         }
         // Shake builds per hit but never exceeds 0.6.
-        if ((src != null && src.isPlayer) || tg.isPlayer) shake = Mathf.Min(0.6f, shake + (crit ? KamAlanUst : Hassasiyet));
+        if ((src != null && src.isPlayer) || tg.isPlayer) shake = Mathf.Min(0.6f, shake + (crit ? 0.3f : 0.12f));
         if (src != null && src.isPlayer) { combo++; comboT=2.6f; }
         if (tg.isPlayer) { combo=0; tg.sarj=0; }
         if (tg.hp<=0) Kill(tg,src);
@@ -439,9 +439,9 @@ public partial class Game : MonoBehaviour {
                     // Team 2 is the team EnfekteYap gives to converted fighters.
                     if (src!=null && !src.isZombie && src.team==2) src.puan += 100;
                     Feed($"<color=#9dff7a>{tg.label} zombi oldu</color>");
-                    // Survivors heal by maxhp × KamAlanUst, up to maxhp, and get at least 5 of
+                    // Survivors heal by maxhp × 0.3, up to maxhp, and get at least 5 of
                     // speed buff.
-                    foreach (var u in units) if (!u.isZombie && u.team==0 && !u.dead) { u.hp=Mathf.Min(u.maxhp,u.hp+u.maxhp*KamAlanUst); u.bufSpd=Mathf.Max(u.bufSpd,5f); }
+                    foreach (var u in units) if (!u.isZombie && u.team==0 && !u.dead) { u.hp=Mathf.Min(u.maxhp,u.hp+u.maxhp*0.3f); u.bufSpd=Mathf.Max(u.bufSpd,5f); }
                     if (tg.isPlayer) Banner("ZOMBİ OLDUN!");
                 } else {
                     if (src!=null && src.team==0) src.puan += 40;

@@ -299,7 +299,7 @@ public partial class Game : MonoBehaviour
         obs.Add(new Obs
         {
             x0 = cx - sx / 2f, x1 = cx + sx / 2f, z0 = cz - sz / 2f, z1 = cz + sz / 2f,
-            h = h + (building ? KamAlanUst : 0f)
+            h = h + (building ? 0.3f : 0f)
         });
     }
 

@@ -146,7 +146,7 @@ public static class KameraSaydam
             if (acik && !engel)
             {
                 float kar = k.sinir.SqrDistance(kamera);
-                if (kar < 16f && Vector3.Dot(k.sinir.ClosestPoint(kamera) - kamera, gaz) > -0.3f) engel = true;
+                if (kar < YakinDekor * YakinDekor && Vector3.Dot(k.sinir.ClosestPoint(kamera) - kamera, gaz) > -0.3f) engel = true;
                 else if (cam != null && kar < hedefMes * hedefMes && Kaplama(cam, k.sinir) > EkranKapla) engel = true;
             }
             if (now < ZorlaT && k.sinir.SqrDistance(kamera) < 900.0f) engel = true;
@@ -194,7 +194,7 @@ public static class KameraSaydam
             float k2 = 1f;
             if (acik)
             {
-                k2 = Mathf.Clamp01((Vector3.Distance(a.r.transform.position, kamera) - AmpulYok) / 2.7f);
+                k2 = Mathf.Clamp01((Vector3.Distance(a.r.transform.position, kamera) - AmpulYok) / (AmpulTam - AmpulYok));
                 k2 = k2 * k2 * (3f - 2f * k2);
             }
             if (Mathf.Abs(k2 - a.kucul) > 0.002f)

@@ -316,8 +316,8 @@ public class NasilOynanir : MonoBehaviour
     // panellerle en az çakışan dikey konumu bulur.
     float YerBul(float x, float w, float h, float H)
     {
-        float aNor = H * (0.15f + Game.UstKay);
-        float aSis = H * (0.66f + (Game.KamAlan ? 0.08f : 0));
+        float aNor = H * (TikTokMod.GuvenUst + Game.UstKay);
+        float aSis = H * (TikTokMod.GuvenAlt + (Game.KamAlan ? 0.08f : 0));
         float pref = (aNor + aSis) / 2f - h / 2f;
         float ustSinir = aNor + 0.010f * H;
         // Max keeps the lower bound from rising above the upper one when the column is taller than

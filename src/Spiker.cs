@@ -96,10 +96,10 @@ public class Spiker : MonoBehaviour
             Iste("bosta");
         }
         // Bayatlamış istekler, çalma yokken ve son başlangıçtan beri yeterince zaman geçmişse atılır.
-        while (bekleyen.Count > 0 && t - bekleyen.Peek().zaman > 6f && !caliyor && t >= sonBaslama + 8f) bekleyen.Dequeue();
+        while (bekleyen.Count > 0 && t - bekleyen.Peek().zaman > 6f && !caliyor && t >= sonBaslama + AnonsArasi) bekleyen.Dequeue();
         if (caliyor || liste == null || bekleyen.Count == 0) return;
         if (t < sonBitis + 1.5f) return; // klipler arası nefes
-        if (t < sonBaslama + 8f) return;
+        if (t < sonBaslama + AnonsArasi) return;
         var k = bekleyen.Dequeue();
         StartCoroutine(Cal(k.anahtar));
     }

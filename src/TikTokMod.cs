@@ -176,7 +176,7 @@ public class TikTokMod : MonoBehaviour
             {
                 // Bosses sleep 2 s and others 4 s. Max keeps a longer stun already running, and
                 // the speed buff is zeroed so rage speed does not carry through.
-                u.stun = Mathf.Max(u.stun, u.boss ? 2f : 4f);
+                u.stun = Mathf.Max(u.stun, u.boss ? SokSureDev : SokSure);
                 u.bufSpd = 0f;
                 n++;
                 if (n <= 25) Fx.I.Spark(new Vector3(u.x, 2.1f, u.z), new Color(0.5f, 0.9f, 1f));
@@ -1937,7 +1937,7 @@ public class TikTokMod : MonoBehaviour
             float fb = 40f * s, gen = 260f * s, x = sp.x, y = Screen.height - sp.y;
             // In camera area mode, labels whose top falls in the upper 30% of the screen are
             // skipped.
-            if (Game.KamAlan && y - fb - 33f * s < Screen.height * 0.3f) continue;
+            if (Game.KamAlan && y - fb - 33f * s < Screen.height * Game.KamAlanUst) continue;
             float ag = Mathf.Min(gen, At(iz.ad).Length * 23f * s * 0.56f + 12f);
             Rect alan = new Rect(x - ag / 2f, y - fb - 33f * s, ag, fb + 41f * s);
             bool cakisti = false;
