@@ -488,7 +488,7 @@ public class TikTokMod : MonoBehaviour
     private void DestekUygula(Destek d, Izleyici iz, int adet, string hediye)
     {
         iz.destek++;
-        Color mor = new Color(0.45f, 1f, 0.6f);
+        Color yesil = new Color(0.45f, 1f, 0.6f);
         if (d == Destek.Yardimci)
         {
             // İzleyicinin sahada yardımcısı varsa o rol yenilenir, yoksa sıradaki rol gelir.
@@ -512,13 +512,13 @@ public class TikTokMod : MonoBehaviour
                 Spiker.Soyle("can");
                 g.Iyiles(Mathf.Min(1f, 0.25f * Mathf.Max(1, adet)));
                 Ses.YeniUI("can_dolma", 0.6f);
-                HediyeDuyuru(iz, adet, hediye, "can", mor);
+                HediyeDuyuru(iz, adet, hediye, "can", yesil);
                 break;
             case Destek.CanTam:
                 Spiker.Soyle("can");
                 g.Iyiles(1f);
                 Ses.YeniUI("can_dolma", 0.7f);
-                HediyeDuyuru(iz, adet, hediye, "tam can", mor);
+                HediyeDuyuru(iz, adet, hediye, "tam can", yesil);
                 break;
             case Destek.Silah:
             case Destek.Zirh:
