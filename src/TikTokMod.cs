@@ -895,12 +895,12 @@ public class TikTokMod : MonoBehaviour
         Color zemin = seritRenk == 1 ? new Color(0.95f, 0.75f, 0.15f)
                     : seritRenk == 2 ? new Color(0.85f, 0.2f, 0.22f) : new Color(0.2f, 0.72f, 0.35f);
         float a = seritRenk == 3 ? Mathf.Clamp01(seritT * 2f) : 1f;
-        float y = 52f * k * (dikey ? 1.3f : 1f);
+        float h = 52f * k * (dikey ? 1.3f : 1f);
         float w = Mathf.Min(Screen.width - 24 * k, 760 * k);
         float x = (Screen.width - w) / 2f;
-        float oy = Screen.height - y - 18 * k;
+        float y = Screen.height - h - 18 * k;
         zemin.a = 0.92f * a;
-        Kutu(new Rect(x, oy, w, y), zemin);
+        Kutu(new Rect(x, y, w, h), zemin);
         int boy = Mathf.RoundToInt(22f * k * (dikey ? 1.3f : 1f));
         // An empty Yaz call creates the shared style, since CalcSize below needs it.
         if (yazi == null) Yaz(new Rect(), "", boy, Color.clear, TextAnchor.MiddleCenter); // yazi'nin ilk kurulumu
@@ -908,7 +908,7 @@ public class TikTokMod : MonoBehaviour
         float olcu = yazi.CalcSize(new GUIContent(seritYazi)).x;
         // Long strip text shrinks to fit the width, but never below 60% of the base size.
         if (olcu > w - 16 * k) boy = Mathf.Max(Mathf.RoundToInt(boy * 0.6f), Mathf.FloorToInt(boy * (w - 16 * k) / olcu));
-        Yaz(new Rect(x, oy, w, y), seritYazi, boy, new Color(1f, 1f, 1f, a), TextAnchor.MiddleCenter);
+        Yaz(new Rect(x, y, w, h), seritYazi, boy, new Color(1f, 1f, 1f, a), TextAnchor.MiddleCenter);
     }
 
     public void Tick(float dt, int zombiSayisi)
