@@ -233,9 +233,9 @@ public class TikTokMod : MonoBehaviour
     private float devAnT;
     public static int OlcDevAn, OlcSerit;
     private string devAnYazi = "";
-    private UnityEngine.Color anZemin = new UnityEngine.Color(0.12f, 0.02f, 0.03f);
-    private UnityEngine.Color anCizgi = new UnityEngine.Color(1f, 0.3f, 0.25f);
-    private UnityEngine.Color anYazi = new UnityEngine.Color(1f, 0.86f, 0.3f);
+    private Color anZemin = new Color(0.12f, 0.02f, 0.03f);
+    private Color anCizgi = new Color(1f, 0.3f, 0.25f);
+    private Color anYazi = new Color(1f, 0.86f, 0.3f);
     /// Özel anonslar sırayla gösterilir.
     private readonly Queue<(string yazi, Color zemin, Color cizgi, Color renk, float sure)> anSira = new Queue<(string yazi, Color zemin, Color cizgi, Color renk, float sure)>();
     private float anSure = 2f;
