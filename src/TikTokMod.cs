@@ -670,7 +670,7 @@ public class TikTokMod : MonoBehaviour
                         bekle = 1000;
                         aktifWs = ws;
                         // Sunucuya hazır olduğumuzu bildir.
-                        try { byte[] a = Encoding.UTF8.GetBytes("{\"type\":\"hazir\"}"); await ws.SendAsync(new ArraySegment<byte>(a), WebSocketMessageType.Text, true, tok); }
+                        try { await ws.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes("{\"type\":\"hazir\"}")), WebSocketMessageType.Text, true, tok); }
                         catch (Exception) { }
                         var tampon = new byte[65536];
                         // One decoder per connection keeps a character split across two chunks whole.
