@@ -159,7 +159,7 @@ public class Unit : MonoBehaviour {
                 // Below an explicit run, the run blend ramps from 0 at 1.15×vIleri up to 1 at
                 // vKosu. The 0.10 floor on the span keeps the division finite when the two speeds
                 // are close.
-                float kosuBlend = kosu ? 1f : (rig.vKosu > rig.vIleri + 0.2f ? Mathf.Clamp01((mag - rig.vIleri * 1.15f) / Mathf.Max(ParlaSure, rig.vKosu - rig.vIleri * 1.15f)) : 0f);
+                float kosuBlend = kosu ? 1f : (rig.vKosu > rig.vIleri + 0.2f ? Mathf.Clamp01((mag - rig.vIleri * 1.15f) / Mathf.Max(0.1f, rig.vKosu - rig.vIleri * 1.15f)) : 0f);
                 if (mag > 0.2f) {
                     float ax = Mathf.Abs(vimp), ay = Mathf.Abs(vyan);
                     // The allowed animation speed mixes forward (or backward) and side limits,
@@ -305,8 +305,8 @@ public class Unit : MonoBehaviour {
             hamleT -= dt;
             if (sagEl == null && rig != null && rig.anim != null && rig.anim.isHuman) sagEl = rig.anim.GetBoneTransform(HumanBodyBones.RightHand);
             if (sagEl != null) {
-                Fx.I.Trail(sagEl.position, new Color(1f, 0.5f, ParlaSure), 0.42f);
-                Fx.I.Trail(sagEl.position, new Color(1f, KacisCd, 0.45f), 0.22f);
+                Fx.I.Trail(sagEl.position, new Color(1f, 0.5f, 0.1f), 0.42f);
+                Fx.I.Trail(sagEl.position, new Color(1f, 0.9f, 0.45f), 0.22f);
                 Fx.I.Spark(sagEl.position, new Color(1f, 0.6f, 0.15f));
             }
         }
@@ -330,7 +330,7 @@ public class Unit : MonoBehaviour {
                 bool trg = skl | hol | agr || swing > 0f || atkT > 0f;
                 if (trg) ang = Mathf.LerpAngle(ang * Mathf.Rad2Deg, HedefAci(g.CamAng) * Mathf.Rad2Deg,
                     1f - Mathf.Exp(-22f * dt)) * Mathf.Deg2Rad;
-                else if (ml > ParlaSure) {
+                else if (ml > 0.1f) {
                     float hd = Mathf.Atan2(mz, mx);
                     ang = Mathf.LerpAngle(ang * Mathf.Rad2Deg, hd * Mathf.Rad2Deg,
                         1f - Mathf.Exp(-11f * dt)) * Mathf.Deg2Rad;
@@ -439,7 +439,7 @@ public class Unit : MonoBehaviour {
         if (l < 0.3f) { ax = Mathf.Cos(ang); az = Mathf.Sin(ang); l = 1f; }
         kx = ax / l * hiz; kz = az / l * hiz;
         vx = 0f; vz = 0f;
-        kayT = KacisCd; kayTakim = takim;
+        kayT = 0.9f; kayTakim = takim;
         // A slide cancels any dash, charge and pending hit. It lasts 0.9 s, stuns for at least 1.7
         // s and pops the unit up.
         dashing = false; sarj = 0f; vurT = 0f;
@@ -1043,7 +1043,7 @@ public class Unit : MonoBehaviour {
         dvx = mx / d * 18f; dvz = mz / d * 18f;
         dashMult = 0f; dashCol = Color.white;
         dashHit.Clear();
-        vurT = 0f; dcd = isPlayer ? 0.9f : 2.5f; inv = 0.34f; sarj = 0f;
+        vurT = 0f; dcd = isPlayer ? KacisCd : 2.5f; inv = 0.34f; sarj = 0f;
         // Kaçıştan sonra kısa bir karşı saldırı penceresi açılır.
         if (isPlayer) karsiT = 0.75f;
         Fx.I.Burst(new Vector3(x, 0.2f, z), new Color(0.85f, 0.8f, 0.7f), 8, 3f);
@@ -1093,7 +1093,7 @@ public class Unit : MonoBehaviour {
                 float dl = Mathf.Sqrt(dvx * dvx + dvz * dvz) + 1e-4f;
                 Vector3 eli = new Vector3(x + dvx / dl * 0.9f, 1.25f + y, z + dvz / dl * 0.9f);
                 Fx.I.Trail(eli, Color.white, 0.45f);
-                Fx.I.Trail(eli, dashCol, KacisCd);
+                Fx.I.Trail(eli, dashCol, 0.9f);
                 Fx.I.Spark(new Vector3(x - dvx / dl * 0.4f + Random.Range(-0.2f, 0.2f), 1f + y + Random.Range(-0.3f, 0.3f),
                     z - dvz / dl * 0.4f + Random.Range(-0.2f, 0.2f)), dashCol);
             }
