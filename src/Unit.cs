@@ -1054,7 +1054,7 @@ public class Unit : MonoBehaviour {
     // ===================== MOVE / COLLIDE =====================
     public void Resolve() {
         // The arena is ±40. The unit's radius and a 0.2 margin keep the body inside the wall.
-        float b = 40f - r - 0.2f;
+        float b = KA.Half - r - 0.2f;
         x = Mathf.Clamp(x, -b, b);
         z = Mathf.Clamp(z, -b, b);
         var items = g.obs;
