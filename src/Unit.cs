@@ -844,14 +844,12 @@ public class Unit : MonoBehaviour {
             dashItme = 8f;
             if (ch.id == "akrobat") {
                 vy = Mathf.Max(vy, 6.5f); inv = 0.55f;
-                Perende p = OzelEfekt_Perende();
+                Perende p = Perende.Ekle(this);
                 if (p != null) p.Basla(0.54f, 1f);
                 Fx.I.Ring(new Vector3(x, 0.15f, z), 1.6f, KA.Hex("ff6a8a"), 0.3f);
             }
         }
     }
-
-    Perende OzelEfekt_Perende() { return Perende.Ekle(this); }
 
     void Kaybol(Color col) {
         Vector3 eski = new Vector3(x, 1f, z);
