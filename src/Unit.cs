@@ -320,14 +320,14 @@ public class Unit : MonoBehaviour {
             if (ml > 1f) { mx /= ml; mz /= ml; }
 
             if (stun <= 0f) {
-                Vector2 oa = In.Move();
+                Vector2 cubuk = In.Move();
                 bool sift = In.Shift();
-                bool hol = In.Attack();
+                bool atak = In.Attack();
                 bool agr = In.Heavy();
                 // Pressing attack and heavy together counts as the skill. It is checked first so
                 // the pair is never read as a heavy charge.
-                bool skl = In.Skill() || hol && agr;
-                bool trg = skl | hol | agr || swing > 0f || atkT > 0f;
+                bool skl = In.Skill() || atak && agr;
+                bool trg = skl | atak | agr || swing > 0f || atkT > 0f;
                 if (trg) ang = Mathf.LerpAngle(ang * Mathf.Rad2Deg, HedefAci(g.CamAng) * Mathf.Rad2Deg,
                     1f - Mathf.Exp(-22f * dt)) * Mathf.Deg2Rad;
                 else if (ml > 0.1f) {
@@ -338,22 +338,22 @@ public class Unit : MonoBehaviour {
                 // Running needs shift, a mostly forward stick and no charge in progress. kosu was
                 // cleared earlier this tick, so only player input can set it and AI units never
                 // run.
-                kosu = sift && oa.y > 0.5f && Mathf.Abs(oa.x) < 0.5f && sarj <= 0f;
+                kosu = sift && cubuk.y > 0.5f && Mathf.Abs(cubuk.x) < 0.5f && sarj <= 0f;
                 // EN ÖNCE yetenek(L1+R1): aksi hâlde L1 basılıyken R1 de "ağır" algılanıyor,
                 // else-if yüzünden hamle hiç tetiklenmiyordu.
                 if (skl) { sarj = 0f; if (scd <= 0f) Skill(); }
                 else {
                     // Hafif yumruk/darbeler: şarjdan bağımsız, hemen atar.
-                    if (hol) Attack();
+                    if (atak) Attack();
                     // Non-melee characters fire skill 2 straight from the heavy button, every held
                     // frame. Its own cooldown is the only gate.
                     if (agr && ch.type != AtkType.Melee) Yetenek2(0f); // yay/tüfek: şarj 2. yetenek
                     else if (agr && !dashing) {
                         // This records whether the charge was already full before this frame, so
                         // the full-charge ring and sound fire only on the frame it crosses 1.1 s.
-                        bool onceYok = sarj >= SarjTam;
+                        bool onceDolu = sarj >= SarjTam;
                         sarj += dt;
-                        if (!onceYok && sarj >= SarjTam) {
+                        if (!onceDolu && sarj >= SarjTam) {
                             if (ch.id != "boksor") Fx.I.Ring(new Vector3(x, 0.15f, z), 1.6f, SarjRenk, 0.25f);
                             Ses.Ya("silah", "yetenek", new Vector3(x, 1.2f, z), 0.3f, 1.5f, 0.08f);
                         }
@@ -376,7 +376,7 @@ public class Unit : MonoBehaviour {
                 }
                 // Shift with a sideways or backward stick dodges. Shift with a mostly forward
                 // stick runs instead, and the two stick ranges never overlap.
-                if (dcd <= 0f && (In.Dodge() || (sift && (Mathf.Abs(oa.x) > 0.5f || oa.y < -0.5f))))
+                if (dcd <= 0f && (In.Dodge() || (sift && (Mathf.Abs(cubuk.x) > 0.5f || cubuk.y < -0.5f))))
                     Dodge(mx, mz);
                 // Zıplama
                 if (In.Jump() && y <= 0f && !dashing) {
@@ -420,8 +420,8 @@ public class Unit : MonoBehaviour {
             if (kutuGo == null) kutuGo = Models.Prim(PrimitiveType.Cube, transform, Vector3.zero,
                 Vector3.one * (boss ? 1.5f : 0.78f), Models.Mat(KA.Hex("c9a26b"), 0f));
             // The box sits 0.08 above the head bone, or at 1.6× scale without a humanoid.
-            Transform kalca = (rig != null && rig.anim != null && rig.anim.isHuman) ? rig.anim.GetBoneTransform(HumanBodyBones.Head) : null;
-            kutuGo.transform.position = kalca != null ? kalca.position + Vector3.up * 0.08f
+            Transform bas = (rig != null && rig.anim != null && rig.anim.isHuman) ? rig.anim.GetBoneTransform(HumanBodyBones.Head) : null;
+            kutuGo.transform.position = bas != null ? bas.position + Vector3.up * 0.08f
                 : new Vector3(x, y + 1.6f * (rig != null ? rig.scale : 1f), z);
         } else if (kutuGo != null) { Destroy(kutuGo); kutuGo = null; }
     }
@@ -1146,9 +1146,9 @@ public class Unit : MonoBehaviour {
             ivme *= Mathf.Max(spd, 3f);
             float ad = ivme * dt;
             float ddx = txx - vx, ddz = tzz - vz;
-            float dm = Mathf.Sqrt(ddx * ddx + ddz * ddz);
-            if (dm <= ad || isZombie) { vx = txx; vz = tzz; }
-            else { vx += ddx / dm * ad; vz += ddz / dm * ad; }
+            float fark = Mathf.Sqrt(ddx * ddx + ddz * ddz);
+            if (fark <= ad || isZombie) { vx = txx; vz = tzz; }
+            else { vx += ddx / fark * ad; vz += ddz / fark * ad; }
             x += vx * dt; z += vz * dt;
             // A speed above 0.5 counts as moving; the value compared is the speed squared against
             // 0.25.
@@ -1305,20 +1305,20 @@ public class Unit : MonoBehaviour {
             float wd = Mathf.Sqrt(wx * wx + wz * wz);
             // Inside the circle it moves at 0.55. Otherwise speed follows distance to its spot,
             // between 0.25 and 0.4, or up to 1 when more than 3 units outside.
-            float keim = d < halkaR - 1f ? 0.55f : Mathf.Clamp(wd / 2f, 0.25f, d > halkaR + 3f ? 1f : 0.4f);
-            if (wd > 0.2f) { mx = wx / wd * keim; mz = wz / wd * keim; Unstick(ref mx, ref mz, dt); }
-            ang = (keim < 0.5f && d < halkaR + 1.5f) ? Mathf.Atan2(dlz, dlx) : Mathf.Atan2(mz, mx);
+            float hizOran = d < halkaR - 1f ? 0.55f : Mathf.Clamp(wd / 2f, 0.25f, d > halkaR + 3f ? 1f : 0.4f);
+            if (wd > 0.2f) { mx = wx / wd * hizOran; mz = wz / wd * hizOran; Unstick(ref mx, ref mz, dt); }
+            ang = (hizOran < 0.5f && d < halkaR + 1.5f) ? Mathf.Atan2(dlz, dlx) : Mathf.Atan2(mz, mx);
             if ((kolT -= dt) <= 0f && d < halkaR + 1.5f) { kolT = Random.Range(2.5f, 5.5f); swingMax = 0.25f; swing = 0.25f; if (rig != null) rig.Tetik("Saldiri"); }
             if ((inleT -= dt) <= 0f) { inleT = Random.Range(7f, 15f); Ses.Ya("zombi_dogus", "inilti", new Vector3(x, 1.5f, z), 0.3f, 1f, 0.08f); }
             return;
         }
 
         // In tiktok mode a setting scales the attack cooldown, with a floor of 0.2.
-        float sd = g.tiktok ? Mathf.Max(0.2f, Ayarlar.V.denge.zombiSaldiriAraligi) : 1f;
+        float aralik = g.tiktok ? Mathf.Max(0.2f, Ayarlar.V.denge.zombiSaldiriAraligi) : 1f;
         ang = Mathf.Atan2(dlz, dlx);
         if (zd.ranged) {
             if (d < zd.range && cd <= 0) {
-                cd = zd.rate * sd;
+                cd = zd.rate * aralik;
                 swingMax = 0.25f; swing = 0.25f;
                 if (rig != null) rig.Tetik("Saldiri");
                 g.Shoot(this, x, z, nx * 11f, nz * 11f, dmg, false, 1.3f, 0.28f, KA.Hex("b3121a"), false);
@@ -1328,7 +1328,7 @@ public class Unit : MonoBehaviour {
             if (d < zd.range * 0.8f) { return; }
         } else if (d < zd.range + t.r + r * 0.4f) {
             if (cd <= 0) {
-                cd = zd.rate * sd;
+                cd = zd.rate * aralik;
                 swingMax = 0.25f; swing = 0.25f;
                 if (rig != null) rig.Tetik("Saldiri");
                 Ses.Cal(boss ? "boss_vurus" : "zombi_vurus", new Vector3(x, 1f, z), 0.8f, 1f, 0.08f);
