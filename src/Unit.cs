@@ -339,8 +339,7 @@ public class Unit : MonoBehaviour {
                 // cleared earlier this tick, so only player input can set it and AI units never
                 // run.
                 kosu = sift && cubuk.y > 0.5f && Mathf.Abs(cubuk.x) < 0.5f && sarj <= 0f;
-                // EN ÖNCE yetenek(L1+R1): aksi hâlde L1 basılıyken R1 de "ağır" algılanıyor,
-                // else-if yüzünden hamle hiç tetiklenmiyordu.
+                // Önce yetenek (L1+R1).
                 if (skl) { sarj = 0f; if (scd <= 0f) Skill(); }
                 else {
                     // Hafif yumruk/darbeler: şarjdan bağımsız, hemen atar.
