@@ -25,7 +25,6 @@ public partial class Game : MonoBehaviour
         cd.renderPostProcessing = true;
         cd.antialiasing = AntialiasingMode.SubpixelMorphologicalAntiAliasing;
         cd.antialiasingQuality = AntialiasingQuality.High;
-        var activeRP = GraphicsSettings.currentRenderPipeline;
         Kalite.Uygula();
 
         // POST-PROCESSING
