@@ -61,7 +61,7 @@ public partial class Game : MonoBehaviour {
             if (!zombies) {
                 // Enemy level grows with wins and is capped at 12. Example: 10 wins gives
                 // floor(7.0)=7, and 18 wins gives floor(12.6), which is capped to 12.
-                int bw = Mathf.Min(12, Mathf.FloorToInt(KA.Wins*0.7f));
+                int bw = Mathf.Min(KA.MaxLv, Mathf.FloorToInt(KA.Wins*0.7f));
                 for (int i=0;i<3;i++){ CharDef r=KA.Chars[Random.Range(0,KA.Chars.Length)];
                     Unit e=SpawnFighter(r,1,bw,bw,false,names[2+i],(i-1)*4f, 21f); e.dm=0.72f;
                 }

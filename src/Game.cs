@@ -345,7 +345,7 @@ public partial class Game : MonoBehaviour
         int c = KA.UpCost(lvl);
         // Gold is spent before the roll. A failed roll keeps the level but loses the gold. Level
         // 12 is the cap, and nothing happens if gold is short.
-        if (lvl >= 12 || KA.Gold < c) return;
+        if (lvl >= KA.MaxLv || KA.Gold < c) return;
         KA.Gold -= c;
         Vector3 sp = new Vector3(StudyoX, 1.2f, 0f);
         if (Random.value < KA.UpChance(lvl))
@@ -461,7 +461,7 @@ public partial class Game : MonoBehaviour
         if (player == null) return 0;
         if (silah)
         {
-            player.lw = Mathf.Min(12, player.lw + 1);
+            player.lw = Mathf.Min(KA.MaxLv, player.lw + 1);
             // Weapon upgrades are mirrored to every living non-zombie ally on team 0, so allies
             // track the player's level.
             foreach (var u in units) if (!u.isZombie && !u.isPlayer && u.team == 0) u.lw = player.lw;
@@ -473,7 +473,7 @@ public partial class Game : MonoBehaviour
         // Max(1, …) guards against a zero maxhp. Example: at half health with a new maxhp of 440,
         // hp becomes 220 + 66 = 286.
         float oran = player.hp / Mathf.Max(1f, player.maxhp);
-        player.lo = Mathf.Min(12, player.lo + 1);
+        player.lo = Mathf.Min(KA.MaxLv, player.lo + 1);
         player.maxhp = Mathf.Round(player.ch.hp * KA.OMul(player.lo)) * 2.2f;
         player.hp = Mathf.Min(player.maxhp, player.maxhp * oran + player.maxhp * 0.15f);
         Fx.I.Ring(new Vector3(player.x, 0.12f, player.z), 1.8f, new Color(0.45f, 0.85f, 1f), 0.4f);
