@@ -102,7 +102,7 @@ public partial class Game : MonoBehaviour
             }
             else if (Random.value < 0.7f) Fx.I.Trail(pp, p.col, p.rad * 1.6f);
 
-            bool hit = p.life <= 0f || (!p.donus && (Mathf.Abs(p.x) > 40 || Mathf.Abs(p.z) > 40 || InObs(p.x, p.z, 0)));
+            bool hit = p.life <= 0f || (!p.donus && (Mathf.Abs(p.x) > KA.Half || Mathf.Abs(p.z) > KA.Half || InObs(p.x, p.z, 0)));
             if (!hit)
             {
                 for (int j = 0; j < units.Count && !hit; j++)
