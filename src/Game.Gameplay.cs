@@ -274,7 +274,7 @@ public partial class Game : MonoBehaviour {
         bool crit; float dmg = DmgOf(src, 2.1f + 1.3f*k, out crit);
         // All five fists share one hit set, so hits are tracked across the whole volley.
         HashSet<Unit> seti = new HashSet<Unit>();
-        Color mavi = new Color(1f, 0.62f, 0.12f);
+        Color turuncu = new Color(1f, 0.62f, 0.12f);
 
         // Sade modelin eldivenli yumrugu — yoksa duz kure
         for (int s = -2; s <= 2; s++) {
@@ -283,20 +283,20 @@ public partial class Game : MonoBehaviour {
             float ox = vx*1.0f - vz*s*0.62f, oz = vz*1.0f + vx*s*0.62f;
             GameObject g = Lunapark.Koy("eldiven", matchRoot,
                 new Vector3(src.x+ox, 1.15f, src.z+oz), Mathf.Atan2(vx,vz)*Mathf.Rad2Deg, 1.25f + 0.35f*k, null,null);
-            if (g == null) g = Models.Prim(PrimitiveType.Sphere,matchRoot,new Vector3(src.x+ox,1.15f,src.z+oz),Vector3.one*0.7f,Models.Mat(mavi,4.0f));
+            if (g == null) g = Models.Prim(PrimitiveType.Sphere,matchRoot,new Vector3(src.x+ox,1.15f,src.z+oz),Vector3.one*0.7f,Models.Mat(turuncu,4.0f));
             g.name = "eldiven";
             // Reach divided by speed, plus 0.012 s per step from the centre, so the outer fists
             // live slightly longer.
             projs.Add(new Proj{x=src.x+ox,z=src.z+oz,vx=vx*hiz,vz=vz*hiz,dmg=dmg,crit=crit,
                 life=menzil/hiz + Mathf.Abs(s)*0.012f,
-                rad=0.42f, col=mavi, pierce=true, src=src,team=src.team,go=g,hit=seti,
+                rad=0.42f, col=turuncu, pierce=true, src=src,team=src.team,go=g,hit=seti,
                 itme=15f + 8f*k, kaldir=8.5f, yumruk=true});
         }
         // Cikis efekti
         Vector3 cp = new Vector3(src.x + vx*1.1f, 1.2f, src.z + vz*1.1f);
-        Fx.I.Burst(cp, mavi, 30, 12f);
+        Fx.I.Burst(cp, turuncu, 30, 12f);
         Fx.I.Burst(cp, Color.white, 12, 7f);
-        Fx.I.Ring(new Vector3(src.x+vx*0.8f,0.15f,src.z+vz*0.8f), 2.4f, mavi, 0.3f);
+        Fx.I.Ring(new Vector3(src.x+vx*0.8f,0.15f,src.z+vz*0.8f), 2.4f, turuncu, 0.3f);
         Ses.Cal("vurus", cp, 1f, 0.7f, 0.08f);
         if (src.isPlayer) shake = Mathf.Max(shake, 0.45f + 0.3f*k);
     }
