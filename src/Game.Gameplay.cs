@@ -380,17 +380,17 @@ public partial class Game : MonoBehaviour {
         }
         Vector3 ko = new Vector3(tg.x,1f,tg.z);
         if (tg.isZombie) {
-            Vector3 ytd = src != null ? new Vector3(tg.x - src.x, 0, tg.z - src.z) : Vector3.forward;
+            Vector3 dir = src != null ? new Vector3(tg.x - src.x, 0, tg.z - src.z) : Vector3.forward;
             if (tiktok) {
                 // Yesil patlama — kan yok
                 Fx.I.Toz(ko, Vector3.up*0.5f, tg.boss?2.5f:1.2f, 0.9f, 0.4f);
                 Fx.I.Burst(ko + Vector3.up*0.5f, KA.Hex("9dff7a"), tg.boss?40:14, 7f);
                 if (TikTokMod.I != null) TikTokMod.I.ZombiOldu(tg);
             } else {
-                Fx.I.Kan(ko + Vector3.up*0.2f, ytd, tg.boss?90:30, tg.boss?1.8f:1.2f);
+                Fx.I.Kan(ko + Vector3.up*0.2f, dir, tg.boss?90:30, tg.boss?1.8f:1.2f);
             }
             // Yayinda yere leke birakma
-            if (!tiktok) Fx.I.Leke(new Vector3(tg.x,0,tg.z) + ytd.normalized * (tg.boss?1.5f:0.9f), tg.boss?4.5f:Random.Range(1.6f,2.4f));
+            if (!tiktok) Fx.I.Leke(new Vector3(tg.x,0,tg.z) + dir.normalized * (tg.boss?1.5f:0.9f), tg.boss?4.5f:Random.Range(1.6f,2.4f));
             if (tg.boss) {
                 Fx.I.Burst(ko, KA.Hex("ff3da0"), 80, 14f);
                 Fx.I.Ring(new Vector3(tg.x,0.15f,tg.z), 8f, Color.white, 0.45f);
