@@ -273,17 +273,17 @@ public partial class Game : MonoBehaviour {
         }
         // Patlayıcı: kameranın baktığı yönde patlar
         float camA = CamAng;
-        Vector3 hedef2 = new Vector3(player.x + Mathf.Cos(camA)*6f, 0f, player.z + Mathf.Sin(camA)*6f);
+        Vector3 merkez = new Vector3(player.x + Mathf.Cos(camA)*6f, 0f, player.z + Mathf.Sin(camA)*6f);
         Color c = KA.Hex("ff8a2a");
-        Fx.I.Ring(hedef2 + Vector3.up*0.15f, 4.4f, c, 0.45f);
-        Fx.I.Burst(hedef2 + Vector3.up, c, 60, 14f);
-        Fx.I.Burst(hedef2 + Vector3.up, KA.Hex("ffe9a0"), 30, 9f);
-        Ses.Cal("yetenek", hedef2, 1f, 0.7f, 0.08f);
+        Fx.I.Ring(merkez + Vector3.up*0.15f, 4.4f, c, 0.45f);
+        Fx.I.Burst(merkez + Vector3.up, c, 60, 14f);
+        Fx.I.Burst(merkez + Vector3.up, KA.Hex("ffe9a0"), 30, 9f);
+        Ses.Cal("yetenek", merkez, 1f, 0.7f, 0.08f);
         shake = 0.7f;
         for (int i = 0; i < units.Count; i++) {
             Unit e = units[i];
             if (e.dead || e.team == player.team) continue;
-            float dx = e.x - hedef2.x, dz = e.z - hedef2.z;
+            float dx = e.x - merkez.x, dz = e.z - merkez.z;
             if (dx*dx + dz*dz > (4.4f + e.r)*(4.4f + e.r)) continue;
             e.Knock(dx, dz, 16f);
             Hurt(e, 420f * player.dm, player, false);
