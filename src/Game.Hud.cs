@@ -15,10 +15,10 @@ public partial class Game : MonoBehaviour
             if (tiktok && !u.isZombie) continue;
             // Zombies at full health get no bar.
             if (u.isZombie && u.hp >= u.maxhp) continue;   // sadece yaralıyken göster
-            float ux = u.rig != null ? u.rig.scale : 1f;
+            float boy = u.rig != null ? u.rig.scale : 1f;
             // Bar height follows the rig scale. Units that ToGui rejects get neither a bar nor a
             // label.
-            if (!ToGui(new Vector3(u.x, 2.25f * ux, u.z), out var wp)) continue;
+            if (!ToGui(new Vector3(u.x, 2.25f * boy, u.z), out var wp)) continue;
             float W = u.isZombie ? 54 : 86;
             Yuvar(new Rect(wp.x - W / 2 - 2, wp.y - 2, W + 4, 12), new Color(0, 0, 0, .65f), 6f);
             float h = Mathf.Clamp01(u.hp / u.maxhp);
@@ -141,9 +141,9 @@ public partial class Game : MonoBehaviour
                 float bw = Mathf.Min(800, VW - 70), bx = cx - bw / 2;
                 // In stream mode the boss is titled only when its label starts with "@". Otherwise
                 // the string is empty and the title is skipped.
-                string bloket = tiktok ? (boss.label != null && boss.label.StartsWith("@") ? boss.label : "") : "BOSS";
-                if (bloket.Length > 0)
-                    Lbl(new Rect(bx, 94 + ust, bw, 30), bloket, tiktok && VW < 1000 ? 17 : 22, new Color(1f, .62f, .86f));
+                string bossAd = tiktok ? (boss.label != null && boss.label.StartsWith("@") ? boss.label : "") : "BOSS";
+                if (bossAd.Length > 0)
+                    Lbl(new Rect(bx, 94 + ust, bw, 30), bossAd, tiktok && VW < 1000 ? 17 : 22, new Color(1f, .62f, .86f));
                 Yuvar(new Rect(bx - 4, 126 + ust, bw + 8, 26), CamKoyu, 13f);
                 float h = Mathf.Clamp01(boss.hp / boss.maxhp);
                 if (h > .02f) { Yuvar(new Rect(bx, 130 + ust, bw * h, 18), new Color(.75f, .12f, .42f), 9f); Yuvar(new Rect(bx, 130 + ust, bw * h, 18), new Color(1, .5f, .76f), 9f, Grad()); }
