@@ -453,10 +453,10 @@ public partial class Game : MonoBehaviour
         GUI.color = eski;
         if (onayHata.Length > 0)
         {
-            Color ecel = GUI.color; GUI.color = new Color(1f, 0.55f, 0.5f);
+            Color onceki = GUI.color; GUI.color = new Color(1f, 0.55f, 0.5f);
             GUIStyle hs = new GUIStyle(onaySt) { fontSize = 16 };
             GUI.Label(new Rect(x0 + 24f, y + 196f, gen - 48f, 56f), onayHata, hs);
-            GUI.color = ecel;
+            GUI.color = onceki;
         }
         float bw = (gen - 60f) / 2f;
         // Vazgeç: gönderim sürerken gizlenir

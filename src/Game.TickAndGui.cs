@@ -541,9 +541,9 @@ public partial class Game : MonoBehaviour
             ? (hov ? Color.Lerp(bg, Color.white, 0.2f) : bg) : new Color(0.16f, 0.19f, 0.27f));
         if (parlakSt != null && r.height >= 40f && Event.current.type == EventType.Repaint)
         {
-            Color ocg = GUI.color; GUI.color = new Color(1, 1, 1, enabled ? 1f : 0.4f);
+            Color onceki = GUI.color; GUI.color = new Color(1, 1, 1, enabled ? 1f : 0.4f);
             parlakSt.Draw(new Rect(r.x + 3, r.y + 3, r.width - 6, r.height - 9), false, false, false, false);
-            GUI.color = ocg;
+            GUI.color = onceki;
         }
         Lbl(r, s, size, enabled ? Color.white : new Color(0.45f, 0.48f, 0.55f), TextAnchor.MiddleCenter);
         bool tiklandi = GUI.Button(r, GUIContent.none, GUIStyle.none) && enabled;
