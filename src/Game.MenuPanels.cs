@@ -136,10 +136,10 @@ public partial class Game : MonoBehaviour
         yy += 40f;
         // Swatch width is capped at 96. For example, w 620 with 6 colours gives (620 - 60) / 6 ≈
         // 93.3.
-        float d2 = Mathf.Min(96f, (w - (renkler.Length - 1) * 12f) / renkler.Length);
+        float gen = Mathf.Min(96f, (w - (renkler.Length - 1) * 12f) / renkler.Length);
         for (int i = 0; i < renkler.Length; i++)
         {
-            Rect kr = new Rect(x + i * (d2 + 12f), yy, d2, 64f);
+            Rect kr = new Rect(x + i * (gen + 12f), yy, gen, 64f);
             bool ustu = Ustunde(kr);
             if (i == secili)
                 Yuvar(new Rect(kr.x - 5, kr.y - 5, kr.width + 10, kr.height + 10),
