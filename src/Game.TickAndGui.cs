@@ -288,11 +288,11 @@ public partial class Game : MonoBehaviour
             time -= dt;
             float gecen = 180f - time;
             wave = 1 + Mathf.FloorToInt(gecen / 50f);             // 50 sn'de bir zorlaşır
-            int zimar = 0, al = 0, ar = 0; Unit son = null;
+            int zc = 0, al = 0, ar = 0; Unit son = null;
             for (int i = units.Count - 1; i >= 0; i--)
             {
                 Unit u = units[i];
-                if (u.isZombie) { if (u.dead) { Destroy(u.gameObject); units.RemoveAt(i); } else zimar++; continue; }
+                if (u.isZombie) { if (u.dead) { Destroy(u.gameObject); units.RemoveAt(i); } else zc++; continue; }
                 if (u.team == 0 && !u.dead) { al++; son = u; }
                 else if (u.team == 2) ar++;
             }
@@ -309,7 +309,7 @@ public partial class Game : MonoBehaviour
             }
             spawnT -= dt;
             int zkap = Mathf.Max(4, Mathf.Min(18, 8 + Mathf.FloorToInt(gecen / 12f)) - ar * 2); // yaşayan zombi sınırı
-            if (spawnT <= 0f && zimar < zkap)
+            if (spawnT <= 0f && zc < zkap)
             {
                 spawnT = 0.45f;
                 float r = Random.value;
