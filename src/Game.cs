@@ -57,10 +57,10 @@ public partial class Game : MonoBehaviour
         if (lunapark)
         {
             Lunapark.Aydinlat(sl, cam);
-            var ca1 = profile.Add<ColorAdjustments>(true);
-            ca1.contrast.value = 10f;
-            ca1.saturation.value = 8f;
-            ca1.postExposure.value = 0.1f;
+            var ca = profile.Add<ColorAdjustments>(true);
+            ca.contrast.value = 10f;
+            ca.saturation.value = 8f;
+            ca.postExposure.value = 0.1f;
             // The fun-fair theme overrides the default vignette and bloom set above.
             vig.intensity.value = 0.24f;
             bloom.threshold.value = 1f;
@@ -94,10 +94,10 @@ public partial class Game : MonoBehaviour
             RenderSettings.fogStartDistance = 35f;
             RenderSettings.fogEndDistance = 130f;
 
-            var ca0 = profile.Add<ColorAdjustments>(true);
-            ca0.contrast.value = 10f;
-            ca0.saturation.value = 22f;
-            ca0.postExposure.value = 0.05f;
+            var ca = profile.Add<ColorAdjustments>(true);
+            ca.contrast.value = 10f;
+            ca.saturation.value = 22f;
+            ca.postExposure.value = 0.05f;
             vig.intensity.value = 0.20f;
             bloom.threshold.value = 1.10f;
             bloom.intensity.value = 0.9f;
