@@ -289,7 +289,7 @@ public partial class Game : MonoBehaviour
         if (!yayinciTelTasarimi)
         {
             // The Max keeps a zero maximum from ever reaching Cool.
-            Cool(new Rect(VW - 510, 934, 150, 116), ch.skill2Name, ch.type == default ? "Sağ tık (basılı)" : "Sağ tık", player.cd2, Mathf.Max(.1f, player.Cd2Max), new Color(.95f, .5f, .1f));
+            Cool(new Rect(VW - 510, 934, 150, 116), ch.skill2Name, ch.type == AtkType.Melee ? "Sağ tık (basılı)" : "Sağ tık", player.cd2, Mathf.Max(.1f, player.Cd2Max), new Color(.95f, .5f, .1f));
             Cool(new Rect(VW - 346, 934, 150, 116), ch.skillName, "Sol+Sağ / Q", player.scd, ch.skCd, new Color(.48f, .24f, 1));
             Cool(new Rect(VW - 182, 934, 150, 116), "Kaçınma", "Shift+A/S/D", player.dcd, .9f, new Color(.12f, .56f, .84f));
         }
