@@ -142,7 +142,7 @@ public partial class Game : MonoBehaviour
             Tuzak z = tuzaklar[i];
             z.t -= dt;
             bool kill = z.t <= 0;
-            bool patladi = z.tur != 0 & kill;
+            bool patladi = z.tur != 0 && kill;
             if (z.tur == 3) // DİKEN BOMBASI
             {
                 z.go.transform.rotation = Quaternion.Euler(Mathf.Sin(t * 6f) * 8f, t * 40f, 0); // hafif zil gibi sallanır
@@ -210,7 +210,7 @@ public partial class Game : MonoBehaviour
                 if (z.tur == 3) Patlat(new Vector3(z.x, 0f, z.z), 4.2f, z.dmg, z.src, KA.Hex("ffd23c"), 2.2f); // yumruk bombası
                 else Patlat(new Vector3(z.x, 0f, z.z), z.r, z.dmg, z.src, KA.Hex("ff8a2a"), 0f);
             }
-            if (kill | patladi) { Destroy(z.go); tuzaklar.RemoveAt(i); }
+            if (kill || patladi) { Destroy(z.go); tuzaklar.RemoveAt(i); }
         }
 
         for (int i = texts.Count - 1; i >= 0; i--)
