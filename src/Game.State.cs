@@ -37,8 +37,6 @@ public partial class Game : MonoBehaviour
     float kamGenelBas = -99f;
     readonly List<float> kamYeniGelen = new List<float>();
 
-    public Game() { }
-
     private class Proj
     {
         public GameObject go;
