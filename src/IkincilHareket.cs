@@ -141,7 +141,7 @@ public class IkincilHareket : MonoBehaviour {
             } else if (d.name.StartsWith("yay_")) {
                 string ad = d.name;
                 float uzun = 0.14f, sertlik = 240f, sonum = 12f, sinir = 0.6f;
-                if (ad.Contains("gobek")) { sertlik = 190f; sonum = 13f; sinir = 0.1f; uzun = PopSure; }
+                if (ad.Contains("gobek")) { sertlik = 190f; sonum = 13f; sinir = 0.1f; uzun = 0.16f; }
                 else if (ad.Contains("gogus")) { sertlik = 220f; sonum = 15f; sinir = 0.08f; }
                 else if (ad.Contains("pelerin_s")) { sertlik = 70f; sonum = 7f; sinir = 0.14f; uzun = 0.25f; }
                 else if (ad.Contains("pelerin")) { sertlik = 38f; sonum = 4.5f; sinir = 1.1f; uzun = 0.2f; }
