@@ -276,8 +276,8 @@ public class IkincilHareket : MonoBehaviour {
                 atisVar = true; e.hazir = false;
                 continue;
             }
-            // The object cast forces a reference comparison with the single glove that Pop chose.
-            if ((object)e == popEl && popT > 0f) {
+            // Only the single glove that Pop chose plays the pop.
+            if (e == popEl && popT > 0f) {
                 // Unscaled time lets the pop finish its 0.16 s even when time scale is slowed or
                 // zero.
                 popT -= Time.unscaledDeltaTime;
