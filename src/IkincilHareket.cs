@@ -228,7 +228,7 @@ public class IkincilHareket : MonoBehaviour {
             }
         }
 
-        bool atisVar = false;
+        bool yayAcik = false;
         for (int i = 0; i < eldivenler.Count; i++) {
             var e = eldivenler[i];
             // Eldiven, elin dönüşünün %70'ini alır.
@@ -257,7 +257,7 @@ public class IkincilHareket : MonoBehaviour {
                 // The spring end stops 0.03 * scale short of the glove so the coil ends inside it.
                 YayCiz(taban, atisHedef - atisYon * (0.03f * olcek), olcek * Mathf.Lerp(0.05f, 0.12f, Mathf.Clamp01(atisUzak / 2.5f)), 10f,
                     olcek * Mathf.Lerp(0.02f, 0.05f, Mathf.Clamp01(atisUzak / 2.5f)));
-                atisVar = true; e.hazir = false;
+                yayAcik = true; e.hazir = false;
                 continue;
             }
             if (e.sag && kurmaYumusak > 0.01f) {
@@ -273,7 +273,7 @@ public class IkincilHareket : MonoBehaviour {
                 e.k.rotation = Quaternion.AngleAxis(Mathf.Sin(titreT * 0.9f) * (1.5f + 4f * k), eksen) * e.k.rotation;
                 YayCiz(taban - eksen * 0.01f * olcek, e.k.position + eksen * 0.012f * olcek,
                     0.05f * olcek, 4.5f, 0.017f * olcek);
-                atisVar = true; e.hazir = false;
+                yayAcik = true; e.hazir = false;
                 continue;
             }
             // Only the single glove that Pop chose plays the pop.
@@ -294,7 +294,7 @@ public class IkincilHareket : MonoBehaviour {
                 e.k.localScale = Vector3.one * buyu;
                 if (!atisAcik && kurmaYumusak <= 0.01f && itme > 0.02f * olcek) {
                     YayCiz(taban, taban + popYon * itme + eksen * 0.012f * olcek, 0.045f * olcek, 3.5f, 0.017f * olcek);
-                    atisVar = true;
+                    yayAcik = true;
                 }
                 e.hazir = false;
                 continue;
@@ -327,7 +327,6 @@ public class IkincilHareket : MonoBehaviour {
             if (izBaz.sqrMagnitude > 1e-8f && izSon.sqrMagnitude > 1e-8f)
                 e.k.rotation = Quaternion.FromToRotation(izBaz, izSon) * e.k.rotation;
         }
-        bool yayAcik = atisVar;
         // The renderer is toggled only when its state changes.
         if (yay != null && yay.enabled != yayAcik) yay.enabled = yayAcik;
 
