@@ -71,10 +71,10 @@ public class ElSilah : MonoBehaviour
             Vector3 side = Vector3.Cross(dir, ust).normalized;
             Quaternion rot = Quaternion.LookRotation(dir, ust);
             // Tutus bilege degil avuc ortasina dayanir.
-            base.transform.rotation = rot;
+            transform.rotation = rot;
             // Example: palm length 0.1 puts the grip 0.062 along the palm and 0.038 toward the
             // side.
-            base.transform.position = el.position + dir * uzunluk * 0.62f + side * uzunluk * 0.38f + rot * ofs;
+            transform.position = el.position + dir * uzunluk * 0.62f + side * uzunluk * 0.38f + rot * ofs;
             return;
         }
 
@@ -87,8 +87,8 @@ public class ElSilah : MonoBehaviour
         Vector3 up = Mathf.Abs(Vector3.Dot(dogrultu, Vector3.up)) > 0.95f
             ? govde.forward : Vector3.up;
         Quaternion kavilk = Quaternion.LookRotation(dogrultu, up);
-        base.transform.rotation = kavilk;
-        base.transform.position = el.position + kavilk * ofs;
+        transform.rotation = kavilk;
+        transform.position = el.position + kavilk * ofs;
     }
 }
 
@@ -257,7 +257,7 @@ public class SumoGovde : MonoBehaviour
     {
         bel = b;
         govde = g;
-        base.transform.SetParent(g, true);
+        transform.SetParent(g, true);
         LateUpdate();
     }
 
@@ -268,12 +268,12 @@ public class SumoGovde : MonoBehaviour
         float olcek = govde.lossyScale.y;
 
         // Sits 0.10 above the waist, scaled by the body's height scale.
-        base.transform.position = bel.position + Vector3.up * 0.10f * olcek;
-        base.transform.rotation = govde.rotation;
+        transform.position = bel.position + Vector3.up * 0.10f * olcek;
+        transform.rotation = govde.rotation;
         // b stays between 0.995 and 1.045 with a period of about 0.9 s. x and z grow as y shrinks.
         // Example: at b 1.045, x and z are 0.836 and y is about 0.766.
         float b = 1.02f + Mathf.Sin(t * 7f) * 0.025f;
-        base.transform.localScale = new Vector3(0.8f * b, 0.8f / b, 0.8f * b);
+        transform.localScale = new Vector3(0.8f * b, 0.8f / b, 0.8f * b);
     }
 }
 
@@ -423,7 +423,7 @@ public class SilahKacin : MonoBehaviour
         an = a;
         uc = ucNokta;
         guvenli = guvenliMesafe;
-        yerel0 = base.transform.localRotation;
+        yerel0 = transform.localRotation;
         bas = a.GetBoneTransform(HumanBodyBones.Head);
         kalca = a.GetBoneTransform(HumanBodyBones.Hips);
         bacakL = a.GetBoneTransform(HumanBodyBones.LeftUpperLeg);
@@ -471,9 +471,9 @@ public class SilahKacin : MonoBehaviour
             {
                 float aci = i / 12f * 6.2832f;
                 Vector3 nokta = sinir.center + (u1 * Mathf.Cos(aci) + u2 * Mathf.Sin(aci)) * yaricap;
-                halka[i] = base.transform.InverseTransformPoint(mf.transform.TransformPoint(nokta));
+                halka[i] = transform.InverseTransformPoint(mf.transform.TransformPoint(nokta));
             }
-            halka[12] = base.transform.InverseTransformPoint(mf.transform.TransformPoint(sinir.center));
+            halka[12] = transform.InverseTransformPoint(mf.transform.TransformPoint(sinir.center));
         }
     }
 
@@ -487,7 +487,7 @@ public class SilahKacin : MonoBehaviour
 
     float Bosluk(Quaternion rot)
     {
-        Vector3 kok = base.transform.position;
+        Vector3 kok = transform.position;
         float enAz = 1e9f;
         float esik = guvenli * olcek;
         if (uc != null)
@@ -510,7 +510,7 @@ public class SilahKacin : MonoBehaviour
             return enAz;
         }
 
-        Vector3 s = base.transform.lossyScale;
+        Vector3 s = transform.lossyScale;
         // Ring points closer to the root than 0.75 of the ring radius are skipped.
         float ic = (Vector3.Scale(halka[0], s) - Vector3.Scale(halka[12], s)).magnitude * 0.75f;
         for (int q = 0; q < 12; q++)
@@ -542,7 +542,7 @@ public class SilahKacin : MonoBehaviour
         if (an == null) return;
         // Start from the rest rotation every frame, so the corrections never build up across
         // frames.
-        base.transform.localRotation = yerel0;
+        transform.localRotation = yerel0;
         if (basSagVar)
         {
             Vector3 sag = bas.TransformDirection(basSagYerel);
@@ -556,17 +556,17 @@ public class SilahKacin : MonoBehaviour
         // axis, scaled with the character.
         A = kalca.position + eksen * 0.12f * olcek;
         B = bas.position + eksen * 0.22f * olcek;
-        Quaternion simdi = base.transform.rotation;
+        Quaternion simdi = transform.rotation;
         bool carpar = Bosluk(simdi) < esik;
         // The avoidance weight fades in and out at 9 per second, so a full switch takes about 0.11
         // s.
         w = Mathf.MoveTowards(w, carpar ? 1f : 0f, Time.deltaTime * 9f);
         if (w <= 0f) return;
 
-        Vector3 kok = base.transform.position;
+        Vector3 kok = transform.position;
         Vector3 ileriYon = uc != null
             ? simdi * Vector3.up
-            : (simdi * Vector3.Scale(halka[12], base.transform.lossyScale)).normalized;
+            : (simdi * Vector3.Scale(halka[12], transform.lossyScale)).normalized;
         Vector3 disari = kok - Yakin(A, B, kok);
         disari.y = 0f;
         // When the root lies on the body axis, there is no outward direction, so head-right is
@@ -597,6 +597,6 @@ public class SilahKacin : MonoBehaviour
                 }
             }
         }
-        base.transform.rotation = Quaternion.Slerp(simdi, enIyi, w);
+        transform.rotation = Quaternion.Slerp(simdi, enIyi, w);
     }
 }
