@@ -86,9 +86,9 @@ public class ElSilah : MonoBehaviour
         // vertical body forward is used as up.
         Vector3 up = Mathf.Abs(Vector3.Dot(dogrultu, Vector3.up)) > 0.95f
             ? govde.forward : Vector3.up;
-        Quaternion kavilk = Quaternion.LookRotation(dogrultu, up);
-        transform.rotation = kavilk;
-        transform.position = el.position + kavilk * ofs;
+        Quaternion tutus = Quaternion.LookRotation(dogrultu, up);
+        transform.rotation = tutus;
+        transform.position = el.position + tutus * ofs;
     }
 }
 
@@ -139,8 +139,8 @@ public class ElKavra : MonoBehaviour
             return;
         }
         Vector3 palm = (orta.position - el.position).normalized;           // avuc EKSENI
-        Vector3 eswir = Vector3.ProjectOnPlane(isaret.position - serce.position, palm).normalized;
-        Vector3 normal = Vector3.Cross(palm, eswir).normalized;
+        Vector3 ust = Vector3.ProjectOnPlane(isaret.position - serce.position, palm).normalized;
+        Vector3 normal = Vector3.Cross(palm, ust).normalized;
 
         // Degrees for the first three joints, scaled by oran.
         foreach ((string ad, float yar, float son, float ikin) in new (string, float, float, float)[]
