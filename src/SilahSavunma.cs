@@ -143,7 +143,7 @@ public class ElKavra : MonoBehaviour
         Vector3 normal = Vector3.Cross(palm, ust).normalized;
 
         // Degrees for the first three joints, scaled by oran.
-        foreach ((string ad, float yar, float son, float ikin) in new (string, float, float, float)[]
+        foreach ((string ad, float kokAci, float ortaAci, float ucAci) in new (string, float, float, float)[]
                  {
                      ("index", 72f, 85f, 55f), ("middle", 78f, 88f, 55f),
                      ("ring", 82f, 88f, 55f), ("pinky", 86f, 85f, 55f),
@@ -161,7 +161,7 @@ public class ElKavra : MonoBehaviour
             // Skipped when the finger runs along the palm normal.
             if (axis.sqrMagnitude < 1e-6f) continue;
             axis.Normalize();
-            float[] aci = { yar * oran, son * oran, ikin * oran };
+            float[] aci = { kokAci * oran, ortaAci * oran, ucAci * oran };
             for (int i = 0; i < zincir.Count && i < 3; i++)
                 zincir[i].RotateAround(zincir[i].position, axis, aci[i]);
             // Only three joints are bent, but every chain joint is recorded. Repeated Kur calls
