@@ -314,8 +314,8 @@ public class PozSinir : MonoBehaviour
             return;
         }
         // Forward is captured in character space, and only when the thighs are apart horizontally.
-        // Govdeileri returns a unit vector or zero.
-        Vector3 ilk = Govdeileri();
+        // GovdeIleri returns a unit vector or zero.
+        Vector3 ilk = GovdeIleri();
         if (ilk.sqrMagnitude > 0.5f)
             yerelIleri = an.transform.InverseTransformDirection(ilk);
         gogus = a.GetBoneTransform(HumanBodyBones.UpperChest)
@@ -323,7 +323,7 @@ public class PozSinir : MonoBehaviour
         if (gogus != null) { basDinlenme = Quaternion.Inverse(gogus.rotation) * bas.rotation; basHazir = true; }
     }
 
-    Vector3 Govdeileri()
+    Vector3 GovdeIleri()
     {
         Vector3 rl = bacakR.position - bacakL.position;
         rl.y = 0f;
@@ -343,7 +343,7 @@ public class PozSinir : MonoBehaviour
         onBak.y = 0f;
         onBak.Normalize();
         // 1) kalca donusu
-        Vector3 gov = Govdeileri();
+        Vector3 gov = GovdeIleri();
         if (gov.sqrMagnitude > 0.5f && donMax > 0f)
         {
             float ex = Vector3.SignedAngle(onBak, gov, up);
@@ -353,7 +353,7 @@ public class PozSinir : MonoBehaviour
                 // −15°.
                 kalca.RotateAround(kalca.position, up, -(ex - Mathf.Sign(ex) * donMax));
                 // The legs move with the hips, so forward is measured again.
-                gov = Govdeileri();
+                gov = GovdeIleri();
             }
         }
         if (gov.sqrMagnitude < 0.5f) gov = onBak;
