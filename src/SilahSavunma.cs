@@ -342,7 +342,7 @@ public class PozSinir : MonoBehaviour
         Vector3 onBak = an.transform.TransformDirection(yerelIleri);
         onBak.y = 0f;
         onBak.Normalize();
-        // 1) kalca donusu
+        // kalca donusu
         Vector3 gov = GovdeIleri();
         if (gov.sqrMagnitude > 0.5f && donMax > 0f)
         {
@@ -357,7 +357,7 @@ public class PozSinir : MonoBehaviour
             }
         }
         if (gov.sqrMagnitude < 0.5f) gov = onBak;
-        // 2) govde egimi
+        // govde egimi
         Vector3 govde = bas.position - kalca.position;
         if (govde.sqrMagnitude > 1e-6f)
         {
@@ -374,7 +374,7 @@ public class PozSinir : MonoBehaviour
                     omurga.RotateAround(kalca.position, ax.normalized, us - izn);
             }
         }
-        // 2.5) bas donusu
+        // bas donusu
         if (basMax > 0f && basHazir)
         {
             Quaternion cur = Quaternion.Inverse(gogus.rotation) * bas.rotation;
@@ -382,7 +382,7 @@ public class PozSinir : MonoBehaviour
             if (fark > basMax)
                 bas.rotation = gogus.rotation * Quaternion.Slerp(basDinlenme, cur, basMax / fark);
         }
-        // 3) elin basa uzakligi
+        // elin basa uzakligi
         if (el != null && omuz != null && elMin > 0f && (zaferDahil || !an.GetCurrentAnimatorStateInfo(0).IsName("Zafer")))
         {
             float olcek = an.transform.lossyScale.y;
