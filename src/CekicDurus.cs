@@ -60,7 +60,7 @@ public class CekicDurus : MonoBehaviour
         if (wVur > 0f)
             transform.localRotation = Quaternion.Slerp(yerel0, Quaternion.Euler(VurusAci), wVur);
 
-        var mevcutUc = transform.position;
+        var kok = transform.position;
 
         if (wVur > 0f && dirsek != null && bas != null && elKemik != null)
         {
@@ -93,14 +93,14 @@ public class CekicDurus : MonoBehaviour
 
         if (wBekle > 0f)
         {
-            float boy = Vector3.Distance(mevcutUc, uc.position) + 0.1f * an.transform.lossyScale.y;
-            var y = mevcutUc - kalca.position; y.y = 0;
+            float boy = Vector3.Distance(kok, uc.position) + 0.1f * an.transform.lossyScale.y;
+            var y = kok - kalca.position; y.y = 0;
             y = y.sqrMagnitude < 1e-5f ? an.transform.right : y.normalized;
             // This is the cosine from straight down, taken as height over length and clamped so
             // the hammer never hangs vertical or lies flat. Height 0.83 and length 1.0 give 0.8,
             // about 37° outward from the hips.
             float coz = Mathf.Clamp(
-                (mevcutUc.y - an.transform.position.y - 0.03f) / Mathf.Max(0.05f, boy),
+                (kok.y - an.transform.position.y - 0.03f) / Mathf.Max(0.05f, boy),
                 0.2f, 0.985f);
             // The result is unit length, since y is horizontal and normalized and coz² + (1 −
             // coz²) = 1.
@@ -111,7 +111,7 @@ public class CekicDurus : MonoBehaviour
 
         if (wIki > 0f)
         {
-            var t = mevcutUc - solEl.position;
+            var t = kok - solEl.position;
             // The step is skipped when the left hand is within 0.05 scale units, because the
             // direction there is unreliable.
             if (t.magnitude > 0.05f * an.transform.lossyScale.y)
