@@ -246,9 +246,9 @@ public static class Models
                 var govde = an.GetBoneTransform(HumanBodyBones.Hips);
                 // For this id the held point is always the hand, and the item goes on the hips.
                 if (govde == null) return hand;
-                var sst = Lunapark.Koy("sumogovde", govde, Vector3.zero, 0f, 1f);
-                if (sst == null) return hand;
-                sst.AddComponent<SumoGovde>().Kur(govde, m);
+                var gobek = Lunapark.Koy("sumogovde", govde, Vector3.zero, 0f, 1f);
+                if (gobek == null) return hand;
+                gobek.AddComponent<SumoGovde>().Kur(govde, m);
                 return hand;
 
             case "siska_sihirbaz":
