@@ -659,7 +659,7 @@ public static class Models
         Prim(PrimitiveType.Capsule, R.armL, new Vector3(0, -0.3f, 0), new Vector3(0.15f, 0.32f, 0.15f), col);
         R.rest = -80; R.hit = -125; R.both = true;
         // The tip is the shoulder pivot, not a hand piece.
-        R.weaponTip = R.armR.transform;
+        R.weaponTip = R.armR;
 
         if (boss)
         {
