@@ -547,7 +547,7 @@ public static class Models
         else
         {
             R.rest = -25; R.hit = -125;
-            // The bat is a real, visible item now — tiered steel head, wooden handle.
+            // The bat is a visible item: tiered steel head, wooden handle.
             Prim(PrimitiveType.Cube, R.armR, new Vector3(0, -1.05f, 0), new Vector3(0.08f, 1f, 0.08f), Mat(KA.Hex("6b4a2a")));
             fist = Prim(PrimitiveType.Cube, R.armR, new Vector3(0, -1.55f, 0), new Vector3(0.34f, 0.32f, 0.5f), tw > 0 ? mTier : mSteel);
         }
