@@ -33,9 +33,9 @@ public class ElSilah : MonoBehaviour
     }
 
     public static Transform KurEl(string ad, Transform govde, Transform el, Transform kol,
-                                   Vector3 eskiOfs)
+                                   Vector3 yedekOfs)
     {
-        Transform asil = Kur(ad, govde, el, kol, false, eskiOfs);
+        Transform asil = Kur(ad, govde, el, kol, false, yedekOfs);
         ElSilah e = asil.GetComponent<ElSilah>();
         e.orta = ElKavra.Parmak(el, "middle");
         e.isaret = ElKavra.Parmak(el, "index");
