@@ -85,20 +85,20 @@ public static class Lunapark
         string anahtar = kod + "|" + p + "|" + d;
         // Also checks the cached value, because a destroyed Unity material compares equal to null
         // and must be rebuilt.
-        if (dokuMat.TryGetValue(anahtar, out Material var) && var != null) return var;
+        if (dokuMat.TryGetValue(anahtar, out Material mat) && mat != null) return mat;
         // The textures below go on this new copy. The base material given to the constructor is
         // left unchanged.
-        var = new Material(Models.Mat(KA.Hex(kod), p)) { name = "L_" + anahtar };
+        mat = new Material(Models.Mat(KA.Hex(kod), p)) { name = "L_" + anahtar };
         Texture2D drenk = Resources.Load<Texture2D>("Lunapark/Doku/" + d), dn = Resources.Load<Texture2D>("Lunapark/Doku/" + d + "_n");
-        if (drenk != null && var.HasProperty("_BaseMap")) var.SetTexture("_BaseMap", drenk);
-        if (dn != null && var.HasProperty("_BumpMap")) { var.SetTexture("_BumpMap", dn); var.SetFloat("_BumpScale", .8f); }
-        if (var.HasProperty("_Parlak"))
+        if (drenk != null && mat.HasProperty("_BaseMap")) mat.SetTexture("_BaseMap", drenk);
+        if (dn != null && mat.HasProperty("_BumpMap")) { mat.SetTexture("_BumpMap", dn); mat.SetFloat("_BumpScale", .8f); }
+        if (mat.HasProperty("_Parlak"))
         {
-            var.SetFloat("_Parlak", d == "metal" ? .35f : .12f);                            // madeni doku parlar
-            var.SetFloat("_Sert", d == "metal" ? 60f : 30f);                                // diğerleri daha donuk
+            mat.SetFloat("_Parlak", d == "metal" ? .35f : .12f);                            // madeni doku parlar
+            mat.SetFloat("_Sert", d == "metal" ? 60f : 30f);                                // diğerleri daha donuk
         }
-        dokuMat[anahtar] = var;
-        return var;
+        dokuMat[anahtar] = mat;
+        return mat;
     }
 
     /// <summary>KA/Toon zemin malzemesi; kaldırım dokusu + normal haritası varsa eklenir.</summary>
