@@ -33,7 +33,7 @@ public static class Lunapark
     static readonly List<Transform> kabinler = new List<Transform>();
     static readonly List<Quaternion> kabinDonus = new List<Quaternion>();
     static readonly List<Transform> balonlar = new List<Transform>();
-    static readonly List<float> balonY = new List<float>();
+    static readonly List<float> balonFaz = new List<float>();
     static readonly List<Vector3> kapilar = new List<Vector3>();    // kapı girişleri
 
     // Ampuller
@@ -160,7 +160,7 @@ public static class Lunapark
         cark = null;
         doner = null;
         kabinler.Clear(); kabinDonus.Clear();
-        balonlar.Clear(); balonY.Clear();
+        balonlar.Clear(); balonFaz.Clear();
         ampuller.Clear(); ampulOlcek.Clear();
         float H = 40f;                                                          // alanın yarı genişliği
 
@@ -304,7 +304,7 @@ public static class Lunapark
             if (b != null)
             {
                 balonlar.Add(b.transform);
-                balonY.Add(i * 1.3f);
+                balonFaz.Add(i * 1.3f);
             }
         }
 
@@ -670,7 +670,7 @@ public static class Lunapark
             Vector3 pos = b.localPosition;
             // Sets y outright, so balloons bob around a height of zero. Each one's phase is offset
             // by i·1.3 rad.
-            pos.y = Mathf.Sin(t * 1.3f + balonY[i]) * 0.12f;                           // nazik salınım
+            pos.y = Mathf.Sin(t * 1.3f + balonFaz[i]) * 0.12f;                         // nazik salınım
             b.localPosition = pos;
         }
     }
