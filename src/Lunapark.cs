@@ -128,8 +128,8 @@ public static class Lunapark
     {
         Koy("stant", kok, new Vector3(x, 0f, z), yaw);
         // A stand turned to 90° or 270° has its footprint axes swapped.
-        bool gorunum = Mathf.Abs(Mathf.DeltaAngle(yaw, 90f)) < 1f || Mathf.Abs(Mathf.DeltaAngle(yaw, 270f)) < 1f;
-        Engel(x, z, gorunum ? 1.2f : 2.2f, gorunum ? 2.2f : 1.2f, 3f);
+        bool dik = Mathf.Abs(Mathf.DeltaAngle(yaw, 90f)) < 1f || Mathf.Abs(Mathf.DeltaAngle(yaw, 270f)) < 1f;
+        Engel(x, z, dik ? 1.2f : 2.2f, dik ? 2.2f : 1.2f, 3f);
     }
 
     /// <summary>Gece aydınlatması: soğuk ay ışığı, mor/mavi ortam ışığı ve sis.</summary>
