@@ -138,7 +138,7 @@ public static class Lunapark
         ay.color = new Color(0.80f, 0.84f, 1.00f);
         ay.intensity = 0.85f;
         ay.transform.rotation = Quaternion.Euler(50f, -150f, 0f);
-        RenderSettings.ambientMode = UnityEngine.Rendering.AmbientMode.Trilight;
+        RenderSettings.ambientMode = AmbientMode.Trilight;
         RenderSettings.ambientSkyColor = new Color(0.46f, 0.50f, 0.78f);
         RenderSettings.ambientEquatorColor = new Color(0.52f, 0.46f, 0.64f);
         RenderSettings.ambientGroundColor = new Color(0.30f, 0.27f, 0.36f);
