@@ -162,7 +162,7 @@ public static class Lunapark
         kabinler.Clear(); kabinDonus.Clear();
         balonlar.Clear(); balonFaz.Clear();
         ampuller.Clear(); ampulOlcek.Clear();
-        float H = 40f;                                                          // alanın yarı genişliği
+        float H = KA.Half;                                                      // alanın yarı genişliği
 
         // zemin, yollar ve merkez meydan
         Models.Prim(PrimitiveType.Cube, kok, new Vector3(0f, -0.52f, 0f), new Vector3(260f, 1f, 260f), Zemin(KA.Hex("2c2c38"), 65f));
