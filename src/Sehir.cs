@@ -331,7 +331,7 @@ public static class Sehir
         Zemin("yol", 0f, 0f, 130f, 11.4f, 0.014f, 4.5f, 0.32f);
 
         // Yol çizgileri ve kenar şeritleri için materyaller
-        Material izgara = Models.Mat(KA.Hex("d9d4c4"));
+        Material cizgi = Models.Mat(KA.Hex("d9d4c4"));
         Material sari = Models.Mat(KA.Hex("d9a520"));
         Material celik = Models.Mat(KA.Hex("7b7d82"));
         for (float k = -63f; k < 64f; k += 3.5f)
@@ -339,19 +339,19 @@ public static class Sehir
             // Skips dashes within 7 m of the centre, leaving the crossing and crosswalks bare.
             if (Mathf.Abs(k) <= 7f) continue;
             // Şerit işaretleri
-            Models.Prim(PrimitiveType.Cube, kok, new Vector3(0f, 0.03f, k), new Vector3(0.16f, 0.02f, 1.8f), izgara);
-            Models.Prim(PrimitiveType.Cube, kok, new Vector3(k, 0.03f, 0f), new Vector3(1.8f, 0.02f, 0.16f), izgara);
+            Models.Prim(PrimitiveType.Cube, kok, new Vector3(0f, 0.03f, k), new Vector3(0.16f, 0.02f, 1.8f), cizgi);
+            Models.Prim(PrimitiveType.Cube, kok, new Vector3(k, 0.03f, 0f), new Vector3(1.8f, 0.02f, 0.16f), cizgi);
         }
         // Kavşak çevresindeki yaya geçitleri
         for (int i = 0; i < 8; i++)
         {
             float o = -4.2f + i * 1.2f;
-            Models.Prim(PrimitiveType.Cube, kok, new Vector3(o, 0.032f, 7.3f), new Vector3(0.62f, 0.02f, 2.2f), izgara);
-            Models.Prim(PrimitiveType.Cube, kok, new Vector3(o, 0.032f, -7.3f), new Vector3(0.62f, 0.02f, 2.2f), izgara);
+            Models.Prim(PrimitiveType.Cube, kok, new Vector3(o, 0.032f, 7.3f), new Vector3(0.62f, 0.02f, 2.2f), cizgi);
+            Models.Prim(PrimitiveType.Cube, kok, new Vector3(o, 0.032f, -7.3f), new Vector3(0.62f, 0.02f, 2.2f), cizgi);
             // Offsets are widened by 1.1, up to ±4.62, because the east–west road is wider: 11.4
             // against 10.4.
-            Models.Prim(PrimitiveType.Cube, kok, new Vector3(7f, 0.032f, o * 1.1f), new Vector3(2.2f, 0.02f, 0.62f), izgara);
-            Models.Prim(PrimitiveType.Cube, kok, new Vector3(-7f, 0.032f, o * 1.1f), new Vector3(2.2f, 0.02f, 0.62f), izgara);
+            Models.Prim(PrimitiveType.Cube, kok, new Vector3(7f, 0.032f, o * 1.1f), new Vector3(2.2f, 0.02f, 0.62f), cizgi);
+            Models.Prim(PrimitiveType.Cube, kok, new Vector3(-7f, 0.032f, o * 1.1f), new Vector3(2.2f, 0.02f, 0.62f), cizgi);
         }
 
         // Yol kenarı çelik şeritleri
