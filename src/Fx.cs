@@ -130,7 +130,6 @@ public class Fx : MonoBehaviour
     static Material ArcMat() => arcMat ?? (arcMat = Parcacik(Serit(), true, new Color(1.6f, 1.6f, 1.6f, 1f)));
     ParticleSystem ps, kivilcim, kan, toz;
     static Material tozMat;
-    public Fx() { }
     readonly Light[] isiklar = new Light[3];
     readonly float[] isikT = new float[3], isikOmur = new float[3], isikGuc = new float[3];
     int isikSira;
