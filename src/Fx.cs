@@ -443,7 +443,7 @@ public class Fx : MonoBehaviour
             var prefGo = Lunapark.Koy("eldiven", transform, src.Pos + Vector3.up * 1.2f, 0, 1f);
             if (prefGo == null) return; prefEl = prefGo.transform;
             // yayMat is created only on this path and is shared by all later calls.
-            if (yayMat == null) { yayMat = Fx.Parcacik(null, false, Color.white); yayMat.renderQueue = 2900; }
+            if (yayMat == null) { yayMat = Parcacik(null, false, Color.white); yayMat.renderQueue = 2900; }
         }
         var b = new GameObject("YayliEldiven") { transform = { parent = transform } };
         b.AddComponent<YayliEldiven>().Kur(g, src, el, prefEl, hv, k, hasar, kritik, yayMat);
