@@ -323,8 +323,8 @@ public class Fx : MonoBehaviour
         // Low-saturation colours (max − min channel < 0.2) with red below 0.95 become dust instead
         // of sparks. For example, grey (0.5, 0.5, 0.5) gives dust, while white (1, 1, 1) still
         // gives sparks because its red is not below 0.95.
-        bool parlak = Mathf.Max(col.r, Mathf.Max(col.g, col.b)) - Mathf.Min(col.r, Mathf.Min(col.g, col.b)) < 0.2f && col.r < 0.95f;
-        if (parlak)
+        bool soluk = Mathf.Max(col.r, Mathf.Max(col.g, col.b)) - Mathf.Min(col.r, Mathf.Min(col.g, col.b)) < 0.2f && col.r < 0.95f;
+        if (soluk)
         {
             // One puff per three requested plus one, clamped to 1..6. For example, n 9 gives 4, n
             // 15 or more gives 6, and n 0 or less still gives 1.
