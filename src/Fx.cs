@@ -366,8 +366,8 @@ public class Fx : MonoBehaviour
             var v = (yon * 1.2f + UnityEngine.Random.insideUnitSphere).normalized * UnityEngine.Random.Range(1.5f, 5f) * guc;
             // Vertical speed is set on its own, so every drop rises regardless of the spread.
             v.y = UnityEngine.Random.Range(.5f, 3.5f) * guc;
-            float cek = UnityEngine.Random.Range(.3f, .5f);
-            Yay(kan, pos + UnityEngine.Random.insideUnitSphere * .12f, v, new Color(cek, .02f, .02f, .95f), UnityEngine.Random.Range(.06f, .16f), UnityEngine.Random.Range(.35f, .7f));
+            float kirmizi = UnityEngine.Random.Range(.3f, .5f);
+            Yay(kan, pos + UnityEngine.Random.insideUnitSphere * .12f, v, new Color(kirmizi, .02f, .02f, .95f), UnityEngine.Random.Range(.06f, .16f), UnityEngine.Random.Range(.35f, .7f));
         }
     }
     // Yerde büyüyerek beliren kan lekesi — en fazla 40 tane, en eskisi silinir
