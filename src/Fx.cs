@@ -434,11 +434,11 @@ public class Fx : MonoBehaviour
     }
     public void YayliYumruk(Game g, Unit src, Transform el, float k, float hasar, bool kritik)
     {
-        IkincilHareket hv = src.GetComponentInChildren<IkincilHareket>(); Transform prefEl = null;
-        if (hv == null || !hv.EldivenVar)
+        IkincilHareket ih = src.GetComponentInChildren<IkincilHareket>(); Transform prefEl = null;
+        if (ih == null || !ih.EldivenVar)
         {
-            hv = null;
-            // Without an IkincilHareket that has EldivenVar, hv is cleared and a separate
+            ih = null;
+            // Without an IkincilHareket that has EldivenVar, ih is cleared and a separate
             // "eldiven" object is used. If that object is not created, no effect is spawned.
             var prefGo = Lunapark.Koy("eldiven", transform, src.Pos + Vector3.up * 1.2f, 0, 1f);
             if (prefGo == null) return; prefEl = prefGo.transform;
@@ -446,7 +446,7 @@ public class Fx : MonoBehaviour
             if (yayMat == null) { yayMat = Parcacik(null, false, Color.white); yayMat.renderQueue = 2900; }
         }
         var b = new GameObject("YayliEldiven") { transform = { parent = transform } };
-        b.AddComponent<YayliEldiven>().Kur(g, src, el, prefEl, hv, k, hasar, kritik, yayMat);
+        b.AddComponent<YayliEldiven>().Kur(g, src, el, prefEl, ih, k, hasar, kritik, yayMat);
     }
     static Material yayMat;
     public void Ring(Vector3 pos, float radius, Color col, float life)
