@@ -140,7 +140,7 @@ public class YayliEldiven : MonoBehaviour {
         taban = eldiven.localScale;
         yay = gameObject.AddComponent<LineRenderer>();
         yay.material = m; yay.positionCount = N + 1; yay.useWorldSpace = true;
-        yay.widthMultiplier = Uzama; yay.numCornerVertices = 2;
+        yay.widthMultiplier = 0.11f; yay.numCornerVertices = 2;
         yay.startColor = yay.endColor = new Color(0.16f, 0.18f, 0.28f);
         yay.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
         Update();
@@ -184,7 +184,7 @@ public class YayliEldiven : MonoBehaviour {
             // Uzamayı esnemeyle telafi et → hacim korunur
             float fs = 1f / Mathf.Sqrt(esneme);
             eldiven.localScale = new Vector3(taban.x * boy * fs, taban.y * boy * fs, taban.z * boy * esneme);
-            Vector3 kemikUc = uc - yon * (Toplan * boy);
+            Vector3 kemikUc = uc - yon * (0.22f * boy);
             Vector3 ozdey = kemikUc - eklem;
             float olu = ozdey.magnitude;
             // If the spring has almost no length, the facing direction stands in to avoid dividing
