@@ -185,11 +185,11 @@ public class YayliEldiven : MonoBehaviour {
             float fs = 1f / Mathf.Sqrt(esneme);
             eldiven.localScale = new Vector3(taban.x * boy * fs, taban.y * boy * fs, taban.z * boy * esneme);
             Vector3 kemikUc = uc - yon * (0.22f * boy);
-            Vector3 ozdey = kemikUc - eklem;
-            float olu = ozdey.magnitude;
+            Vector3 d = kemikUc - eklem;
+            float uzunluk = d.magnitude;
             // If the spring has almost no length, the facing direction stands in to avoid dividing
             // by zero.
-            Vector3 dhat = olu > 1e-3f ? ozdey / olu : yon;
+            Vector3 dhat = uzunluk > 1e-3f ? d / uzunluk : yon;
             Vector3 sag  = Vector3.Cross(dhat, Vector3.up).normalized;
             Vector3 ustC = Vector3.Cross(sag, dhat);
             for (int i = 0; i <= N; i++) {
@@ -197,7 +197,7 @@ public class YayliEldiven : MonoBehaviour {
                 float s = i / (float)N, a = s * 11f * Mathf.PI * 2f;
                 // Coil radius 0.16 tapers to 0 within the last twelfth at each end.
                 float am = 0.16f * Mathf.Min(1f, Mathf.Min(s, 1f - s) * 12f); // iki uçta sıfır
-                yay.SetPosition(i, eklem + dhat * (olu * s) + (sag * Mathf.Cos(a) + ustC * Mathf.Sin(a)) * am);
+                yay.SetPosition(i, eklem + dhat * (uzunluk * s) + (sag * Mathf.Cos(a) + ustC * Mathf.Sin(a)) * am);
             }
         }
 
