@@ -204,7 +204,7 @@ public class YayliEldiven : MonoBehaviour {
         // Uzama ve bekleme boyunca eldivenin yolundaki her düşmana bir kez vurulur;
         // geri çekilme hasar vermez.
         if (t > Uzama + Bekle) return;
-        float incelme = (ih != null ? 0.34f : 0.3f) * boy;  // eldiven gövdesine yaklaşık yarı genişlik
+        float yariGenislik = (ih != null ? 0.34f : 0.3f) * boy;  // eldiven gövdesine yaklaşık yarı genişlik
         Vector2 p0 = new Vector2(eklem.x, eklem.z);
         // The hit test runs on the XZ plane. With IkincilHareket the segment reaches 0.35·boy past
         // the tip.
@@ -217,7 +217,7 @@ public class YayliEldiven : MonoBehaviour {
             // Clamping to the segment gives the closest point on it. A unit is hit when it lies
             // within its radius plus half the glove width.
             float par = Mathf.Clamp01(Vector2.Dot(pu - p0, seg) / seg2);
-            if ((p0 + seg * par - pu).magnitude > u.r + incelme) continue;
+            if ((p0 + seg * par - pu).magnitude > u.r + yariGenislik) continue;
             // vurulan only grows, so each unit is hit at most once per punch.
             vurulan.Add(u); u.Knock(yon.x, yon.z, 16f + 9f * k);
             // Non-boss units are thrown upward at no less than 7.5.
