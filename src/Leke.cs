@@ -132,7 +132,7 @@ public class YayliEldiven : MonoBehaviour {
         menzil = 4.5f + 3.5f * k;
         if (ih != null) {
             boy = 1.5f + 0.6f * k;
-            // Runs once at once so the glove is placed before its first rendered frame.
+            // Runs once right away so the glove is placed before its first rendered frame.
             Update();
             return;
         }
