@@ -127,7 +127,7 @@ public static class KameraSaydam
         float dt = Time.unscaledDeltaTime,
               now = Time.unscaledTime;
 
-        Vector3 gaz = (ayak + Vector3.up - kamera).normalized;   // göz→hedef doğrultusu
+        Vector3 bakis = (ayak + Vector3.up - kamera).normalized;   // göz→hedef doğrultusu
         Camera cam = Camera.main;
         float hedefMes = Vector3.Distance(kamera, ayak + Vector3.up) - 1f;   // hedefe uzaklığın 1 m eksiği
 
@@ -146,7 +146,7 @@ public static class KameraSaydam
             if (acik && !engel)
             {
                 float kar = k.sinir.SqrDistance(kamera);
-                if (kar < YakinDekor * YakinDekor && Vector3.Dot(k.sinir.ClosestPoint(kamera) - kamera, gaz) > -0.3f) engel = true;
+                if (kar < YakinDekor * YakinDekor && Vector3.Dot(k.sinir.ClosestPoint(kamera) - kamera, bakis) > -0.3f) engel = true;
                 else if (cam != null && kar < hedefMes * hedefMes && Kaplama(cam, k.sinir) > EkranKapla) engel = true;
             }
             if (now < ZorlaT && k.sinir.SqrDistance(kamera) < 900.0f) engel = true;
