@@ -145,9 +145,9 @@ public static class KameraSaydam
             // Kameraya çok yakın ya da ekranın büyük kısmını kaplayan parçalar da engel sayılır.
             if (acik && !engel)
             {
-                float kar = k.sinir.SqrDistance(kamera);
-                if (kar < YakinDekor * YakinDekor && Vector3.Dot(k.sinir.ClosestPoint(kamera) - kamera, bakis) > -0.3f) engel = true;
-                else if (cam != null && kar < hedefMes * hedefMes && Kaplama(cam, k.sinir) > EkranKapla) engel = true;
+                float mesafeKare = k.sinir.SqrDistance(kamera);
+                if (mesafeKare < YakinDekor * YakinDekor && Vector3.Dot(k.sinir.ClosestPoint(kamera) - kamera, bakis) > -0.3f) engel = true;
+                else if (cam != null && mesafeKare < hedefMes * hedefMes && Kaplama(cam, k.sinir) > EkranKapla) engel = true;
             }
             if (now < ZorlaT && k.sinir.SqrDistance(kamera) < 900.0f) engel = true;
             if (engel) k.sonKapali = now;
