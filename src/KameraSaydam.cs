@@ -102,9 +102,9 @@ public static class KameraSaydam
                 Material[] g = new Material[orj.Length];
                 for (int j = 0; j < orj.Length; j++)
                 {
-                    bool su = orj[j] != null && orj[j].HasProperty(SaydamId);
-                    g[j] = su ? orj[j] : gorunmez;
-                    if (!su) biri = true;
+                    bool saydamli = orj[j] != null && orj[j].HasProperty(SaydamId);
+                    g[j] = saydamli ? orj[j] : gorunmez;
+                    if (!saydamli) biri = true;
                 }
                 if (biri) { kayit.asil[i] = orj; kayit.gizliMat[i] = g; }
             }
