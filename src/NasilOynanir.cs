@@ -267,9 +267,9 @@ public class NasilOynanir : MonoBehaviour
         int adet = satirlar.Count;
         // Up to 4 rows go in one column. Beyond that the first column takes the larger half: 5 →
         // 3+2, 8 → 4+4.
-        int solSayi = adet <= 4 ? adet : Mathf.CeilToInt(adet / 2f);
-        var sol = satirlar.GetRange(0, Mathf.Min(4, solSayi));
-        var sag = adet > 4 ? satirlar.GetRange(solSayi, Mathf.Min(4, adet - solSayi)) : new List<Satir>();
+        int sagSayi = adet <= 4 ? adet : Mathf.CeilToInt(adet / 2f);
+        var sagSutun = satirlar.GetRange(0, Mathf.Min(4, sagSayi));
+        var solSutun = adet > 4 ? satirlar.GetRange(sagSayi, Mathf.Min(4, adet - sagSayi)) : new List<Satir>();
 
         var renk = GUI.color;
         // The fade alpha travels in GUI.color, which the shadow and outline helpers scale by, and
@@ -277,9 +277,9 @@ public class NasilOynanir : MonoBehaviour
         GUI.color = new Color(1, 1, 1, gorunurlukA);
 
         // The first group sits against the right edge and the second against the left.
-        SutunCiz(sol, W * 0.88f - 10f - gen, gen, res, yaziB, bosluk, H);
-        if (sag.Count > 0)
-            SutunCiz(sag, W * 0.09f + 10f, gen, res, yaziB, bosluk, H);
+        SutunCiz(sagSutun, W * 0.88f - 10f - gen, gen, res, yaziB, bosluk, H);
+        if (solSutun.Count > 0)
+            SutunCiz(solSutun, W * 0.09f + 10f, gen, res, yaziB, bosluk, H);
         GUI.color = renk;
     }
 
