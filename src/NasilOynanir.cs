@@ -277,9 +277,9 @@ public class NasilOynanir : MonoBehaviour
         GUI.color = new Color(1, 1, 1, gorunurlukA);
 
         // The first group sits against the right edge and the second against the left.
-        SutunCiz(sagSutun, W * 0.88f - 10f - gen, gen, res, yaziB, bosluk, H);
+        SutunCiz(sagSutun, W * TikTokMod.GuvenSag - 10f - gen, gen, res, yaziB, bosluk, H);
         if (solSutun.Count > 0)
-            SutunCiz(solSutun, W * 0.09f + 10f, gen, res, yaziB, bosluk, H);
+            SutunCiz(solSutun, W * TikTokMod.GuvenSol + 10f, gen, res, yaziB, bosluk, H);
         GUI.color = renk;
     }
 
