@@ -228,9 +228,9 @@ public class NasilOynanir : MonoBehaviour
             satirlar = SatirlariKur();   // satırlar 2 sn'de bir yenilenir
         }
         // Yalnız "sabit" modda, bekleme ekranı ve tanıtım çekimi dışında gösterilir.
-        bool b2 = EtkinMod == "sabit" && !TikTokMod.BeklemeEkrani;
-        if (TikTokMod.TanitimCekimi) b2 = false;
-        gorunur = b2 && satirlar.Count > 0;
+        bool uygun = EtkinMod == "sabit" && !TikTokMod.BeklemeEkrani;
+        if (TikTokMod.TanitimCekimi) uygun = false;
+        gorunur = uygun && satirlar.Count > 0;
         // A full fade in either direction takes 0.6 s.
         gorunurlukA = Mathf.MoveTowards(gorunurlukA, gorunur ? 1f : 0f,
                                         Time.unscaledDeltaTime / 0.6f);
@@ -302,13 +302,13 @@ public class NasilOynanir : MonoBehaviour
             float x0 = cx - kumeG / 2f;
             for (int k = 0; k < s.resim.Count; k++)                  // birden çok resim üst üste biner
                 GolgeliResim(new Rect(x0 + k * res * 0.76f, y0, res, res), s.resim[k]);
-            string yaziy = s.yazi.ToUpper(new CultureInfo("tr-TR"));
+            string buyukYazi = s.yazi.ToUpper(new CultureInfo("tr-TR"));
             // Reset per row because a previous long text may have shrunk the shared style.
             st.fontSize = Mathf.RoundToInt(yaziB);
-            float en = st.CalcSize(new GUIContent(yaziy)).x;
+            float en = st.CalcSize(new GUIContent(buyukYazi)).x;
             // Shrinks the font in proportion to fit the column width, never below 8.
             if (en > w) st.fontSize = Mathf.Max(8, Mathf.FloorToInt(yaziB * w / en));
-            KonturluYaz(new Rect(x - 20f, y0 + res - yaziB * 0.05f, w + 40f, yaziB * 1.2f), yaziy);
+            KonturluYaz(new Rect(x - 20f, y0 + res - yaziB * 0.05f, w + 40f, yaziB * 1.2f), buyukYazi);
         }
     }
 
@@ -316,13 +316,13 @@ public class NasilOynanir : MonoBehaviour
     // panellerle en az çakışan dikey konumu bulur.
     float YerBul(float x, float w, float h, float H)
     {
-        float aNor = H * (TikTokMod.GuvenUst + Game.UstKay);
-        float aSis = H * (TikTokMod.GuvenAlt + (Game.KamAlan ? 0.08f : 0));
-        float pref = (aNor + aSis) / 2f - h / 2f;
-        float ustSinir = aNor + 0.010f * H;
+        float guvenUst = H * (TikTokMod.GuvenUst + Game.UstKay);
+        float guvenAlt = H * (TikTokMod.GuvenAlt + (Game.KamAlan ? 0.08f : 0));
+        float pref = (guvenUst + guvenAlt) / 2f - h / 2f;
+        float ustSinir = guvenUst + 0.010f * H;
         // Max keeps the lower bound from rising above the upper one when the column is taller than
         // the band. The column then sits at ustSinir.
-        float altSinir = Mathf.Max(ustSinir, aSis - 0.010f * H - h);
+        float altSinir = Mathf.Max(ustSinir, guvenAlt - 0.010f * H - h);
         var engeller = new List<Rect>();
         engeller.Add(Game.YayinciPanelEkran);
         engeller.Add(TikTokMod.SkorPanelEkran);
