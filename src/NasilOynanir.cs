@@ -160,7 +160,7 @@ public class NasilOynanir : MonoBehaviour
         string url;
         // Returns null both for unknown names and for images still downloading.
         if (string.IsNullOrEmpty(ad) || !adres.TryGetValue(TikTokMod.Anahtar(ad), out url)) return null;
-        var d = Resim(url); return d;
+        return Resim(url);
     }
 
     // Haritaya ad → adres ekler; var olan kayıt korunur.
