@@ -241,7 +241,7 @@ public static class Ayarlar
                 break;
             case "yatay": Screen.SetResolution(1920, 1080, FullScreenMode.Windowed); break;
             default:
-                var boy = Ayarlar.OtomatikBoy();
+                var boy = OtomatikBoy();
                 Screen.SetResolution(boy.x, boy.y, FullScreenMode.Windowed);
                 SimdikiMod = "otomatik";
                 break;
